@@ -1,0 +1,52 @@
+using UnityEngine;
+public class CameraRotationLocker : MonoBehaviour
+{
+	public bool lockX;
+	public bool lockY = true;
+	public bool lockZ;
+	public Vector3 cameraRotationDelta;
+	public Camera specialTargetCamera;
+	private Transform lightNode;
+	public void Sync()
+	{
+		// Uses specialTargetCamera when set, otherwise Camera.main. Does nothing if neither
+		// exists.
+		Camera camera = (!(null == this.specialTargetCamera)) ? this.specialTargetCamera : Camera.main;
+		if (null == camera)
+		{
+			return;
+		}
+		// Only the locked axes take the camera's Euler angle plus the delta. The other axes keep
+		// this object's own angle.
+		Vector3 eulerAngles = camera.transform.rotation.eulerAngles;
+		Vector3 eulerAngles2 = base.transform.rotation.eulerAngles;
+		if (this.lockX)
+		{
+			eulerAngles2.x = eulerAngles.x + this.cameraRotationDelta.x;
+		}
+		if (this.lockY)
+		{
+			eulerAngles2.y = eulerAngles.y + this.cameraRotationDelta.y;
+		}
+		if (this.lockZ)
+		{
+			eulerAngles2.z = eulerAngles.z + this.cameraRotationDelta.z;
+		}
+		base.transform.rotation = Quaternion.Euler(eulerAngles2);
+	}
+	/// <summary>
+	/// Expects the light as child 0. Returns an all-zero quaternion, not identity, if it is gone.
+	/// </summary>
+	public Quaternion GetLightRotation()
+	{
+		if (null == this.lightNode)
+		{
+			this.lightNode = base.transform.GetChild(0);
+		}
+		if (null != this.lightNode)
+		{
+			return this.lightNode.rotation;
+		}
+		return default(Quaternion);
+	}
+}

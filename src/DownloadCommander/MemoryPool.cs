@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+
+namespace DownloadCommander
+{
+  /// <summary>
+  /// Lends fixed-size read buffers and takes them back for reuse. An empty pool makes a new buffer,
+  /// so allocate never runs out. The pool never shrinks.
+  /// </summary>
+  public class MemoryPool
+  {
+    private Downloader.Configuration _config;
+    private Queue<byte[]> _freeBuffers;
+
+    public MemoryPool(Downloader.Configuration config)
+    {
+      _config = config;
+      _freeBuffers = new Queue<byte[]>();
+
+      for (int i = 0; i < _config.initialPoolSize; i++)
+      {
+        allocateNewBuffer();
+      }
+    }
+
+    private void allocateNewBuffer()
+    {
+      _freeBuffers.Enqueue(new byte[_config.bufferSize]);
+    }
+
+    public byte[] allocate()
+    {
+      if (_freeBuffers.Count == 0)
+      {
+        allocateNewBuffer();
+      }
+
+      return _freeBuffers.Dequeue();
+    }
+
+    public void deallocate(byte[] buffer)
+    {
+      _freeBuffers.Enqueue(buffer);
+    }
+  }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+[ExecuteInEditMode, RequireComponent(typeof(Renderer))]
+public class MeshLightmapSetting : MonoBehaviour
+{
+}

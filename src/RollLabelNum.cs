@@ -1,0 +1,56 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+//数值上下波动动效 需要挂载到Text组件上
+public class RollLabelNum : MonoBehaviour
+{
+    /// <summary>
+    /// 扩展 
+    /// 1.可以利用 Text 的技术框架 显示 非 整数 数字。。
+    /// </summary>
+    Sequence mScoreSequence;
+
+    void Start()
+    {
+        // Auto-kill is off so the sequence is kept and reused; each call appends one more tween,
+        // so tweens play one after another and are not replaced.
+        mScoreSequence = DOTween.Sequence();
+        mScoreSequence.SetAutoKill(false);
+    }
+
+    /// <summary>
+    /// 按照time 为时间 把数字 从 fromNum 变化为 toNum
+    /// </summary>
+    /// <param name="title"></param>
+    /// <param name="time"></param>
+    /// <param name="toNum"></param>
+    public void PlayerNumChange(string title, int fromNum, int toNum, float time, string endStr,string eventName)
+    {
+        Text text = gameObject.GetComponent<Text>();
+        if (null == text)
+        {
+            Log.Error("此功能需要 控件 text 支持");
+        }
+        mScoreSequence.Append(
+            DOTween.To(
+                value =>
+                {
+                    // Floor keeps intermediate values as whole numbers, for example 12.7 shows as
+                    // 12.
+                    double currentValue = System.Math.Floor(value);
+                    text.text = title + currentValue + string.Empty + endStr;
+                },
+                fromNum,
+                toNum, time
+                ).OnComplete(() =>
+                {
+                    // Fires when this tween finishes, not when the whole sequence finishes.
+                    LuaFunSet.FireEvent(eventName, null);
+                }
+                )
+            );
+
+    }
+
+}

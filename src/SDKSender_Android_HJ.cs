@@ -1,0 +1,206 @@
+using System;
+using UnityEngine;
+
+public class SDKSender_Android_HJ: SDKSenderImplInterface
+{
+	private const string SDK_TYPE_NAME = "Android_HJ";
+
+	private const string CALLBACK_GAMEOBJECT_NAME = "_ROOT/GLOBAL_MANAGER/_SDK_MANAGER";
+
+	private const string JAVA_SDK_MGR_NAME = "com.unity3d.player.UnityPlayer";
+
+	private static void JNI_initSDK()
+	{
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				androidJavaObject.Call("init", new object[]
+				{
+					"_ROOT/GLOBAL_MANAGER/_SDK_MANAGER"
+				});
+			}
+		}
+	}
+
+	private static void JNI_showLoginView()
+	{
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				androidJavaObject.Call("login", new object[0]);
+			}
+		}
+	}
+
+	private static void JNI_logout()
+	{
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				androidJavaObject.Call("logout", new object[0]);
+			}
+		}
+	}
+
+	public override string GetSDKParam(string paramType)
+	{
+		string result = string.Empty;
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				if (paramType.Equals("CPSID"))
+				{
+					result = @static.Call<string>("getCPSID", new object[0]);
+				}
+				else if (paramType.Equals("GAMEID"))
+				{
+					result = GlobeVar.v2GameId;
+				}
+				else if (paramType.Equals("CAPS"))
+				{
+					result = @static.Call<string>("getSDKCaps", new object[0]);
+				}
+				else if (paramType.Equals("HJChannel"))
+				{
+					result = @static.Call<string>("getHJChannel", new object[0]);
+				}
+				else if (paramType.Equals("supportUserCenter"))
+				{
+					bool flag = @static.Call<bool>("isSupportUserCenter", new object[0]);
+					if (flag)
+					{
+						result = "true";
+					}
+				}
+				else if (paramType.Equals("sdkExitGame"))
+				{
+					bool flag2 = @static.Call<bool>("isSDKExitGame", new object[0]);
+					if (flag2)
+					{
+						result = "true";
+					}
+				}
+				else if (paramType.Equals("isOPPOScreen"))
+				{
+					bool flag3 = @static.Call<bool>("isOPPOScreen", new object[0]);
+					if (flag3)
+					{
+						result = "true";
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	public override void SendSDKCommand(string command, string param)
+	{
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				string text = command;
+				if (text != null)
+				{
+					if (text == "EventPoint")
+					{
+						@static.Call("sendEventPoint", new object[]
+						{
+							param
+						});
+						return;
+					}
+					if (text == "ShowExitGameView")
+					{
+						@static.Call("showExitGameView", new object[]
+						{
+							param
+						});
+						return;
+					}
+					if (text == "DoExit")
+					{
+						@static.Call("exit", new object[]
+						{
+							param
+						});
+						return;
+					}
+				}
+			}
+		}
+	}
+
+	private static void JNI_showUserCenter()
+	{
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				androidJavaObject.Call("showUserCenter", new object[0]);
+			}
+		}
+	}
+
+	private static void JNI_exchangeGoods(string moneyAmount, string productName, string productId, string appName, string appUserName, string appUserId, string cpInfo, string appUserLevel, string serverId, string appExt1)
+	{
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			{
+				androidJavaObject.Call("pay", new object[]
+				{
+					moneyAmount,
+					productName,
+					productId,
+					appName,
+					appUserName,
+					appUserId,
+					cpInfo,
+					appUserLevel,
+					serverId,
+					appExt1
+				});
+			}
+		}
+	}
+
+	public override string GetSDKType()
+	{
+		return "Android_HJ";
+	}
+
+	public override bool InitSDK()
+	{
+		SDKSender_Android_HJ.JNI_initSDK();
+		return true;
+	}
+
+	public override void ShowLogin()
+	{
+		SDKSender_Android_HJ.JNI_showLoginView();
+	}
+
+	public override void Logout()
+	{
+		SDKSender_Android_HJ.JNI_logout();
+	}
+
+	public override void ShowPay(string moneyAmount, string productName, string productId, string appName, string appUserName, string appUserId, string cpInfo, string appUserLevel, string serverId, string appExt1)
+	{
+		SDKSender_Android_HJ.JNI_exchangeGoods(moneyAmount, productName, productId, appName, appUserName, appUserId, cpInfo, appUserLevel, serverId, appExt1);
+	}
+
+	public override void ShowWELTEVELPay(string appId, string serverId, string uid, string amount, string orderId, string item, string actual_amount, string payext, string currency, string signature)
+	{
+	}
+
+	public override void ShowUserCenter()
+	{
+		SDKSender_Android_HJ.JNI_showUserCenter();
+	}
+}

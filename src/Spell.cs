@@ -1,0 +1,7 @@
+public class Spell
+{
+    /// <summary>
+    /// Only the field is declared here.
+    /// </summary>
+    protected int spellId;
+}

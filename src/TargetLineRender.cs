@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class TargetLineRender : MonoBehaviour 
+{
+	List<LineRenderer> lineRenderers;
+
+	public Vector3 start;
+	public List<Vector3> ends;
+
+	public bool IsStart;
+
+	public int pointAmount = 50;
+    public float parabolaHeight = 1;
+    public string LineRenderPrefab = string.Empty;
+
+    /// <summary>
+    /// Ends starts empty, so no lines are made until ends are added and IsStart is set.
+    /// </summary>
+    void Start () 
+	{
+		lineRenderers = new List<LineRenderer>();
+		ends = new List<Vector3> ();
+		CreateLineRendersIfNeed ();
+	}
+
+	public void Clear()
+	{
+		if (lineRenderers != null) 
+		{
+			lineRenderers.Clear ();
+		}
+
+		if (ends != null) 
+		{
+			ends.Clear ();
+		}
+
+		// Destroys every child, including renderers from the prefab, so the next draw loads new
+		// ones.
+		GameObjectHelper.DestroyAllChildGameObject (gameObject);
+	}
+
+	void CreateLineRendersIfNeed ()
+	{
+		// Rebuilds only when counts differ; the first ends.Count child renderers are reused and
+		// extra ones are turned off.
+		if (lineRenderers.Count != ends.Count) 
+		{
+			lineRenderers.Clear ();
+			LineRenderer[] renderers = GetComponentsInChildren<LineRenderer> ();
+			if (renderers.Length > ends.Count) 
+			{
+				for (int i = 0; i < renderers.Length; i++) 
+				{
+					if (i < ends.Count) 
+					{
+						lineRenderers.Add (renderers [i]);
+					} 
+					else 
+					{
+						renderers [i].enabled = false;
+					}
+				}
+			} 
+			else 
+			{
+				foreach (var item in renderers) 
+				{
+					lineRenderers.Add (item);
+				}
+
+				int newCount = ends.Count - lineRenderers.Count;
+
+				if (newCount > 0) 
+				{
+					for (int i = 0; i < newCount; i++) 
+					{
+						// A failed prefab load or one missing a LineRenderer leaves the counts
+						// unequal, and Update then skips drawing.
+						GameObject go = ResourceMgr.Load<GameObject> (LineRenderPrefab);
+                        if (go != null)
+                        {
+                            GameObject newLineRenderBehaviacGo = GameObject.Instantiate(go);
+                            newLineRenderBehaviacGo.transform.SetParent(transform, false);
+                            LineRenderer newLineRender = newLineRenderBehaviacGo.GetComponent<LineRenderer>();
+                            if (newLineRender != null)
+                            {
+                                lineRenderers.Add(newLineRender);
+                            }
+                        }
+                    }
+				}
+			}
+		}
+	}
+
+	void Update () 
+	{
+		if (!IsStart) 
+		{
+			if (lineRenderers.Count == 0)
+				return;
+			
+			foreach (var item in lineRenderers) 
+			{
+				item.enabled = false;
+			}
+
+			// Clearing the list makes the next start rebuild it and turn the renderers back on.
+			lineRenderers.Clear ();
+			return;
+		}
+			
+		if (lineRenderers.Count != ends.Count) 
+		{
+			CreateLineRendersIfNeed ();
+
+			foreach (var item in lineRenderers) 
+			{
+				item.enabled = true;
+			}
+		}
+
+		if (lineRenderers.Count != ends.Count)
+			return;
+
+		for (int i = 0; i < ends.Count; i++) 
+		{
+			Vector3 tempEnd = ends [i];
+			LineRenderer renderer = lineRenderers [i];
+
+			// positionCount only grows; lowering pointAmount leaves old points at the tail of the
+			// line.
+			if (renderer.positionCount < pointAmount) 
+			{
+				renderer.positionCount = pointAmount;
+			}
+
+			for (int j = 0; j < pointAmount; j++) 
+			{
+				if (j == 0) 
+				{
+					renderer.SetPosition (0, start);
+				} 
+				else if (j == pointAmount -1) 
+				{
+					renderer.SetPosition (j, tempEnd);
+				} 
+				else 
+				{
+					// Divides by pointAmount rather than pointAmount - 1, so the last point in
+					// between stops short of the end before the final point jumps to it.
+					Vector3 curDir = (tempEnd - start) / (float)pointAmount * j;
+					Vector3 tempEndPos = start + curDir;
+                    if (parabolaHeight > 0)
+                    {
+                        float shift = ((float)j / (float)pointAmount);
+                        // Power goes from -1 to 1, so the lift 1 - power² peaks at parabolaHeight
+                        // halfway, for example j = 25 of 50 gives power 0 and full height.
+                        float power = Mathf.Lerp(-1.0f, 1.0f, shift);
+                        tempEndPos.y = tempEndPos.y + parabolaHeight * (1f - power * power);
+                    }
+                    renderer.SetPosition (j, tempEndPos);
+				}
+			}
+		}
+	}
+}
