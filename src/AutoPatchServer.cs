@@ -318,7 +318,7 @@ public class AutoPatchServer : MonoBehaviourX
         if (GlobeVar.binaryVersion.Great(GlobeVar.serverVersion))
         {
             QaRedirectCode qaCode = QaRedirect.SetQaDispatch(root);
-            if (qaCode == QaRedirectCode.Success)
+            if (qaCode == QaRedirectCode.OK)
             {
                 OnVersionUpdateFinish();
             }

@@ -47,7 +47,7 @@ public static class LuaFunSet
         return rets[0] as string;
     }
     //------------------------------------------------------------------
-    public static void FireEvent(string name, object[] arg = null)
+    public static void FireEvent(string name, params object[] arg)
     {
         if (null == fireEvent) {
             return;
@@ -167,7 +167,7 @@ public static class LuaFunSet
 	}
 
 	// args[0] 必须是 lua callback值
-	public static void FireUIEvent( object[] args )
+	public static void FireUIEvent( params object[] args )
 	{
 		if (args != null)
 		{

@@ -195,7 +195,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 		SDKSender_Android_HJ.JNI_exchangeGoods(moneyAmount, productName, productId, appName, appUserName, appUserId, cpInfo, appUserLevel, serverId, appExt1);
 	}
 
-	public override void ShowWELTEVELPay(string appId, string serverId, string uid, string amount, string orderId, string item, string actual_amount, string payext, string currency, string signature)
+	public override void ShowGAEAPay(string appId, string serverId, string uid, string amount, string orderId, string item, string actual_amount, string payext, string currency, string signature)
 	{
 	}
 

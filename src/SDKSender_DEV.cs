@@ -58,7 +58,7 @@ public class SDKSender_Dev: SDKSenderImplInterface
 		}
 	}
 
-	public override void ShowWELTEVELPay(string appId, string serverId, string uid, string amount, string orderId, string item, string actual_amount, string payext, string currency, string signature)
+	public override void ShowGAEAPay(string appId, string serverId, string uid, string amount, string orderId, string item, string actual_amount, string payext, string currency, string signature)
 	{
 		string text = "{\"appId\":\"" + appId + "\",\"serverId\":\"" + serverId + "\",\"uid\":\"" + uid + "\",\"amount\":\"" + amount + "\",\"orderId\":\"" + orderId + "\",\"item\":\"" + item + "\",\"actual_amount\":\"" + actual_amount + "\",\"payext\":\"" + payext + "\",\"currency\":\"" + currency + "\",\"signature\":\"" + signature + "\"}";
 		Debug.LogWarning(text);

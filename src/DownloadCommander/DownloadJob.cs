@@ -310,7 +310,7 @@ namespace DownloadCommander
       }
 
       DownloadError downloadError = _downloaded.Init(_onlineFileSize);
-      if(downloadError != DownloadError.NoError)
+      if(downloadError != DownloadError.None)
       {
         _state = State.Idle;
         if (_handler != null)

@@ -624,6 +624,25 @@ namespace System.Collections.Generic
             return false;
         }
 
+        public bool Remove(T item)
+        {
+            int i = Array.IndexOf(_items, item, 0, _size);
+            if (i < 0)
+            {
+                return false;
+            }
+
+            _size--;
+            _items[i] = _items[_size];
+            _items[_size] = default(T);
+            if (i < _size)
+            {
+                MakeHeapLastNode(i);
+                MakeHeapFirstNode(i);
+            }
+            return true;
+        }
+
         //
         // Summary:
         //     CopyTo Method - Pass-through to the underlying array

@@ -1,0 +1,6 @@
+public enum AudioSourceType
+{
+    TYPE_BGM,
+    TYPE_EVENT_SFX,
+    TYPE_CV,
+}

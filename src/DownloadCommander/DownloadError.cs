@@ -1,0 +1,12 @@
+namespace DownloadCommander
+{
+    public enum DownloadError
+    {
+        None,
+        HttpError,
+        Unknown,
+        NoNetwork,
+        NoData,
+        DiskFull,
+    }
+}

@@ -1,0 +1,5 @@
+public enum EventModeType
+{
+    NONE,
+    ASSIGN,
+}

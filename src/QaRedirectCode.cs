@@ -1,0 +1,7 @@
+public enum QaRedirectCode
+{
+    OK,
+    XmlQaNodeNotConfig,
+    DispatchServerIpInvalid,
+    BinNotFound,
+}
