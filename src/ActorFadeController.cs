@@ -94,8 +94,9 @@ public class ActorFadeController : MonoBehaviour
 				}
 			}
 		}
-		// With nothing recorded, the component removes itself at once.
-		if (this.sharedMaterialsRecord.Count < 1)
+		// With nothing recorded to restore, the component removes itself at once; without
+		// needCreated nothing is recorded and the fade still runs to its end.
+		if (needCreated && this.sharedMaterialsRecord.Count < 1)
 		{
 			Object.Destroy(this);
 		}

@@ -113,16 +113,15 @@ public class AudioManager : MonoBehaviourX
 		if (!fromMasterActor)
 		{
 			audioSource = audioSourceEvent;
-			audioSource.spatialBlend = 0;
 		}
 		else
 		{
 			audioSource = audioSourceEvent;
-			audioSource.spatialBlend = 0;
 		}
 		
 		if (null != audioSource)
 		{
+			audioSource.spatialBlend = 0;
 			audioSource.volume = volume;
 			audioSource.loop = false;
 			// PlayOneShot lets overlapping events mix without cutting each other off; true is
@@ -151,11 +150,11 @@ public class AudioManager : MonoBehaviourX
 		}
 
 		source = GameObjectHelper.AddChild<AudioSource>(this.gameObject);
-        source.spatialBlend = 0;
         if (null == source)
 		{
 			return false;
 		}
+        source.spatialBlend = 0;
 		
 		// It stays registered until StopEventLoopSFX or ResetAudio, even after playback ends.
 		loopingAudioSources.Add(path, source);

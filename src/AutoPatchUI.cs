@@ -271,8 +271,8 @@ public class AutoPatchUI : MonoBehaviourX
         this.CurrentDownloadNum++;
 
         this.FileProgressBar.fillAmount = 1.0f;
-        CurrentDownloadFile = string.Empty;
         FileProgressName.text = String.Format("{0}", System.IO.Path.GetFileName(CurrentDownloadFile));
+        CurrentDownloadFile = string.Empty;
         FileProgressPrecent.text = "实装中..";
     }    
     void OnStartDownloadingFile(object[] args)

@@ -30,7 +30,7 @@ public class BundleMgr : MonoBehaviourX {
     /// </summary>
     private static HashSet<string> ExcludsiveBundleNames;
 
-    BundlePatchRoute patchRouteInfo;
+    BundlePatchRoute patchRouteInfo = new BundlePatchRoute();
 
     /// <summary>
     /// Every dynamically loaded bundle, keyed by bundle name, whether it was loaded as a resource
@@ -275,8 +275,8 @@ public class BundleMgr : MonoBehaviourX {
 
     /// <summary>
     /// The previous scene bundle is released before the new one is loaded, so dependencies shared
-    /// by both scenes can drop to zero and be reloaded. The load result is ignored and this always
-    /// returns true.
+    /// by both scenes can drop to zero and be reloaded. Returns false when the scene bundle cannot be
+    /// loaded.
     /// </summary>
     public bool LoadSceneBundle(string sceneName) {
         if (!string.IsNullOrEmpty(this.currentSceneBundleName)) {
@@ -288,8 +288,7 @@ public class BundleMgr : MonoBehaviourX {
         // example, "Town" becomes "scene/town".
         this.currentSceneBundleName = string.Format("scene/{0}", sceneName.ToLower());
 
-        _loadSingleBundle(this.currentSceneBundleName);
-        return true;
+        return null != _loadSingleBundle(this.currentSceneBundleName);
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ public class CardSelfDestoryAction : CardDecoratorAction {
 
 	private IEnumerator PlayCardAction () {
 		if ( null == myCard || showData == null ) {
-			yield return new WaitForSecondsRealtime( 0.0f );
+			yield break;
 		}
 		myCard.Interactable = false ;
 		string cardAni = "UIFX/UIFX_kapai_xiaoshi_01";
@@ -70,7 +70,7 @@ public class AllCostDestoryAction : CardDecoratorAction {
 		
 	private IEnumerator PlayCardAction () {
 		if ( null == myCard || showData == null ) {
-			yield return new WaitForSecondsRealtime( 0.0f );
+			yield break;
 		}
 		myCard.Interactable = false ;
 		// 根据顺序来延迟

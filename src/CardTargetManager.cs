@@ -100,7 +100,8 @@ public class CardTargetManager : MonoBehaviourX {
 
                 LuaFunSet.FireEvent("SelectCardTarget", currentSelectedTarget.LogicId);
 
-                TargetShowAction(TargetEnum.TARGET_TYPE_SINGLE, null);
+                OutSelectTarget(currentSelectedTarget);
+                TargetShowAction(TargetEnum.TARGET_TYPE_SINGLE, currentSelectedTarget);
                 return false;
             }
         }

@@ -52,7 +52,7 @@ public class CurrentCardAgent : MonoBehaviourX {
         {
           GameObject.Destroy(eventHandler);
         }
-        BoxCollider2D inCollider = cardGo.GetComponentInChildren<BoxCollider2D>();
+        BoxCollider2D inCollider = cardGo.GetComponentInChildren<BoxCollider2D>(true);
         if (null != inCollider)
         {
            GameObject.Destroy(inCollider);

@@ -158,8 +158,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 			this.port = "17800";
 		}
 		int value = this.ipSelectDrop.value;
-		string text = this.serverList[value];
-		if (text != null)
+		if (this.serverList != null)
 		{
 			string[] array = this.serverList[value].Split(new char[]
 			{

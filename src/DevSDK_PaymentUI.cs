@@ -3,6 +3,7 @@ using System.Collections;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class DevSDK_PaymentUI: MonoBehaviour
 {
@@ -66,6 +67,8 @@ public class DevSDK_PaymentUI: MonoBehaviour
 
 	private string signature;
 
+	private string payCallbackAddress;
+
 	private void sendSdkMessage(string funcName, string param)
 	{
 		GameObject gameObject = GameObjectHelper.Find("_ROOT/GLOBAL_MANAGER/_SDK_MANAGER");
@@ -89,7 +92,10 @@ public class DevSDK_PaymentUI: MonoBehaviour
 	{
 		object @object = ResourceMgr.Load("UILayout/Internal/DevSDK/PanelDevSDKPayment");
 		GameObject go = @object as GameObject;
-		GameObject parent = GameObject.Find("_ROOT/_UI_ROOT");
+		GameObject parent = GameObject.Find("_ROOT/UI_SYSTEM/_UI_ROOT");
+		this.layoutInstance = UnityEngine.Object.Instantiate<GameObject>(go, parent.transform, false);
+		this.GetComponentByName<Button>("confirmBtn").onClick.AddListener(delegate { this.OnConfirmClick(this.layoutInstance); });
+		this.GetComponentByName<Button>("cancelBtn").onClick.AddListener(delegate { this.OnCancelClick(this.layoutInstance); });
 		return true;
 	}
 
@@ -99,7 +105,7 @@ public class DevSDK_PaymentUI: MonoBehaviour
 		WWWForm form = new WWWForm();
 		if (this.sdkType == "WELTEVEL_SDK")
 		{
-			url = string.Format("http://{0}:24865/proxy_gaeapay_recharge", this.serverId);
+			url = string.Format("http://{0}:24865/proxy_gaeapay_recharge", this.payCallbackAddress);
 			form.AddField("appid", this.appId);
 			form.AddField("serverid", this.serverId);
 			form.AddField("uid", this.uid);
@@ -122,7 +128,7 @@ public class DevSDK_PaymentUI: MonoBehaviour
 		}
 		else
 		{
-			url = string.Format("http://{0}:24865/test_proxy_v2_recharge", this.HJServerId);
+			url = string.Format("http://{0}:24865/test_proxy_v2_recharge", this.payCallbackAddress);
 			form.AddField("HJOrderId", this.HJOrderId);
 			form.AddField("HJUniqueId", this.HJUniqueId);
 			form.AddField("HJAppId", this.HJAppId);
@@ -178,6 +184,7 @@ public class DevSDK_PaymentUI: MonoBehaviour
 	public void SetPaymentInfo(string payCallbackAddress, string moneyAmount, string productName, string productId, string appName, string appUserName, string appUserId, string cpInfo, string appUserLevel, string serverId, string appExt1)
 	{
 		this.sdkType = "HJ_SDK";
+		this.payCallbackAddress = payCallbackAddress;
 		this.HJOrderId = "0";
 		this.HJUniqueId = "0";
 		this.HJAppId = "0";
@@ -199,6 +206,7 @@ public class DevSDK_PaymentUI: MonoBehaviour
 	public void SetWELTEVELPaymentInfo(string payCallbackAddress, string appId, string serverId, string uid, string amount, string orderId, string item, string actual_amount, string payext, string currency, string signature)
 	{
 		this.sdkType = "WELTEVEL_SDK";
+		this.payCallbackAddress = payCallbackAddress;
 		this.appId = appId;
 		this.serverId = serverId;
 		this.uid = uid;

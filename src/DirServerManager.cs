@@ -29,7 +29,14 @@ public class DirServerManager : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        
+        // HttpHelper.GetDirServerList(url, eventname, failevent) from Lua: the list text goes to
+        // eventname, the error to failevent.
+        new Eventer.Scope(this).Listen("GetDirServerList", delegate (object[] args) {
+            DownloadManager.Ins.Download((string)args[0], delegate (string error, string url, UnityEngine.Networking.UnityWebRequest www) {
+                if (string.IsNullOrEmpty(error)) LuaFunSet.FireEvent((string)args[1], www.downloadHandler.text);
+                else LuaFunSet.FireEvent((string)args[2], error);
+            });
+        });
     }
 
 }

@@ -65,7 +65,7 @@ public class DownloadManager : MonoBehaviour {
 		task.callback = callback;
 		task.url = url;
 
-		UnityWebRequest www = UnityWebRequest.Get (url);
+		UnityWebRequest www = UnityWebRequest.Get (realUrl);
 		www.timeout = requestTimeout;
 			
 		task.www = www;

@@ -19,6 +19,11 @@ public class EventListenerCleaner : MonoBehaviour{
 		luaFunctionIdList = null;
 	}
 
+	// A destroyed object releases the callbacks bound to it.
+	void OnDestroy(){
+		DisposeLuaFunctionCallback();
+	}
+
 	/// <summary>
 	/// Ids traced after disposal are dropped, not queued.
 	/// </summary>

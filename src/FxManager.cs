@@ -379,7 +379,8 @@ public class FxManager : MonoBehaviourX
                         break;
                     }
 
-                    if (!fxObjectTemplates.ContainsKey(resourcePath))
+                    // A load of the same path that finished first has made the template already.
+                    if (!fxObjectTemplates.TryGetValue(resourcePath, out templateInstace))
                     {
                         SpawnPool spawnPool = SpawnPoolManager.Ins.FxComponentSpawnPool;
                         templateInstace = GameObject.Instantiate(fxObjectPrefab, spawnPool.transform, false);

@@ -69,11 +69,13 @@ public class FxSpawnBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Stops and clears particles so a reused instance does not show leftover particles from its
-    /// last use.
+    /// Stops and clears particles and restores the normal play speed, so a reused instance shows
+    /// nothing left over from its last use.
     /// </summary>
     public void DespawnForUse()
     {
+        SetAnimatorObjectSpd(1f);
+        SetParticleSpeed(1f);
         if (particles != null)
         {
             for (int i = 0; i < particles.Length; ++i)

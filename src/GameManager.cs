@@ -604,6 +604,11 @@ public class GameManager : MonoBehaviourX
             GameLog.Procedure("GameManager: Prepare switch to relogin procedure...");
         });
 
+        // HttpHelper.GetNoticeInfo(url, timeout, eventname) from Lua.
+        scope.Listen("GetNoticeInfo", delegate (object[] args) {
+            GetNoticeInfo((string)args[0], (string)args[2], (int)args[1]);
+        });
+
         scope.Listen("ShowGameManagerDebugInfo", delegate (object[] args) {
             debugUIDebugInfo = true;
             debugUIShowFps = true;

@@ -196,11 +196,10 @@ public class GesturesHandleManager : MonoBehaviourX
             swipeAmount *= this.camMoveDeviceFactor;
             //快速滑动灵敏修正
             float swipeSpeed = 1.0f;
-            if (gesture.deltaTime > 0.0001f && dp.x > 0.1f)
+            if (gesture.deltaTime > 0.0001f && Mathf.Abs(dp.x) > 0.1f)
             {
                 // Horizontal speed in pixels per second times 0.3, divided by the long screen
-                // side, clamped to 1..1.6. Only rightward moves (dp.x > 0.1) are boosted; leftward
-                // ones keep 1.
+                // side, clamped to 1..1.6, in either direction.
                 swipeSpeed = Mathf.Abs(dp.x / gesture.deltaTime * 0.30f /*1 pixel ~= 3ms per 1 finger */) / this.deviceWidthPixels;
                 swipeSpeed = Mathf.Clamp(swipeSpeed, 1.0f, 1.6f);
             }

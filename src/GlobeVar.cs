@@ -35,6 +35,8 @@ public class GlobeVar {
 
     public static string noticeServerUrl = string.Empty;
 
+    public static string sdkLoginUrl = string.Empty;
+
     static Dictionary<string, string> pars = new Dictionary<string, string>();
 
     public static void setCdnUrl(string url) {

@@ -234,7 +234,7 @@ public static class PatchFileUpdate {
 		}
 
 		PatchDesc[] descObjects = descBundle.LoadAllAssets<PatchDesc>();
-		if (null == descObjects) {
+		if (null == descObjects || 0 == descObjects.Length) {
 			Debug.LogErrorFormat ("ReleasePatchFiles BAD descObjects [{0}]", task.destVersion.ToString ());
 			return false;
 		}

@@ -96,7 +96,7 @@ public class SDKReceiver_Android_HJ : MonoBehaviourX
         string ext = string.Empty;
 
         string version = GlobeVar.binaryVersion.ToString();
-        string webRequestRul = "http://203.0.113.10:18080/hjlogin";
+        string webRequestRul = GlobeVar.sdkLoginUrl;
         UnityWebRequest webRequest = new UnityWebRequest(webRequestRul, "POST");
         var sdkJson = new SDKMessageJson();
         sdkJson.HJUid = uid;

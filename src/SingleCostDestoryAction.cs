@@ -19,7 +19,7 @@ public class SingleCostDestoryAction:CardDecoratorAction{
     }
     IEnumerator PlayCardAction() {
         if (null == myCard) {
-            yield return new WaitForSecondsRealtime(0.0f);
+            yield break;
         }
         // Total is about 0.6 s of real time: 0.1 s lift, then 0.5 s for the effect before Destroy.
         myCard.Interactable = false;

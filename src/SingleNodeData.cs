@@ -79,9 +79,9 @@ public class SingleNodeData {
 	}
 
     /// <summary>
-    /// Returns null for a null element or a non-numeric nodeId, nodeType, sort or floor. The 1,1
-    /// passed to the constructor is always overwritten. param1, param2 and connect are kept as
-    /// read.
+    /// Returns null for a null element or a non-numeric or non-positive nodeId, nodeType, sort or
+    /// floor. The 1,1 passed to the constructor is always overwritten. param1, param2 and connect
+    /// are kept as read.
     /// </summary>
     public static SingleNodeData ParserData(SecurityElement data)
     {
@@ -103,7 +103,7 @@ public class SingleNodeData {
 
 		node.nodeType = XmlReadHandle.GetAttribute(data, "nodeType");
 		int nodetype = 0;
-		if (false == int.TryParse(node.nodeType, out nodetype) || Id <= 0)
+		if (false == int.TryParse(node.nodeType, out nodetype) || nodetype <= 0)
 		{
             Log.Error("Bad ode XML: Wrong nodeType");
             return null;
@@ -111,7 +111,7 @@ public class SingleNodeData {
 
 		node.sort = XmlReadHandle.GetAttribute(data, "sort");
 		int sort = 0;
-		if (false == int.TryParse(node.sort, out sort) || Id <= 0)
+		if (false == int.TryParse(node.sort, out sort) || sort <= 0)
 		{
             Log.Error("Bad ode XML: Wrong sort");
             return null;
@@ -119,7 +119,7 @@ public class SingleNodeData {
 
 		node.floor = XmlReadHandle.GetAttribute(data, "floor");
 		int floor = 0;
-		if (false == int.TryParse(node.floor, out floor) || Id <= 0)
+		if (false == int.TryParse(node.floor, out floor) || floor <= 0)
 		{
             Log.Error("Bad ode XML: Wrong floor");
             return null;

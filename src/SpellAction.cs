@@ -127,7 +127,8 @@ public static class SpellAction
             Log.Error("PlayPose:ani is Empty:{0}",reason);
             return;
         }
-
+        // A spell pose restarts even when the state is already playing.
+        ActorManager.Ins.PlayPose(userId, aniName, true, crossFade);
     }
 
     public static void PlayHurtPose(string reason, string userId, string rotateTargetId, float spdFactor, bool persistenceHurt)

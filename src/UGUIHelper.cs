@@ -282,6 +282,7 @@ class UGUIHelper
             if (null != objRect)
             {
                 objRect.pivot = new Vector2(x, y);
+                return true;
             }
         }
         return false;
@@ -793,7 +794,7 @@ class UGUIHelper
             Button button = obj.GetComponent<Button>();
             if (null != button)
             {
-                return button.interactable;
+                return button.IsInteractable();
             }
         }
         return false;
@@ -1021,7 +1022,6 @@ class UGUIHelper
                     Toggle t = toggle.GetComponent<Toggle>();
                     if (null != t)
                     {
-                        group.NotifyToggleOn(t);
                         t.isOn = true;
                     }
                 }
@@ -1290,6 +1290,7 @@ class UGUIHelper
             //pointerExit
             EventTrigger.Entry entryP1 = new EventTrigger.Entry();
             entryP1.eventID = EventTriggerType.PointerExit;
+            clearExistedTrigger(listener.triggers, entryP1.eventID);
             entryP1.callback.AddListener((data) =>
             {
                 PointerEventData sightData = data as PointerEventData;

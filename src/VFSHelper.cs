@@ -324,6 +324,7 @@ public static class VfsHelper
         GlobeVar.serverListUrl = XmlReadHandle.GetAttribute(config, "serverListUrl");
         GlobeVar.serverPort = XmlReadHandle.GetAttribute(config, "serverPort");
         GlobeVar.actorListUrl = XmlReadHandle.GetAttribute(config, "actorListUrl");
+        GlobeVar.sdkLoginUrl = XmlReadHandle.GetAttribute(config, "sdkLoginUrl");
         // A notice URL already set elsewhere takes precedence over the built-in value.
         if (string.IsNullOrEmpty(GlobeVar.noticeServerUrl))
             GlobeVar.noticeServerUrl = XmlReadHandle.GetAttribute(config, "noticeServerUrl");

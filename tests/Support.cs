@@ -53,6 +53,49 @@ public static class World
         }
         return done();
     }
+
+    /// <summary>
+    /// Boots the game as the program does: serves a CDN stand-in (version.xml: the given XML, or current = the shipped
+    /// version), points a copy of the shipped Assets at it, lays out BootScene and runs frames (sleeping a little for HTTP)
+    /// until Lua is in the game state and UpdateLua has run a few times (or, given until, until that holds). Call after
+    /// Reset; the caller disposes the server.
+    /// </summary>
+    public static TestServer Boot(string versionXml = null, int maxFrames = 600, Func<bool> until = null)
+    {
+        return Boot(null, versionXml, maxFrames, until);
+    }
+
+    /// <summary>As Boot(xml), with version.xml answered by the handler.</summary>
+    public static TestServer Boot(TestServer.Handler version, int maxFrames = 600, Func<bool> until = null)
+    {
+        return Boot(version, null, maxFrames, until);
+    }
+
+    static TestServer Boot(TestServer.Handler version, string versionXml, int maxFrames, Func<bool> until)
+    {
+        string data = Path.GetDirectoryName(Application.persistentDataPath) + "/Assets";
+        foreach (string f in Directory.GetFiles(Root + "/Assets", "*", SearchOption.AllDirectories))
+        {
+            string to = data + f.Substring(Root.Length + "/Assets".Length);
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.Copy(f, to);
+        }
+        var server = new TestServer();
+        string config = data + "/Resources/BinaryData/Config/Config.xml";
+        File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config), "cdnUrl=\"[^\"]*\"", "cdnUrl=\"" + server.Url + "/version.xml\""));
+        string shipped = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(data + "/Resources/BinaryData/Config/Version.xml"), "ver=\"([^\"]*)\"").Groups[1].Value;
+        if (version != null) server.Map("/version.xml", version);
+        else server.Map("/version.xml", versionXml ?? "<version current=\"" + shipped + "\"/>");
+        Application.dataPath = data;
+        // A fresh start: DirDefine takes the document folders once per process.
+        typeof(DirDefine).GetField("IsDirDefineInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        var before = LuaManager.Ins.GetLuaState();
+        BootScene.Build();
+        bool booted = RunUntil(until ?? (() => LuaManager.Ins.GetLuaState() != before && LuaManager.Ins.IsLuaStarted()
+            && Convert.ToInt64(LuaManager.Ins.DoString("return UpdateCount")[0]) >= 3), maxFrames, 5);
+        if (!booted && until == null) { server.Dispose(); Assert.Fail("the boot did not reach the game state"); }
+        return server;
+    }
 }
 
 /// <summary>An HTTP server on 127.0.0.1 for one test: routes by path, records what it was asked.</summary>

@@ -78,26 +78,17 @@ namespace DownloadCommander
 
       _state = State.Stopping;
 
-      // In the editor, the job thread is freed by aborting the request or closing the stream, so
-      // its blocked call throws on that thread. Elsewhere the thread itself is aborted.
-      bool useWebApi = (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor);
-
-      if (useWebApi)
+      // The job thread is freed by aborting the request or closing the stream, so its blocked call
+      // throws on that thread (Thread.Abort is not supported on .NET).
+      // With no response stream yet, the thread can only be blocked in GetResponse, and aborting
+      // the request interrupts that call.
+      if (_responseStream == null)
       {
-        // With no response stream yet, the thread can only be blocked in GetResponse, and aborting
-        // the request interrupts that call.
-        if (_responseStream == null)
-        {
-          _request.Abort();
-        }
-        else
-        {
-          _responseStream.Close();
-        }
+        _request.Abort();
       }
       else
       {
-        _thread.Abort();
+        _responseStream.Close();
       }
       
       // Blocks the caller until the job thread has released its resources and reported OnStopped.
@@ -290,6 +281,7 @@ namespace DownloadCommander
             _state = State.Idle;
             if (_handler != null)
               _handler.OnFailed(DownloadError.NoNetwork);
+            return;
           }
           break;
         case SourceType.File:
@@ -342,8 +334,6 @@ namespace DownloadCommander
         }
 
         _responseStream = _response.GetResponseStream();
-        // Seconds to milliseconds, e.g. 2.5 becomes 2500.
-        _responseStream.ReadTimeout = (int)Math.Round(_config.dataReadTimeout * 1000);
       }
     }
 
@@ -359,6 +349,9 @@ namespace DownloadCommander
       }
 
       _request.Timeout = (int)Math.Round(_config.connectTimeout * 1000);
+      // Seconds to milliseconds, e.g. 2.5 becomes 2500. Set on the request: the response stream of
+      // .NET's HttpWebRequest throws on ReadTimeout.
+      _request.ReadWriteTimeout = (int)Math.Round(_config.dataReadTimeout * 1000);
 
       _response = (HttpWebResponse)_request.GetResponse();
 

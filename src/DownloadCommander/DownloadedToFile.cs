@@ -81,6 +81,8 @@ public class DownloadedToFile : IDownloaded {
 
     public void Clear() {
         _totalBytesDownloaded = 0;
+        Cleanup();
+        _localBinaryWriter = null;
         InitFreshFile();
     }
 

@@ -27,19 +27,26 @@ namespace DownloadCommander
       _freeBuffers.Enqueue(new byte[_config.bufferSize]);
     }
 
+    // Called from every download's job thread at once.
     public byte[] allocate()
     {
-      if (_freeBuffers.Count == 0)
+      lock (_freeBuffers)
       {
-        allocateNewBuffer();
-      }
+        if (_freeBuffers.Count == 0)
+        {
+          allocateNewBuffer();
+        }
 
-      return _freeBuffers.Dequeue();
+        return _freeBuffers.Dequeue();
+      }
     }
 
     public void deallocate(byte[] buffer)
     {
-      _freeBuffers.Enqueue(buffer);
+      lock (_freeBuffers)
+      {
+        _freeBuffers.Enqueue(buffer);
+      }
     }
   }
 }

@@ -105,24 +105,25 @@ namespace LuaInterface
         }
 
         /// <summary>
-        /// Returns null on success, otherwise the native error text. The stack is restored in both
-        /// cases.
+        /// Fills this table from a data table file and returns the table's name, under which
+        /// DataTableManager stores it, or null when the data cannot be read. The stack is restored
+        /// in both cases.
         /// </summary>
         public string FillTable(byte[] data)
         {
             IntPtr L = _Interpreter.L;
             int oldTop = LuaDLL.lua_gettop(L);
             LuaDLL.luanet_getref_reg(L, _Reference);
-            string errorMsg = null;
+            string tableName = null;
             int strLength;
             // The byte length is passed explicitly, so the data may contain zero bytes.
             IntPtr ptr = LuaDLL.lua_fill_datatable(L, data, data.Length, out strLength);
             if (ptr != IntPtr.Zero)
             {
-                errorMsg = Marshal.PtrToStringAnsi(ptr, strLength);
+                tableName = Marshal.PtrToStringAnsi(ptr, strLength);
             }
             LuaDLL.lua_settop(L, oldTop);
-            return errorMsg;
+            return tableName;
         }
 
         public void BatchSet(string field, double value)

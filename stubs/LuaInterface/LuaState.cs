@@ -121,7 +121,15 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
         {
             CheckOpen();
             int top = BeginCall();
-            Load(buffer, chunkName);
+            try
+            {
+                Load(buffer, chunkName);
+            }
+            catch (LuaScriptException)
+            {
+                state.SetTop(top);
+                throw;
+            }
             if (env != null)
             {
                 Push(state, env);

@@ -19,8 +19,9 @@ namespace UnityEngine
         public int sortingOrder;
         public int sortingLayerID;
 
-        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; Fit(); } }
-        public Camera worldCamera { get { return m_WorldCamera; } set { m_WorldCamera = value; Fit(); } }
+        // A nested canvas reports the render mode and camera of the canvas above it, as Unity's do.
+        public RenderMode renderMode { get { return isRootCanvas ? m_RenderMode : transform.parent.GetComponentInParent<Canvas>().renderMode; } set { m_RenderMode = value; Fit(); } }
+        public Camera worldCamera { get { return isRootCanvas ? m_WorldCamera : transform.parent.GetComponentInParent<Canvas>().worldCamera; } set { m_WorldCamera = value; Fit(); } }
         public float planeDistance { get { return m_PlaneDistance; } set { m_PlaneDistance = value; Fit(); } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; Fit(); } }
 

@@ -182,7 +182,7 @@ namespace UnityEngine
         {
             "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
             "Ngui", "MainPlayer", "OtherPlayer", "MonsterAndNPC", "Hud", "UI3DAvatar", "Terrain", "AnimInclude",
-            "AnimExclude", "MainCamera", null, null, null, null, null, null,
+            "AnimExclude", "MainCamera", "HeadTag", "SelectTag", null, null, null, null,
             null, null, null, null, null, null, "Hiden", "Temp"
         };
 

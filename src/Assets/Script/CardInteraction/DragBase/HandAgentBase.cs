@@ -87,11 +87,11 @@ namespace Assets.Script.CardInteraction.DragBase
 
         public bool Interactable
         {
-            // Reads as false when there is no HandCardEventHandler.
-            get { var eventHandler = GetComponent<HandCardEventHandler>(); if (null != eventHandler) return eventHandler.enabled; return false; }
+            // Reads as false when there is no event handler (HandCardEventHandler or HandItemEventAction).
+            get { var eventHandler = GetComponent<AgentEventHanderBase>(); if (null != eventHandler) return eventHandler.enabled; return false; }
             set
             {
-                var eventHandler = GetComponent<HandCardEventHandler>();
+                var eventHandler = GetComponent<AgentEventHanderBase>();
                 if (null != eventHandler)
                 {
                     eventHandler.enabled = value;

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using DownloadCommander;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>HTTP requests, the notice and server list for Lua, and resumable large downloads (J12, J13).</summary>
+public class DownloadTests
+{
+    static object Lua(string chunk) { return LuaManager.Ins.DoString(chunk)[0]; }
+
+    static byte[] Data(int n) { return Enumerable.Range(0, n).Select(i => (byte)(i * 7 + i / 251)).ToArray(); }
+
+    [Fact]
+    public void J12_GetPostFormWithProgressAndNoticeAndServerListForLua()
+    {
+        World.Reset();
+        using (var web = new TestServer())
+        using (World.Boot())
+        {
+            byte[] big = Data(200000);
+            web.Map("/big", (q, r) => { r.ContentLength64 = big.Length; r.OutputStream.Write(big, 0, 100000); r.OutputStream.Flush(); Thread.Sleep(300); r.OutputStream.Write(big, 100000, 100000); });
+            web.Map("/post", (q, r) => { byte[] b = Encoding.UTF8.GetBytes(q.HttpMethod + " " + new StreamReader(q.InputStream).ReadToEnd()); r.OutputStream.Write(b, 0, b.Length); });
+            web.Map("/notice", "{\"result\":0,\"error\":\"\",\"content\":[{\"timeStamp\":7,\"info\":\"Hello%20World\"}]}");
+            web.Map("/down", "{}", 500);
+            web.Map("/servers", "s1;s2");
+            var progress = new List<float>();
+            new Eventer.Scope(GameManager.Ins.gameObject).Listen("DownloadingFileProgress", a => { if (((string)a[0]).EndsWith("/big")) progress.Add((float)a[1]); });
+            var got = new List<string>();
+            DownloadCallback cb = (e, u, w) => got.Add(u.Substring(web.Url.Length) + " " + (e ?? w.downloadHandler.text.Length.ToString()) + " " + (w.downloadHandler.data.Length == big.Length ? "" : w.downloadHandler.text));
+            DownloadManager.Ins.Download(web.Url + "/big", cb, true);
+            DownloadManager.Ins.PostUrl(web.Url + "/post", cb);
+            var form = new WWWForm();
+            form.AddField("name", "Ann");
+            DownloadManager.Ins.Post(web.Url + "/post", form, cb);
+            DownloadManager.Ins.Download(web.Url + "/nothing", cb);
+            Assert.True(World.RunUntil(() => got.Count == 4, 400, 5));
+            Assert.Equal(new[] { "/big 200000 ", "/nothing HTTP/1.1 404 Not Found ", "/post 10 POST ", "/post 18 POST name=Ann" }, got.OrderBy(s => s));
+            Assert.Contains(web.Requests, r => r.StartsWith("GET /big?t="));
+            Assert.Contains(progress, p => p > 0f && p < 1f);
+            // Lua asks for the notice (on success and on a server error) and the server list.
+            Lua("local H = luanet.import_type('HttpHelper') "
+                + "Handlers.OnNotice = function(t) Notices[#Notices + 1] = t.result .. ' ' .. (t.content and t.content[1].info or t.error) end Notices = {} "
+                + "H.GetNoticeInfo('" + web.Url + "/notice', 5, 'OnNotice') H.GetNoticeInfo('" + web.Url + "/down', 5, 'OnNotice') "
+                + "H.GetDirServerList('" + web.Url + "/servers', 'OnDir', 'OnDirFail') H.GetDirServerList('" + web.Url + "/none', 'OnDir', 'OnDirFail') return 0");
+            Assert.True(World.RunUntil(() => LuaLog.Events().Count(e => e.StartsWith("OnDir")) == 2 && Convert.ToInt32(Lua("return #Notices")) == 2, 300, 5));
+            Assert.Equal("0 Hello World", Lua("return Notices[1]"));
+            Assert.StartsWith("-1 GetNoticeInfo: WebRequest Error[HTTP/1.1 500", (string)Lua("return Notices[2]"));
+            Assert.Contains("OnDir|s1;s2", LuaLog.Events());
+            Assert.Contains("OnDirFail|HTTP/1.1 404 Not Found", LuaLog.Events());
+        }
+    }
+
+    // The server drops the first transfer halfway; Lua hears the failure, schedules again and the rest comes with Range
+    // (or, from a server without Range support, the whole file again).
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void J13_LargeFileResumesWithRangeAndTellsLua(bool rangeSupported)
+    {
+        World.Reset();
+        byte[] data = Data(300000);
+        var ranges = new List<string>();
+        using (var web = new TestServer())
+        using (World.Boot())
+        {
+            web.Map("/big.bin", (q, r) =>
+            {
+                string range = q.Headers["Range"];
+                ranges.Add(range ?? "-");
+                int from = rangeSupported && range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
+                if (from > 0) r.StatusCode = 206;
+                r.ContentLength64 = data.Length - from;
+                r.OutputStream.Write(data, from, ranges.Count == 1 ? 120000 : data.Length - from);
+                if (ranges.Count == 1) throw new IOException("dropped");
+            });
+            string url = web.Url + "/big.bin", file = Path.Combine(Application.temporaryCachePath, "big.bin");
+            string schedule = "return luanet.import_type('LargeFileDownloadMgr').ScheduleDownloadToTemporary('" + url + "', 'DlOk', 'DlFail')";
+            Assert.True((bool)Lua(schedule));
+            Assert.True(World.RunUntil(() => LuaLog.Events().Contains("DlFail|" + url), 300, 5));
+            Assert.True((bool)Lua(schedule));
+            Assert.True(World.RunUntil(() => LuaLog.Events().Contains("DlOk|" + url), 300, 5));
+            Assert.Equal(data, File.ReadAllBytes(file));
+            Assert.Equal(new[] { "big.bin" }, Directory.GetFiles(Application.temporaryCachePath).Select(Path.GetFileName));
+            Assert.Equal(3, ranges.Count);
+            Assert.Matches("^bytes=[1-9][0-9]*-$", ranges[2]);
+            // A server that gives no Content-Length: the download fails and the finished file stays.
+            web.Map("/big.bin", (q, r) => { r.SendChunked = true; r.OutputStream.Write(data, 0, 10); });
+            LuaLog.Clear();
+            Assert.True((bool)Lua(schedule));
+            Assert.True(World.RunUntil(() => LuaLog.Events().Contains("DlFail|" + url), 300, 5));
+            Assert.Equal(data, File.ReadAllBytes(file));
+        }
+    }
+
+    [Fact]
+    public void J13_DownloaderTestStartsStopsAndResumes()
+    {
+        World.Reset();
+        byte[] data = Data(400000);
+        var ranges = new List<string>();
+        var gate = new ManualResetEventSlim();
+        using (var web = new TestServer())
+        {
+            web.Map("/clip.mp4", (q, r) =>
+            {
+                string range = q.Headers["Range"];
+                ranges.Add(range ?? "-");
+                int from = range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
+                if (from > 0) r.StatusCode = 206;
+                r.ContentLength64 = data.Length - from;
+                r.OutputStream.Write(data, from, ranges.Count == 1 ? 150000 : data.Length - from);
+                if (ranges.Count == 1) gate.Wait(10000);
+            });
+            new GameObject("Downloader").AddComponent<Downloader>();
+            var test = new GameObject("DownloaderTest").AddComponent<DownloaderTest>();
+            test.url = web.Url + "/clip.mp4";
+            test.status = new GameObject("Status").AddComponent<Text>();
+            test.startButton = new GameObject("Start").AddComponent<Button>();
+            test.stopButton = new GameObject("Stop").AddComponent<Button>();
+            World.Run(1);
+            Assert.StartsWith("Download: 0", test.status.text);
+            test.onStartClicked();
+            Assert.True(World.RunUntil(() => !test.status.text.StartsWith("Download: 0"), 300, 5));
+            test.onStopClicked();
+            gate.Set();
+            Assert.True(test.startButton.interactable);
+            Assert.False(File.Exists(Path.Combine(Application.temporaryCachePath, "clip.mp4")));
+            test.onStartClicked();
+            Assert.True(World.RunUntil(() => !test.startButton.interactable && !test.stopButton.interactable, 300, 5));
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(Application.temporaryCachePath, "clip.mp4")));
+            Assert.StartsWith("Download: 100", test.status.text);
+            Assert.Equal(3, ranges.Count);
+            Assert.Matches("^bytes=[1-9][0-9]*-$", ranges[2]);
+        }
+    }
+}
