@@ -24,7 +24,7 @@ public static class BootScene
         Camera actorCamera = AddCamera(gm, "ActorCamera", 1, false);
         Camera cardCamera = AddCamera(gm, "CardCamera", 2, false);
         Camera uiCamera = AddCamera(gm, "UICamera", 10, true);
-        AddCamera(gm, "HeadTagCamera", 3, false);
+        AddCamera(gm, "HeadTagCamera", 3, false).gameObject.layer = LayerMask.NameToLayer("HeadTag");
         AddCamera(gm, "EnvCamera", 0, false);
         var cardRaycaster = cardCamera.gameObject.AddComponent<SortingGroup2DRaycaster>();
         actorCamera.gameObject.AddComponent<CameraControl>().mainCamera = actorCamera;
@@ -36,6 +36,7 @@ public static class BootScene
 
         GameObject root = new GameObject("_ROOT");
         root.SetActive(false);
+        root.AddComponent<SingletonStableProperty>();
 
         // UI root: a screen-space canvas drawn by the UI camera.
         GameObject uiRoot = Child(Child(root, "UI_SYSTEM"), "_UI_ROOT", typeof(RectTransform));
@@ -111,6 +112,7 @@ public static class BootScene
         {
             name = "Main",
             groups = new[] { "Master", "Master/SFX", "Master/SFX/MasterSpell", "Master/SFX/OtherSpell", "Master/SFX/Event", "Master/CV", "Master/SceneSFX" },
+            snapshots = new[] { "Normal", "Animation", "CG" },
         };
         AudioManager audio = go.AddComponent<AudioManager>();
         audio.mainMixer = mixer;

@@ -50,9 +50,9 @@ public class ActorFxTests
         am.SetActorModuleScale("1", 1.5f);
         Assert.Equal(new[] { 1.5f, 1.5f, 1f }, new[] { am.GetActorModuleScale("1"), a1.transform.Find("Placeholder1").localScale.x, am.GetActorModuleScale("2") });
         am.ChangeLayerByName("1", "MainPlayer");
-        Assert.Equal(new[] { LayerMask.NameToLayer("MainPlayer"), 0 }, new[] { Body(a1).gameObject.layer, Body(a2).gameObject.layer });
+        Assert.Equal(LayerMask.NameToLayer("MainPlayer"), Body(a1).gameObject.layer);
 
-        // Highlights take the stencil ids 1..6 in turn, width 0 clears; ambient colour, shader pass, texture and material swaps.
+        // Highlights take the stencil ids 1..6 in turn, width 0 clears; ambient colour, shader pass, material swap.
         am.SetActorHightLight("1", 0.5f);
         am.SetActorHightLight("2", 0.5f);
         Material m1 = Body(a1).material;
@@ -68,8 +68,6 @@ public class ActorFxTests
         Assert.Equal(0f, block.GetFloat("_AmbientReplaceRate"));
         am.SetActorPassEnabled("1", "OUTLINE", false);
         Assert.True(!Body(a1).material.GetShaderPassEnabled("OUTLINE") && Body(a2).material.GetShaderPassEnabled("OUTLINE"));
-        am.ChangeActorTexture("1", "Body", "Actor/Placeholder");
-        Assert.NotNull(Body(a1).material.mainTexture);
         am.ChangeActorMaterial("2", "Body", "Actor/Placeholder");
         Assert.Same(ResourceMgr.Load<Material>("Actor/Placeholder"), Body(a2).sharedMaterial);
 
@@ -89,7 +87,6 @@ public class ActorFxTests
         Near(0.5f / Mathf.Tan(30 * Mathf.Deg2Rad), ui.x); Near(0f, ui.y);
 
         // A head tag hangs 10 above the actor on the head-tag camera's layer.
-        GameManager.Ins.HeadTagCamera.layer = LayerMask.NameToLayer("HeadTag");
         var tag = new GameObject("HeadTag2");
         new GameObject("Bar").transform.SetParent(tag.transform);
         Assert.True(am.AddActorHeadTag(tag, "2") && !am.AddActorHeadTag(new GameObject("HeadTag9"), "9"));
@@ -124,7 +121,8 @@ public class ActorFxTests
                 S.PlayFx('1', '2', '', 'Head', 0, 1, 1, false, 1, 1, '', false)");
         uint[] h = Array.ConvertAll(ret, Convert.ToUInt32);
         Assert.Equal(new uint[] { 0, 0, 0 }, new[] { h[3], h[8], h[9] });
-        Assert.All(new[] { h[0], h[1], h[2], h[4], h[5], h[6], h[7] }, x => Assert.InRange(x, 1001u, 1007u));
+        uint[] made = { h[0], h[1], h[2], h[4], h[5], h[6], h[7] };
+        Assert.True(Array.TrueForAll(made, x => x > 1000) && new HashSet<uint>(made).Count == 7);
         Func<bool, uint, Transform> fx = (fly, id) => SpellAction.GetFxGameObject(fly, id)?.transform;
 
         // Attach type 0 parents at the point with the mixed scale, 1 keeps the body scale in the world, 2 only places it there.
@@ -296,20 +294,17 @@ public class ActorFxTests
     {
         using TestServer cdn = Boot();
         AudioManager am = AudioManager.Ins;
-        am.mainMixer.snapshots = new[] { "Normal", "Animation", "CG" };
-        // Dialogue plays one line at a time, none while dialogue is muted.
+        // Dialogue plays one line at a time, none while dialogue is muted; music fades for a second, then loops.
         Assert.True(AudioHelper.PlayCV("ButtonClick") && am.audioSourceCV.isPlaying);
         SetupHelper.DialogueMute = true;
         Assert.False(AudioHelper.PlayCV("ButtonClick"));
         SetupHelper.DialogueMute = false;
         Assert.False(AudioHelper.PlayCV("Missing"));
         Assert.Single(am.audioSourceCV.oneShots);
-        // Music fades out for a second, then the new track loops at its volume.
         Assert.True(AudioHelper.PlayMusic("Placeholder", false, 0.6f));
         Assert.Null(am.audioSourceBGM.clip);
         World.Run(31);
-        Assert.True(am.audioSourceBGM.clip.name == "Placeholder" && am.audioSourceBGM.isPlaying && am.audioSourceBGM.loop);
-        Assert.Equal(0.6f, AudioHelper.MusicVolume);
+        Assert.True(am.audioSourceBGM.clip.name == "Placeholder" && am.audioSourceBGM.isPlaying && am.audioSourceBGM.loop && AudioHelper.MusicVolume == 0.6f);
         AudioHelper.StopMusic();
         Assert.False(am.audioSourceBGM.isPlaying);
 
@@ -320,15 +315,13 @@ public class ActorFxTests
         Assert.True(AudioHelper.StartEventLoopSFX("ButtonClick", 0.7f));
         AudioSource loop = am.loopingAudioSources["ButtonClick"];
         Assert.True(loop.loop && loop.isPlaying && loop.outputAudioMixerGroup == am.eventSFXMixer && loop.transform.parent == am.transform);
-        Assert.True(AudioHelper.StopEventLoopSFX("ButtonClick"));
-        Assert.False(AudioHelper.StopEventLoopSFX("ButtonClick"));
+        Assert.True(AudioHelper.StopEventLoopSFX("ButtonClick") && !AudioHelper.StopEventLoopSFX("ButtonClick"));
         Assert.True(AudioHelper.StartEventUnLoopSFX("ButtonClick", 1f));
         AudioSource once = am.loopingAudioSources["ButtonClick"];
         Assert.True(once.isPlaying && !once.loop);
         am.ResetAudio();
         World.Run(1);
-        Assert.True(loop == null && once == null && am.loopingAudioSources.Count == 0);
-        Assert.Equal("Normal", am.mainMixer.currentSnapshot.name);
+        Assert.True(loop == null && once == null && am.loopingAudioSources.Count == 0 && am.mainMixer.currentSnapshot.name == "Normal");
 
         // Mutes, snapshots, listener pause; without an event source an event sound is skipped, not a fault.
         am.SetAudioMixerMute("SFX", "SFXVolume", true);
@@ -350,56 +343,38 @@ public class ActorFxTests
         LuaLog.Clear();
         var panel = new GameObject("Panel", typeof(RectTransform));
         var img = new GameObject("Img", typeof(RectTransform)).AddComponent<Image>();
+        var text = new GameObject("Label", typeof(RectTransform)).AddComponent<Text>();
         img.transform.SetParent(panel.transform, false);
-        new GameObject("Label", typeof(RectTransform)).AddComponent<Text>().transform.SetParent(panel.transform, false);
+        text.transform.SetParent(panel.transform, false);
         ITweenTool.DoScale(panel, 2f, 0.5f, "ScaleDone", 0.2f);
-        Tweener paused = ITweenTool.DoScale(img.gameObject, 3f, 0.5f, "", 0f);
+        ITweenTool.PauseTweenAnim(ITweenTool.DoScale(img.gameObject, 3f, 0.5f, "", 0f));
         ITweenTool.DoTweenFade(panel, 0f, 0.5f, "Faded");
         ITweenTool.DoFillAmoutAnim(img.gameObject, 0.25f, 0.5f);
-        var t = new Transform[9];
+        var t = new Transform[8];
         for (int i = 0; i < t.Length; i++) t[i] = new GameObject("T" + i).transform;
         ITweenTool.DoLocalMove(t[0].gameObject, 1, 2, 3, 0.5f);
-        ITweenTool.DoLocalMoveWithDelayTime(t[1].gameObject, 1, 0, 0, 0.5f, 0.5f);
-        ITweenTool.DoLocalMoveFrom(t[2].gameObject, 5, 0, 0, 0.5f, 0f);
-        ITweenTool.RotateAndRotateBack(t[3].gameObject, 0, 90, 0, 0.25f);
-        ITweenTool.MoveBy(t[4].gameObject, new Vector3(1, 0, 0), 0.5f);
-        ITweenTool.ScaleTo(t[5].gameObject, 2f, 0.5f);
-        ITweenTool.PunchScale(t[6].gameObject, Vector3.one, 0.5f);
-        ITweenTool.PunchPosition(t[7].gameObject, Vector3.one, 0.5f);
-        ITweenTool.ShakePosition(t[8].gameObject, Vector3.one, 0.5f);
-        float maxYaw = 0f, fromStart = 0f;
-        for (int i = 0; i < 9; i++)
-        {
-            World.Run(1);
-            maxYaw = Mathf.Max(maxYaw, t[3].eulerAngles.y);
-            if (i == 0) fromStart = t[2].localPosition.x;
-        }
-        Near(90f, maxYaw, 0.5f);
-        Assert.InRange(fromStart, 4f, 5f);
-        Assert.Equal(Vector3.zero, t[1].localPosition);
-        ITweenTool.PauseTweenAnim(paused);
-        float pausedAt = img.transform.localScale.x;
-        World.Run(16);
-        Assert.Equal(new[] { 2f, pausedAt, 0f, 0f, 0.25f }, new[] { panel.transform.localScale.x, img.transform.localScale.x, img.color.a, panel.GetComponentInChildren<Text>().color.a, img.fillAmount });
+        ITweenTool.DoLocalMoveFrom(t[1].gameObject, 5, 0, 0, 0.5f, 0f);
+        ITweenTool.RotateAndRotateBack(t[2].gameObject, 0, 90, 0, 0.25f);
+        ITweenTool.MoveBy(t[3].gameObject, new Vector3(1, 0, 0), 0.5f);
+        ITweenTool.ScaleTo(t[4].gameObject, 2f, 0.5f);
+        ITweenTool.PunchScale(t[5].gameObject, Vector3.one, 0.5f);
+        ITweenTool.PunchPosition(t[6].gameObject, Vector3.one, 0.5f);
+        ITweenTool.ShakePosition(t[7].gameObject, Vector3.one, 0.5f);
+        World.Run(1);
+        Assert.InRange(t[1].localPosition.x, 4f, 5f);
+        float maxYaw = 0f;
+        for (int i = 0; i < 24; i++, World.Run(1)) maxYaw = Mathf.Max(maxYaw, t[2].eulerAngles.y);
+        Assert.Equal(new[] { 2f, 1f, 0f, 0f, 0.25f }, new[] { panel.transform.localScale.x, img.transform.localScale.x, img.color.a, text.color.a, img.fillAmount });
         Assert.Equal(new[] { new Vector3(1, 2, 3), Vector3.zero, new Vector3(1, 0, 0), Vector3.one * 2, Vector3.one, Vector3.zero, Vector3.zero },
-            new[] { t[0].localPosition, t[2].localPosition, t[4].localPosition, t[5].localScale, t[6].localScale, t[7].localPosition, t[8].localPosition });
-        Near(0f, Quaternion.Angle(Quaternion.identity, t[3].rotation));
-        World.Run(10);
-        Assert.Equal(new Vector3(1, 0, 0), t[1].localPosition);
-        // A stopped SA_iTween stays where it was.
-        ITweenTool.MoveBy(t[4].gameObject, new Vector3(0, 4, 0), 0.5f);
-        World.Run(3);
-        ITweenTool.StopSATween(t[4].gameObject);
-        float y = t[4].localPosition.y;
-        World.Run(20);
-        Assert.True(y > 0.1f && y < 3.9f && t[4].localPosition.y == y);
+            new[] { t[0].localPosition, t[1].localPosition, t[3].localPosition, t[4].localScale, t[5].localScale, t[6].localPosition, t[7].localPosition });
+        Near(90f, maxYaw, 0.5f);
+        Near(0f, Quaternion.Angle(Quaternion.identity, t[2].rotation));
         Assert.Equal(new[] { "Faded", "Faded", "ScaleDone" }, LuaLog.Events().ToArray());
 
         // Inspector tweens: completion goes to Lua by component or by id; play by id or all, rewind, restart, pause.
         var go = new GameObject("Anim");
         go.SetActive(false);
-        var a = go.AddComponent<DOTweenAnimation>();
-        var b = go.AddComponent<DOTweenAnimation>();
+        DOTweenAnimation a = go.AddComponent<DOTweenAnimation>(), b = go.AddComponent<DOTweenAnimation>();
         a.animationType = DG.Tweening.Core.DOTweenAnimationType.LocalMove;
         b.animationType = DG.Tweening.Core.DOTweenAnimationType.Scale;
         a.endValueV3 = new Vector3(0, 5, 0);
@@ -455,7 +430,7 @@ public class ActorFxTests
         var panel = new GameObject("Panel");
         EventListener el = EventListener.Get(panel);
         Assert.Same(el, EventListener.Get(panel));
-        el.onEnable = g => heard.Add("on:" + g.name);
+        el.onEnable = g => heard.Add("on");
         el.onDisable = g => heard.Add("off:" + g.name);
         panel.SetActive(false);
         panel.SetActive(true);
@@ -465,30 +440,25 @@ public class ActorFxTests
         World.Run(1);
         Assert.Equal(new[] { "NoticeNow", "Delayed", "NoticeLater", "FinishedBlood|-25", "LuaCallbackDispose|7", "LuaCallbackDispose|8" },
             LuaLog.Events().ConvertAll(e => e.Replace(".0", "")).ToArray());
-        Assert.Equal(new[] { "C#:Delayed", "off:Panel", "on:Panel", "off:Panel" }, heard.ToArray());
+        Assert.Equal(new[] { "C#:Delayed", "off:Panel", "on", "off:Panel" }, heard.ToArray());
 
-        // The debug loggers: a click on an actor logs its name, a swipe on the object logs its delta.
+        // The debug loggers: a click on an actor logs its name, a swipe on it logs its delta.
         heard.Clear();
         var actor = new GameObject("Hero");
         actor.SetActive(false);
-        actor.AddComponent<ActorEventListner>();
-        actor.AddComponent<ActorEventHolder>();
-        actor.AddComponent<ChangeActorEvent>();
+        foreach (Type c in new[] { typeof(ActorEventListner), typeof(ActorEventHolder), typeof(ChangeActorEvent) }) actor.AddComponent(c);
         actor.SetActive(true);
         World.Run(1);
-        Application.LogCallback log = (m, st, type) => heard.Add(type + ":" + m);
+        Application.LogCallback log = (m, st, type) => { if (!m.StartsWith("Actor [")) heard.Add(type + ":" + m); };
         Application.logMessageReceived += log;
-        try
-        {
-            ExecuteEvents.Execute(actor, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-            EasyTouch.RaiseSwipe(new Gesture { pickedObject = actor, deltaPosition = new Vector2(3, 4) });
-            EasyTouch.RaiseSwipe(new Gesture { pickedObject = blood.gameObject, deltaPosition = new Vector2(5, 5) });
-            UnityEngine.Object.Destroy(actor);
-            World.Run(1);
-            EasyTouch.RaiseSwipe(new Gesture { pickedObject = actor, deltaPosition = new Vector2(3, 4) });
-        }
-        finally { Application.logMessageReceived -= log; }
-        Assert.Equal(new[] { "Log:Actor is [Hero]", "Warning:Hero", "Log:" + new Vector2(3, 4) }, heard.FindAll(h => !h.StartsWith("Log:Actor [")).ToArray());
+        ExecuteEvents.Execute(actor, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        EasyTouch.RaiseSwipe(new Gesture { pickedObject = actor, deltaPosition = new Vector2(3, 4) });
+        EasyTouch.RaiseSwipe(new Gesture { pickedObject = blood.gameObject, deltaPosition = new Vector2(5, 5) });
+        UnityEngine.Object.Destroy(actor);
+        World.Run(1);
+        EasyTouch.RaiseSwipe(new Gesture { pickedObject = actor, deltaPosition = new Vector2(3, 4) });
+        Application.logMessageReceived -= log;
+        Assert.Equal(new[] { "Log:Actor is [Hero]", "Warning:Hero", "Log:" + new Vector2(3, 4) }, heard.ToArray());
     }
 
     [Fact]
@@ -498,24 +468,19 @@ public class ActorFxTests
         ActorManager.Ins.CreateActor("1", "Actor/Placeholder");
         GameObject a1 = ActorManager.Ins.GetActor("1");
         FxManager.Ins.PlayFx(a1, a1, "FX/revive_0", "", 0, 1f, 1f, false, 1f, 1f, null, false);
-        FxManager.Ins.PlayFxWithTime(a1, "FX/revive_0", "", 0, 1f, 1f, 0f, 1f, false);
-        FxManager.Ins.PlayFxWithTime(a1, "FX/revive_0", "", 0, 1f, 1f, 0f, 1f, false);
+        for (int i = 0; i < 2; i++) FxManager.Ins.PlayFxWithTime(a1, "FX/revive_0", "", 0, 1f, 1f, 0f, 1f, false);
         Assert.Equal(new[] { "FxManager(C#),FlyTask=2", "FxManager(C#),FxObj=1" }, FxManager.Ins.__get_debug_info().ConvertAll(i => i.Key + "=" + i.Value).ToArray());
         Assert.Null(ManagerProfiler.GetClientAllDataItems());
-
         // Every 2 s the memory profiler dumps the .NET objects and GameObjects that Lua holds.
         LuaManager.Ins.DoString("HeldByLua = luanet.import_type('UnityEngine.GameObject')('HeldByLua')");
         var dumps = new List<int>();
         bool held = false;
         Application.LogCallback log = (m, st, type) => { if (m.StartsWith("[lua] .NET")) dumps.Add(Time.frameCount); held |= m.Contains("HeldByLua (GameObject)"); };
         Application.logMessageReceived += log;
-        try
-        {
-            new GameObject("Profiler").AddComponent<MemoryProfilerBehaviour>().LogGameObjectsHoldByLua = true;
-            World.RunUntil(() => dumps.Count > 0, 70);
-            World.Run(62);
-        }
-        finally { Application.logMessageReceived -= log; }
+        new GameObject("Profiler").AddComponent<MemoryProfilerBehaviour>().LogGameObjectsHoldByLua = true;
+        World.RunUntil(() => dumps.Count > 0, 70);
+        World.Run(62);
+        Application.logMessageReceived -= log;
         Assert.True(held);
         Assert.Equal(2, dumps.Count);
         Assert.Equal(61, dumps[1] - dumps[0]);

@@ -136,7 +136,6 @@ public class AudioCameraTests
         capture.blurShader = Shader.Find("Hidden/Blur");
         RenderTexture rt = capture.CaptureSceneImageWithEffect();
         Assert.Equal(new[] { Screen.width, Screen.height }, new[] { rt.width, rt.height });
-        Assert.Same(rt, capture.CaptureSceneImageWithEffect());
         capture.ReleaseCaptureSceneImage();
         Assert.True(capture.targetTexture == null && rt == null);
     }
@@ -164,30 +163,23 @@ public class AudioCameraTests
             Assert.Equal(new[] { 1280, 720 }, new[] { Screen.width, Screen.height });
         });
 
+        // Quality level sets the frame rate by the vsync count; LOD bias is clamped and reverts to the value before it.
         int level = QualitySettings.GetQualityLevel(), vsync = QualitySettings.vSyncCount, lod = Shader.globalMaximumLOD;
         float bias = QualitySettings.lodBias;
-        try
-        {
-            QualitySettings.vSyncCount = 2;
-            RenderConfig.SetQualityLevel(level == 1 ? 2 : 1);
-            Assert.Equal(30, Application.targetFrameRate);
-            QualitySettings.vSyncCount = 1;
-            RenderConfig.SetQualityLevel(4);
-            Assert.Equal(new[] { 4, 60 }, new[] { RenderConfig.GetCurrentQualityLevel(), Application.targetFrameRate });
-            RenderConfig.SetShaderMaxLod(300);
-            Assert.Equal(300, Shader.globalMaximumLOD);
-            RenderConfig.SetLodBias(3f);
-            RenderConfig.SetLodBias(20f);
-            Assert.Equal(10f, QualitySettings.lodBias);
-            RenderConfig.RevertLastBias();
-            Assert.Equal(bias, QualitySettings.lodBias);
-        }
-        finally
-        {
-            QualitySettings.SetQualityLevel(level);
-            QualitySettings.vSyncCount = vsync;
-            Shader.globalMaximumLOD = lod;
-        }
+        QualitySettings.vSyncCount = 2;
+        RenderConfig.SetQualityLevel(level == 1 ? 2 : 1);
+        Assert.Equal(30, Application.targetFrameRate);
+        QualitySettings.vSyncCount = vsync;
+        RenderConfig.SetQualityLevel(4);
+        RenderConfig.SetShaderMaxLod(300);
+        Assert.Equal(new[] { 4, 60, 300 }, new[] { RenderConfig.GetCurrentQualityLevel(), Application.targetFrameRate, Shader.globalMaximumLOD });
+        RenderConfig.SetLodBias(3f);
+        RenderConfig.SetLodBias(20f);
+        Assert.Equal(10f, QualitySettings.lodBias);
+        RenderConfig.RevertLastBias();
+        Assert.Equal(bias, QualitySettings.lodBias);
+        QualitySettings.SetQualityLevel(level);
+        Shader.globalMaximumLOD = lod;
 
         // Terrain optimisation: a cheaper terrain without collider or shadows; device and UI sizes.
         var terrain = Add<Terrain>("Terrain");

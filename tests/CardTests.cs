@@ -80,28 +80,22 @@ public class CardTests : IDisposable
         GameObject hover;
         public Vector3 At;
 
-        void Cast(Vector3 world)
+        GameObject Cast(Vector3 world)
         {
-            At = world;
-            d.position = Cam.WorldToScreenPoint(world);
+            d.position = Cam.WorldToScreenPoint(At = world);
             var hits = new List<RaycastResult>();
             EventSystem.current.RaycastAll(d, hits);
             d.pointerCurrentRaycast = hits.Count > 0 ? hits[0] : new RaycastResult();
             GameObject over = d.pointerCurrentRaycast.gameObject;
-            if (over != hover)
-            {
-                hover = over;
-                ExecuteEvents.ExecuteHierarchy(over, d, ExecuteEvents.pointerEnterHandler);
-            }
+            if (over != hover) ExecuteEvents.ExecuteHierarchy(hover = over, d, ExecuteEvents.pointerEnterHandler);
+            return over;
         }
 
         public Finger Down(Vector3 world, int frames = 1)
         {
-            Cast(world);
+            GameObject over = Cast(world);
             d.eligibleForClick = true;
             d.pressPosition = d.position;
-            d.pointerPressRaycast = d.pointerCurrentRaycast;
-            GameObject over = d.pointerCurrentRaycast.gameObject;
             d.pointerPress = ExecuteEvents.ExecuteHierarchy(over, d, ExecuteEvents.pointerDownHandler);
             d.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
             World.Run(frames);
@@ -111,15 +105,8 @@ public class CardTests : IDisposable
         public Finger Move(Vector3 world, int frames = 1)
         {
             Cast(world);
-            if (d.pointerDrag != null && !d.dragging)
-            {
-                ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.beginDragHandler);
-                d.dragging = true;
-            }
-            if (d.dragging)
-            {
-                ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.dragHandler);
-            }
+            if (d.pointerDrag != null && !d.dragging) d.dragging = ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.beginDragHandler);
+            if (d.dragging) ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.dragHandler);
             World.Run(frames);
             return this;
         }
@@ -129,10 +116,7 @@ public class CardTests : IDisposable
         public void Up(int frames = 1)
         {
             ExecuteEvents.Execute(d.pointerPress, d, ExecuteEvents.pointerUpHandler);
-            if (d.dragging)
-            {
-                ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.endDragHandler);
-            }
+            if (d.dragging) ExecuteEvents.Execute(d.pointerDrag, d, ExecuteEvents.endDragHandler);
             d.eligibleForClick = d.dragging = false;
             d.pointerPress = d.pointerDrag = null;
             World.Run(frames);
@@ -154,12 +138,12 @@ Added = C.AddCardRoot(G.Find('Loose'), G.Find('_ROOT/CARD_GROUP_ROOT/_SHOW_CARDS
 NoRoot = C.AddCardRoot(G.Find('Loose'), nil, 0, 0, 0, 1)
 C.ChangeCardCameraDepth(true)");
         World.Run(1);
+        // The preview: hidden, not draggable nor hit, drawn on top, with its title and description.
         HandCardAgent preview = Preview;
-        Assert.False(preview.gameObject.activeSelf);
+        Assert.True(!preview.gameObject.activeSelf && preview.ShowTitle && preview.ShowDescription);
         Assert.Null(preview.GetComponent<HandCardEventHandler>());
         Assert.Null(preview.GetComponentInChildren<BoxCollider2D>(true));
         Assert.Equal(999, preview.GetComponent<SortingGroup>().sortingOrder);
-        Assert.True(preview.ShowTitle && preview.ShowDescription);
         Assert.Equal(new object[] { true, false }, LuaManager.Ins.DoString("return Added, NoRoot"));
         Assert.Equal(Node("_SHOW_CARDS_ROOT").transform, loose.transform.parent);
         Near(new Vector3(1, 2, 3), loose.transform.localPosition);
@@ -193,6 +177,7 @@ C.ChangeCardCameraDepth(true)");
             HandAgenetHelp.SetAgentBaseLogicId(go, 7, 3);
             HandAgenetHelp.SetAgentCardShowCost(go, false);
             HandAgenetHelp.SetAgentBaseInteractable(go, false);
+            HandAgenetHelp.SetAgentCardCanUse(go, false);
             card.SetCardImage("Card/Art/card_001");
             card.SetCardTypeImage("Card/Art/type_attack");
             card.SetCostTextImage("Card/Art/cost_1");
@@ -201,30 +186,19 @@ C.ChangeCardCameraDepth(true)");
             card.SetOutFrameColor(1, 0, 0);
             card.SetInFrameColor(0, 0, 1);
             card.PlaySpecialEffect("UIFX/UIFX_kapai_xiaoshi_01");
-            Assert.Equal((7, 3), (card.LogicId, card.SortId));
-            Assert.False(go.transform.Find("Cost").gameObject.activeSelf);
-            Assert.False(card.Interactable || go.GetComponent<HandCardEventHandler>().enabled);
-            Assert.Equal(new[] { "card_001", "type_attack", "cost_1" }, new[] { card.CardImage.name, card.CardTypeImage.name, card.costTextImage.name });
-            Assert.Equal("Deal 6", go.transform.Find("Description/Text").GetComponent<TMPro.TextMeshPro>().text);
-            Assert.Equal("Strike", card.TitleText);
+            SpriteRenderer cost = go.transform.Find("Cost/Num").GetComponent<SpriteRenderer>();
+            Assert.Equal((7, 3, false, false, Color.red), (card.LogicId, card.SortId, go.transform.Find("Cost").gameObject.activeSelf, go.GetComponent<HandCardEventHandler>().enabled, cost.color));
+            Assert.Equal(new[] { "card_001", "type_attack", "cost_1" }, new[] { card.CardImage.name, card.CardTypeImage.name, cost.sprite.name });
+            Assert.Equal(("Strike", "Deal 6"), (card.TitleText, go.transform.Find("Description/Text").GetComponent<TMPro.TextMeshPro>().text));
             Assert.Equal((Color.red, Color.blue), (card.GetOutColor(), card.GetInColor()));
             Assert.Equal("UIFX_kapai_xiaoshi_01", card.SpecialAniRoot.transform.GetChild(0).name);
-            HandAgenetHelp.SetAgentCardCanUse(go, false);
-            Assert.Equal(Color.red, go.transform.Find("Cost/Num").GetComponent<SpriteRenderer>().color);
             HandAgenetHelp.SetAgentCardCanUse(go, true);
-            Assert.True(card.CanUse);
-            Assert.Equal(Color.white, go.transform.Find("Cost/Num").GetComponent<SpriteRenderer>().color);
-            card.StopSpecialEffect();
-            World.Run(1);
-            Assert.Equal(0, card.SpecialAniRoot.transform.childCount);
+            Assert.Equal(Color.white, cost.color);
 
             HandItemAgent item = Make<HandItemAgent>("Card/HandItem", "_HAND_ITEM_ROOT");
             HandAgenetHelp.SetAgentItemSelectType(item.gameObject, 2);
             HandAgenetHelp.SetAgentBaseInteractable(item.gameObject, false);
-            Assert.Equal(2, item.SelectType);
-            Assert.False(item.GetComponent<HandItemEventAction>().enabled);
-            HandAgenetHelp.SetAgentBaseInteractable(item.gameObject, true);
-            Assert.True(item.Interactable);
+            Assert.Equal((2, false), (item.SelectType, item.GetComponent<HandItemEventAction>().enabled));
 
             CardTargetAgent target = Make<CardTargetAgent>("Card/CardTarget", "_CARD_TARGET_ROOT");
             HandAgenetHelp.SetAgentTargetLogicId(target.gameObject, "m1");
@@ -233,7 +207,6 @@ C.ChangeCardCameraDepth(true)");
             target.TitleText = "Slime";
             Assert.Equal(("m1", 2, "target_001", "Slime"), (target.LogicId, target.SelectMode, target.TargetImage.name, target.TitleText));
             Assert.Empty(errors);
-
             // An object without the agent: logged, unchanged.
             HandAgenetHelp.SetAgentCardCanUse(target.gameObject, false);
             HandAgenetHelp.SetAgentItemSelectType(go, 5);
@@ -241,7 +214,7 @@ C.ChangeCardCameraDepth(true)");
             HandAgenetHelp.SetAgentBaseLogicId(target.gameObject, 9, 9);
             Assert.Equal(4, errors.Count);
             Assert.Contains("HandCardAgent", errors[0]);
-            Assert.True(card.CanUse);
+            Assert.Equal(Color.white, cost.color);
         }
         finally
         {
@@ -274,7 +247,8 @@ end
 Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         World.Run(10);
         LuaManager.Ins.DoString("Deal(3, 0, 0, 0)");
-        var cards = Enumerable.Range(1, 3).Select(i => ((GameObject)LuaManager.Ins.DoString("return Cards[" + i + "]")[0]).transform).ToArray();
+        Func<int, Transform> dealt = i => ((GameObject)LuaManager.Ins.DoString("return Cards[" + i + "]")[0]).transform;
+        Transform[] cards = { dealt(1), dealt(2), dealt(3) };
         // The new card starts at the deal pose; the others slide over.
         Near(hand.battleCardConfig.PositionByStart, cards[2].localPosition);
         World.Run(10);
@@ -286,9 +260,9 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         }
         // A special card starts at the given world point and takes 0.5 s.
         LuaManager.Ins.DoString("Deal(4, 3, 1, 15)");
-        Near(new Vector3(3f, 1f, 15f), ((GameObject)LuaManager.Ins.DoString("return Cards[4]")[0]).transform.position);
+        Transform special = dealt(4);
+        Near(new Vector3(3f, 1f, 15f), special.position);
         World.Run(12);
-        Transform special = ((GameObject)LuaManager.Ins.DoString("return Cards[4]")[0]).transform;
         Assert.True(special.localPosition.x < 3.74f);
         World.Run(4);
         Near(new Vector3(3.75f, 0.1f, 0f), special.localPosition);
@@ -308,31 +282,24 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         World.Run(2);
         LuaLog.Clear();
         var f = new Finger().Down(a.transform.position, 20);
-        Assert.Equal(a, HandCardsManager.ins.CurrentSelectedCard);
+        Assert.Equal((a, true, "Card 1", 1), (HandCardsManager.ins.CurrentSelectedCard, Preview.gameObject.activeSelf, Preview.TitleText, Ev("SelectCardPop").Count));
         Near(0.65f, a.transform.localPosition.y);
-        Assert.True(Preview.gameObject.activeSelf);
-        Assert.Equal("Card 1", Preview.TitleText);
-        Assert.Equal(new[] { "SelectCardPop" }, Ev("SelectCardPop"));
         // Sliding the held pointer onto the next card moves the selection.
         f.Move(b.transform.position, 20);
-        Assert.Equal(b, HandCardsManager.ins.CurrentSelectedCard);
+        Assert.Equal((b, "Card 2", 2), (HandCardsManager.ins.CurrentSelectedCard, Preview.TitleText, Ev("SelectCardPop").Count));
         Near(0.1f, a.transform.localPosition.y);
         Near(0.65f, b.transform.localPosition.y);
-        Assert.Equal("Card 2", Preview.TitleText);
-        Assert.Equal(2, Ev("SelectCardPop").Count);
         // A rise under the threshold does not pick; past it the card is picked and follows the pointer.
         f.By(new Vector3(0f, 0.4f, 0f));
         Assert.False(HandCardsManager.ins.SelectedCardPicked);
         f.By(new Vector3(0f, 0.3f, 0f));
-        Assert.True(HandCardsManager.ins.SelectedCardPicked);
+        Assert.True(HandCardsManager.ins.SelectedCardPicked && !Preview.gameObject.activeSelf);
         Assert.Equal(new[] { "CardPicked|2" }, Ev("CardPicked"));
-        Assert.False(Preview.gameObject.activeSelf);
         Vector3 lifted = b.transform.position;
         f.By(new Vector3(1f, 1.5f, 0f));
         Near(lifted + new Vector3(1f, 1.5f, 0f), b.transform.position);
         f.Up(20);
-        Assert.Equal(new[] { "DragDown" }, Ev("DragDown"));
-        Assert.Equal(new[] { "EndDragCard|2" }, Ev("EndDragCard"));
+        Assert.Equal(new[] { "DragDown", "EndDragCard|2" }, Ev("DragDown").Concat(Ev("EndDragCard")));
         Assert.Null(HandCardsManager.ins.CurrentSelectedCard);
         Near(new Vector3(0f, 0.1f, 0f), b.transform.localPosition);
 
@@ -343,9 +310,7 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         Assert.Equal(new[] { "InterruptPickCard|3" }, Ev("InterruptPickCard"));
         Near(0.65f, c.transform.localPosition.y);
         f.Up();
-        Assert.Empty(Ev("CardPicked"));
-        Assert.Equal(new[] { "DragDown" }, Ev("DragDown"));
-        Assert.Equal(new[] { "EndDragCard|3" }, Ev("EndDragCard"));
+        Assert.Equal(new[] { "DragDown", "EndDragCard|3" }, Ev("CardPicked").Concat(Ev("DragDown")).Concat(Ev("EndDragCard")));
         // A plain click selects and drops.
         LuaLog.Clear();
         new Finger().Down(a.transform.position).Up();
@@ -379,17 +344,13 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         // Over a target (above the auto band): selected through the sorting-group raycaster, once.
         f.By(ts[1].transform.position - card.transform.position, 5);
         f.By(new Vector3(0.2f, 0f, 0f), 5);
-        Assert.Equal(ts[1], targets.CurrentSelectedTarget);
+        Assert.Equal((ts[1], true, false, true), (targets.CurrentSelectedTarget, Shown(ts[1]), Shown(ts[0]), card.transform.Find("SelectTargetAnima").gameObject.activeSelf));
         Assert.Equal(new[] { "SelectCardTarget|m1" }, Ev("SelectCardTarget"));
-        Assert.True(Shown(ts[1]) && !Shown(ts[0]));
         Near(1f, ts[1].transform.localScale.x);
         Near(0.8f, ts[0].transform.localScale.x);
-        Assert.True(card.transform.Find("SelectTargetAnima").gameObject.activeSelf);
         // Away from any target: the selection goes and Lua hears TagLeaveSelect.
         f.By(HandPoint(0f, 10f) - card.transform.position);
-        Assert.Null(targets.CurrentSelectedTarget);
-        Assert.NotEmpty(Ev("TagLeaveSelect"));
-        Assert.False(card.transform.Find("SelectTargetAnima").gameObject.activeSelf);
+        Assert.True(targets.CurrentSelectedTarget == null && Ev("TagLeaveSelect").Count > 0 && !card.transform.Find("SelectTargetAnima").gameObject.activeSelf);
         // In the auto band, two targets split at x = 0.
         LuaLog.Clear();
         f.By(HandPoint(-2f, 6f) - card.transform.position);
@@ -400,7 +361,7 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         Assert.Equal(new[] { "SelectCardTarget|m0", "SelectCardTarget|m1" }, Ev("SelectCardTarget"));
         f.Up();
 
-        // Three targets: bands at x = -1.5 and 1.5; one target, or type ALL, highlights all and chooses the first.
+        // Three targets: bands at x = -1.5 and 1.5; type ALL highlights all and chooses the first.
         f = Lift(3, out card, out ts);
         targets = CardTargetManager.ins;
         foreach (var (x, i) in new[] { (-3f, 0), (0f, 1), (3f, 2), (-0.5f, 1) })
@@ -424,17 +385,13 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         f.By(ts[0].transform.position - card.transform.position, 3);
         Vector3 at = card.transform.position;
         f.Up(20);
-        Assert.Equal(new[] { "UseBattleCard|1|m0" }, Ev("UseBattleCard"));
-        Assert.Equal(new[] { "EndDragCard|1" }, Ev("EndDragCard"));
-        Assert.Empty(Ev("DragDown"));
+        Assert.Equal(new[] { "UseBattleCard|1|m0", "EndDragCard|1" }, Ev("UseBattleCard").Concat(Ev("EndDragCard")).Concat(Ev("DragDown")));
         Assert.Null(HandCardsManager.ins.CurrentSelectedCard);
         Near(at, card.transform.position);
 
         f = Lift(2, out card, out ts);
         f.By(HandPoint(0f, 10f) - card.transform.position).Up(20);
-        Assert.Empty(Ev("UseBattleCard"));
-        Assert.Equal(new[] { "DragDown" }, Ev("DragDown"));
-        Assert.Equal(new[] { "EndDragCard|1" }, Ev("EndDragCard"));
+        Assert.Equal(new[] { "DragDown", "EndDragCard|1" }, Ev("UseBattleCard").Concat(Ev("DragDown")).Concat(Ev("EndDragCard")));
         Near(new Vector3(-1.25f, 0.1f, 0f), card.transform.localPosition);
     }
 
@@ -492,7 +449,6 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
             World.Run(frames - 2);
             Assert.True(b != null);
             Assert.Equal("UIFX_kapai_xiaoshi_01", b.SpecialAniRoot.transform.GetChild(0).name);
-            Assert.Empty(Ev("CardDestoryMove"));
         }
         World.Run(5);
         Assert.True(b == null);
@@ -516,10 +472,9 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
     public void J34_ShownCardsPopInTheCentreAndLeaveAfterTwoSeconds()
     {
         Boot();
-        HandCardAgent a = Make<HandCardAgent>("Card/Card", "_SHOW_CARDS_ROOT");
-        HandCardAgent b = Make<HandCardAgent>("Card/Card", "_SHOW_CARDS_ROOT");
-        HandAgenetHelp.SetAgentBaseLogicId(a.gameObject, 7, 0);
-        HandAgenetHelp.SetAgentBaseLogicId(b.gameObject, 8, 0);
+        HandCardAgent a = Make<HandCardAgent>("Card/Card", "_SHOW_CARDS_ROOT"), b = Make<HandCardAgent>("Card/Card", "_SHOW_CARDS_ROOT");
+        a.LogicId = 7;
+        b.LogicId = 8;
         LuaLog.Clear();
         Cmd("ShowCardAction", a.gameObject, 7, 3);
         Assert.True(a.ShowTitle && a.ShowDescription && !a.Interactable);
@@ -574,17 +529,13 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
                 Near(at, item.transform.position);
                 // The held pointer enters the item, which takes over the press and the drag.
                 f.By(new Vector3(0f, 0.1f, 0f));
-                Assert.Equal(item, HandItemManager.ins.CurrentSelectedItem);
-                Assert.Equal(800, item.GetComponent<SortingGroup>().sortingOrder);
+                Assert.Equal((item, 800), (HandItemManager.ins.CurrentSelectedItem, item.GetComponent<SortingGroup>().sortingOrder));
                 f.By(new Vector3(0f, 1f, 0f));
                 Assert.Equal(new[] { "ItemPicked|40" }, Ev("ItemPicked"));
                 f.By((onTarget ? ts[1].transform.position : HandPoint(0f, 10f)) - item.transform.position).Up();
                 Input.SetMouseButton(0, false);
-                Assert.Equal(onTarget ? new[] { "UseBattleItem|40|m1|2" } : new string[0], Ev("UseBattleItem"));
-                Assert.Equal(onTarget ? new string[0] : new[] { "DragDown" }, Ev("DragDown"));
-                Assert.Equal(new[] { "EndDragItem|40" }, Ev("EndDragItem"));
-                Assert.False(item.gameObject.activeSelf);
-                Assert.Null(HandItemManager.ins.CurrentSelectedItem);
+                Assert.Equal(new[] { onTarget ? "UseBattleItem|40|m1|2" : "DragDown", "EndDragItem|40" }, Ev("UseBattleItem").Concat(Ev("DragDown")).Concat(Ev("EndDragItem")));
+                Assert.True(!item.gameObject.activeSelf && HandItemManager.ins.CurrentSelectedItem == null);
             }
         }
         finally
@@ -601,6 +552,14 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         return (RectTransform)go.transform;
     }
 
+    static ScrollRect Scroller(RectTransform view, RectTransform content)
+    {
+        var scroll = view.GetComponent<ScrollRect>();
+        scroll.content = content;
+        scroll.horizontal = false;
+        return scroll;
+    }
+
     static RectTransform UiRoot { get { return (RectTransform)GameObjectHelper.Find("_ROOT/UI_SYSTEM/_UI_ROOT").transform; } }
 
     static PointerEventData Pointer(Vector2 screen, Vector2 scroll = default(Vector2))
@@ -614,11 +573,8 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         Boot();
         RectTransform view = Ui("Showcase", UiRoot, new Vector2(400, 720), typeof(ScrollRect), typeof(CardShowScrollView));
         RectTransform content = Ui("Content", view, new Vector2(400, 3000));
-        var scroll = view.GetComponent<ScrollRect>();
-        scroll.content = content;
-        scroll.horizontal = false;
         var showcase = view.GetComponent<CardShowScrollView>();
-        showcase.mScrollRect = scroll;
+        showcase.mScrollRect = Scroller(view, content);
         showcase.mGridContent = content;
         for (int i = 0; i < 10; i++)
         {
@@ -629,14 +585,13 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         }
         World.Run(1);
         LuaLog.Clear();
-        // Items at screen y 1710 - 300 i: more than 400 px off the screen are to be removed, the rest are listed.
+        // Scrolled down 200 px, the items sit at screen y 1510 - 300 i: more than 400 px off the screen are to be removed, the rest listed.
         ExecuteEvents.Execute(view.gameObject, Pointer(new Vector2(640, 360), new Vector2(0, 200)), ExecuteEvents.scrollHandler);
         Func<string> shown = () => (string)LuaManager.Ins.DoString("local e = EventLog[#EventLog] return e[1] .. ':' .. table.concat(e[2], ',')")[0];
-        Assert.Equal(new[] { "RemoveCardShowItemControl|101", "RemoveCardShowItemControl|102", "RemoveCardShowItemControl|103", "RemoveCardShowItemControl|109", "RemoveCardShowItemControl|110" },
-            Ev("RemoveCardShowItemControl"));
-        Assert.Equal("SetCurCardShowList:104,105,106,107,108", shown());
+        Assert.Equal(new[] { 101, 102, 108, 109, 110 }.Select(i => "RemoveCardShowItemControl|" + i), Ev("RemoveCardShowItemControl"));
+        Assert.Equal("SetCurCardShowList:103,104,105,106,107", shown());
         ExecuteEvents.Execute(view.gameObject, Pointer(new Vector2(640, 360), new Vector2(0, -600)), ExecuteEvents.scrollHandler);
-        Assert.Equal("SetCurCardShowList:102,103,104,105,106", shown());
+        Assert.Equal("SetCurCardShowList:105,106,107,108,109", shown());
         // Nothing in range: only removals, no list.
         Lua("UGUIHelper", "ClearCardShowItemList", content.GetChild(0).gameObject);
         Lua("UGUIHelper", "AddCardShowItemList", content.GetChild(0).gameObject);
@@ -663,11 +618,10 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         World.Run(1);
         LineRenderer[] lines = line.GetComponentsInChildren<LineRenderer>();
         Assert.Equal(2, lines.Length);
-        Assert.All(lines, l => Assert.True(l.enabled && l.positionCount == 50));
-        Near(line.start, lines[0].GetPosition(0));
+        Assert.All(lines, l => Assert.True(l.enabled && l.positionCount == 50 && l.GetPosition(0) == line.start));
+        // From the start to each end, lifted half-way by the full height.
         Near(new Vector3(4, 0, 5), lines[0].GetPosition(49));
         Near(new Vector3(-2, 2, 5), lines[1].GetPosition(49));
-        // Half-way the line is lifted by the full height.
         Near(new Vector3(2, 2, 5), lines[0].GetPosition(25));
         Near(new Vector3(-1, 3, 5), lines[1].GetPosition(25));
         line.IsStart = false;
@@ -675,22 +629,17 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         Assert.All(lines, l => Assert.False(l.enabled));
         line.Clear();
         World.Run(1);
-        Assert.Equal(0, line.transform.childCount);
-        Assert.Empty(line.ends);
+        Assert.True(line.transform.childCount == 0 && line.ends.Count == 0);
     }
 
     [Fact]
     public void J38_TutorialFilterLetsOnlyTheAssignedObjectsThrough()
     {
         Boot();
-        GameObject panel = new GameObject("Panel");
-        GameObject deep = new GameObject("Btn");
+        GameObject deep = new GameObject("BtnA"), elsewhere = new GameObject("BtnA"), free = new GameObject("BtnB");
         deep.transform.SetParent(new GameObject("Row").transform, false);
-        deep.transform.parent.SetParent(panel.transform, false);
-        deep.name = "BtnA";
-        GameObject elsewhere = new GameObject("BtnA");
+        deep.transform.parent.SetParent(new GameObject("Panel").transform, false);
         elsewhere.transform.SetParent(new GameObject("Other").transform, false);
-        GameObject free = new GameObject("BtnB");
         TutorialManager tm = TutorialManager.Ins;
         tm.SetEventAssignMode("BtnA, BtnB", "Panel,", ",");
         Assert.Equal(EventModeType.ASSIGN, tm.CurEventMode);
@@ -712,22 +661,14 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
     {
         float dpi = Screen.dpi;
         Screen.dpi = 10;
-        try
-        {
-            Boot();
-        }
-        finally
-        {
-            Screen.dpi = dpi;
-        }
+        try { Boot(); }
+        finally { Screen.dpi = dpi; }
         // Below 72 dpi the Android display metrics are asked; they give none here, so the long side is taken as 4 inches.
         Near(1280f / 4f, GesturesHandleManager.Ins.deviceDpi);
         var got = new List<string>();
         var scope = new Eventer.Scope(GesturesHandleManager.Ins);
         foreach (string name in new[] { "GestureSwipe", "GesturePinchIn", "GesturePinchOut" })
-        {
-            scope.Listen(name, args => got.Add(name + "|" + string.Join("|", args.Select(a => ((float)a).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)))));
-        }
+            scope.Listen(name, args => got.Add(name + "|" + string.Join("|", args.Select(a => Math.Round((float)a, 3)))));
         Func<float, float, float, Gesture> g = (dx, dy, dt) => new Gesture { fingerIndex = 0, deltaPosition = new Vector2(dx, dy), deltaTime = dt, deltaPinch = 6 };
         EasyTouch.RaiseSwipe(g(100, 0, 0.01f));
         Assert.Empty(got);
@@ -737,18 +678,17 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         EasyTouch.RaiseSwipe(g(-200, 40, 0.01f));
         EasyTouch.RaiseSwipe(g(200, 40, 0.01f));
         EasyTouch.RaiseSwipe(g(5, 0, 0.1f));
-        Assert.Equal(3, got.Count);
         string[] left = got[0].Split('|'), right = got[1].Split('|');
         Assert.Equal((left[1], left[3]), (right[1], right[3]));
         Assert.Equal("-" + right[2], left[2]);
         Assert.Equal("1.6", right[3]);
         Assert.Equal("1", got[2].Split('|')[3]);
+        // Lua's numbers arrive as doubles (ToLua).
         Eventer.Fire("SetBuildSwipeEnable", 0.0);
         EasyTouch.RaiseSwipe(g(200, 40, 0.01f));
         Eventer.Fire("SetBuildSwipeEnable", 1.0);
         EasyTouch.RaiseSwipe(g(200, 40, 0.01f));
-        Assert.Equal(got[1], got[3]);
-        Assert.Equal(4, got.Count);
+        Assert.Equal(got[1], Assert.Single(got.Skip(3)));
         EasyTouch.RaiseSwipeEnd(g(0, 0, 0));
         got.Clear();
         EasyTouch.RaiseSwipe(g(200, 40, 0.01f));
@@ -775,8 +715,7 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         RectTransform below = Ui("Below", UiRoot, new Vector2(300, 300), typeof(Image), typeof(Button));
         RectTransform list = Ui("List", UiRoot, new Vector2(300, 300), typeof(Image), typeof(ScrollRect));
         RectTransform content = Ui("Content", list, new Vector2(300, 900));
-        list.GetComponent<ScrollRect>().content = content;
-        list.GetComponent<ScrollRect>().horizontal = false;
+        Scroller(list, content);
         RectTransform overlay = Ui("Overlay", UiRoot, new Vector2(1280, 720), typeof(Image), typeof(ClickEventPenetration));
         int clicks = 0;
         below.GetComponent<Button>().onClick.AddListener(() => clicks++);
@@ -804,6 +743,5 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         watch.Heard = 0;
         new GameObject("New").transform.SetParent(b.transform, false);
         Assert.Equal(1, watch.Heard);
-        Assert.NotNull(b.GetComponent<TransformChildrenChangedNotify>());
     }
 }

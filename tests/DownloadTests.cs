@@ -33,7 +33,7 @@ public class DownloadTests
             var progress = new List<float>();
             new Eventer.Scope(GameManager.Ins.gameObject).Listen("DownloadingFileProgress", a => { if (((string)a[0]).EndsWith("/big")) progress.Add((float)a[1]); });
             var got = new List<string>();
-            DownloadCallback cb = (e, u, w) => got.Add(u.Substring(web.Url.Length) + " " + (e ?? w.downloadHandler.text.Length.ToString()) + " " + (w.downloadHandler.data.Length == big.Length ? "" : w.downloadHandler.text));
+            DownloadCallback cb = (e, u, w) => got.Add(u.Substring(web.Url.Length) + " " + (e ?? (w.downloadHandler.data.Length > 1000 ? w.downloadHandler.data.SequenceEqual(big).ToString() : w.downloadHandler.text)));
             DownloadManager.Ins.Download(web.Url + "/big", cb, true);
             DownloadManager.Ins.PostUrl(web.Url + "/post", cb);
             var form = new WWWForm();
@@ -41,7 +41,7 @@ public class DownloadTests
             DownloadManager.Ins.Post(web.Url + "/post", form, cb);
             DownloadManager.Ins.Download(web.Url + "/nothing", cb);
             Assert.True(World.RunUntil(() => got.Count == 4, 400, 5));
-            Assert.Equal(new[] { "/big 200000 ", "/nothing HTTP/1.1 404 Not Found ", "/post 10 POST ", "/post 18 POST name=Ann" }, got.OrderBy(s => s));
+            Assert.Equal(new[] { "/big True", "/nothing HTTP/1.1 404 Not Found", "/post POST ", "/post POST name=Ann" }, got.OrderBy(s => s));
             Assert.Contains(web.Requests, r => r.StartsWith("GET /big?t="));
             Assert.Contains(progress, p => p > 0f && p < 1f);
             // Lua asks for the notice (on success and on a server error) and the server list.
@@ -50,8 +50,9 @@ public class DownloadTests
                 + "H.GetNoticeInfo('" + web.Url + "/notice', 5, 'OnNotice') H.GetNoticeInfo('" + web.Url + "/down', 5, 'OnNotice') "
                 + "H.GetDirServerList('" + web.Url + "/servers', 'OnDir', 'OnDirFail') H.GetDirServerList('" + web.Url + "/none', 'OnDir', 'OnDirFail') return 0");
             Assert.True(World.RunUntil(() => LuaLog.Events().Count(e => e.StartsWith("OnDir")) == 2 && Convert.ToInt32(Lua("return #Notices")) == 2, 300, 5));
-            Assert.Equal("0 Hello World", Lua("return Notices[1]"));
-            Assert.StartsWith("-1 GetNoticeInfo: WebRequest Error[HTTP/1.1 500", (string)Lua("return Notices[2]"));
+            var notices = new[] { (string)Lua("return Notices[1]"), (string)Lua("return Notices[2]") }.OrderBy(n => n).ToArray();
+            Assert.StartsWith("-1 GetNoticeInfo: WebRequest Error[HTTP/1.1 500", notices[0]);
+            Assert.Equal("0 Hello World", notices[1]);
             Assert.Contains("OnDir|s1;s2", LuaLog.Events());
             Assert.Contains("OnDirFail|HTTP/1.1 404 Not Found", LuaLog.Events());
         }

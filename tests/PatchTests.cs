@@ -102,6 +102,8 @@ public class PatchTests
         using (var boot = World.Boot())
         {
             var ev = Track(GameManager.Ins.gameObject, "StartDownloadingFile", "DownloadingFileDone", "VersionUpdateFinished", "CdnPatchFileInvalid");
+            var shown = new List<string>();
+            new Eventer.Scope(GameManager.Ins.gameObject).Listen("DownloadingFileDone", a => shown.Add(PatchUI("FileProgressName").GetComponent<Text>().text));
             byte[] p1 = Patch("1.0.0.0", "1.0.1.0", 10, "PatchedTo = '1.0.1.0'"), p2 = Patch("1.0.1.0", "1.0.1.1", 11, "PatchedTo = '1.0.1.1'");
             Serve(cdn, "/p1", p1);
             Serve(cdn, "/p2", p2);
@@ -125,6 +127,7 @@ public class PatchTests
             Assert.Equal(new[] { "StartDownloadingFile|" + cdn.Url + "/gone|0", "StartDownloadingFile|" + cdn.Url + "/p1|" + p1.Length, "DownloadingFileDone|" + cdn.Url + "/p1",
                 "StartDownloadingFile|" + cdn.Url + "/p2|" + p2.Length, "DownloadingFileDone|" + cdn.Url + "/p2", "VersionUpdateFinished|2", "VersionUpdateFinished|0" }, ev);
             Assert.Equal(new[] { "GET /list.xml", "GET /gone", "GET /p1", "GET /p1", "GET /p2" }, cdn.Requests);
+            Assert.Equal(new[] { "p1", "p2" }, shown);
             Assert.Equal("1.0.1.1", File.ReadAllText(Doc("BinaryData/Config/Version.bytes")));
             foreach (string f in new[] { "Patch/1.0.0.0", "Patch/1.0.1.0", "Patch/p_10/dep", "Patch/p_11/dep", "BinaryData/Stream/LuaScript32.bytes" }) Assert.True(File.Exists(Doc(f)), f);
             Assert.False(File.Exists(Doc("BinaryData/_RELEASE.bytes")));
@@ -132,22 +135,30 @@ public class PatchTests
     }
 
     [Fact]
-    public void J4_ChainShortOfCurrentOnWifiFiresCdnPatchFileInvalid()
+    public void J4_BadPatchDataOnWifiStopsTheUpdate()
     {
         World.Reset();
-        var ev = Track(new GameObject("probe"), "CdnPatchFileInvalid", "StartVersionPatchTask", "VersionUpdateFinished");
+        var ev = Track(new GameObject("probe"), "CdnPatchFileInvalid", "StartVersionPatchTask", "DownloadFileWriteError", "GameLaunchFailed", "VersionUpdateFinished");
         using (var cdn = new TestServer())
         {
+            // A chain that stops short of current: nothing is downloaded (on Wi-Fi the update starts without asking).
             cdn.Map("/list.xml", "<list><p prev='1.0.0.0' next='1.0.1.0' url1='" + cdn.Url + "/p1'/></list>");
-            using (World.Boot("<version current='1.0.1.1' android='" + cdn.Url + "/list.xml'/>", 300, () => ev.Count > 0))
+            using (var boot = World.Boot("<version current='1.0.1.1' android='" + cdn.Url + "/list.xml'/>", 300, () => ev.Count > 0))
             {
                 World.Run(5);
                 Assert.Equal(new[] { "CdnPatchFileInvalid" }, ev);
                 Assert.Equal(new[] { "GET /list.xml" }, cdn.Requests);
-                Assert.Contains("[1.0.0.0]", PatchUI("Hint").GetComponent<Text>().text);
-                Assert.Contains("[1.0.1.1]", PatchUI("Hint").GetComponent<Text>().text);
-                Assert.Equal("1.0.0.0", File.ReadAllText(Doc("BinaryData/Config/Version.bytes")));
+                Assert.Contains("[1.0.0.0] 即将上线版本[1.0.1.1]", PatchUI("Hint").GetComponent<Text>().text);
                 Assert.False(File.Exists(Doc("BinaryData/_RELEASE.bytes")));
+                // A patch whose desc bundle holds no PatchDesc is refused as a write error.
+                byte[] bad = Zip(("assets/_p/desc.bytes", Zip(("readme.bytes", U("no desc")))));
+                Serve(cdn, "/p1", bad);
+                boot.Map("/version.xml", "<version current='1.0.1.0' android='" + cdn.Url + "/list.xml'/>");
+                Eventer.Fire("GameReload");
+                Assert.True(World.RunUntil(() => ev.Count > 3, 400, 5));
+                Assert.Equal(new[] { "CdnPatchFileInvalid", "StartVersionPatchTask|1", "DownloadFileWriteError|1.0.1.0", "GameLaunchFailed|2" }, ev);
+                Assert.True(GameManager.Ins.LaunchFailed);
+                Assert.Equal("1.0.0.0", File.ReadAllText(Doc("BinaryData/Config/Version.bytes")));
             }
         }
     }
@@ -279,7 +290,6 @@ public class PatchTests
         using (World.Boot())
         {
             var ev = Track(GameManager.Ins.gameObject, "NetworkDisconnect", "WillChangeScene");
-            UnityEngine.Object.DontDestroyOnLoad(GameObject.Find("_ROOT")); // TEMP
             Lua("luanet.import_type('GameManager').Ins:ChangeScene('Town', 'tag1') return 0");
             Assert.True(World.RunUntil(() => LuaLog.Events().Contains("LoadSceneFinish|tag1"), 30));
             Assert.Equal("Town", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -304,6 +314,9 @@ public class PatchTests
     [Fact]
     public void J10_AssetsLoadRoutedByPathWithResourcesFallback()
     {
+        World.Reset();
+        new GameObject("BundleMgr").AddComponent<BundleMgr>();
+        Assert.NotNull(ResourceMgr.Load<GameObject>("Card/Card"));
         World.Reset();
         Asset("StreamingAssets/Android/res/sfx.mp4/assets/bundleresource/sound/hit.wav", new byte[0]);
         Asset("StreamingAssets/Android/res/other.mp4/assets/bundleresource/ui/bg.png", new byte[0]);

@@ -34,6 +34,8 @@ public static class World
         Directory.CreateDirectory(Application.persistentDataPath);
         Directory.CreateDirectory(Application.temporaryCachePath);
         PlayerPrefs.DeleteAll();
+        // A fresh start: DirDefine takes the document folders once per process.
+        typeof(DirDefine).GetField("IsDirDefineInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         return tmp;
     }
 
@@ -87,8 +89,6 @@ public static class World
         if (version != null) server.Map("/version.xml", version);
         else server.Map("/version.xml", versionXml ?? "<version current=\"" + shipped + "\"/>");
         Application.dataPath = data;
-        // A fresh start: DirDefine takes the document folders once per process.
-        typeof(DirDefine).GetField("IsDirDefineInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         var before = LuaManager.Ins.GetLuaState();
         BootScene.Build();
         bool booted = RunUntil(until ?? (() => LuaManager.Ins.GetLuaState() != before && LuaManager.Ins.IsLuaStarted()
