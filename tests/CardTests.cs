@@ -683,10 +683,10 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         Assert.Equal("-" + right[2], left[2]);
         Assert.Equal("1.6", right[3]);
         Assert.Equal("1", got[2].Split('|')[3]);
-        // Lua's numbers arrive as doubles (ToLua).
-        Eventer.Fire("SetBuildSwipeEnable", 0.0);
+        // Lua turns swipes off and on (its numbers reach C# as doubles, as under ToLua).
+        LuaManager.Ins.DoString("luanet.import_type('Eventer').Fire('SetBuildSwipeEnable', 0)");
         EasyTouch.RaiseSwipe(g(200, 40, 0.01f));
-        Eventer.Fire("SetBuildSwipeEnable", 1.0);
+        LuaManager.Ins.DoString("luanet.import_type('Eventer').Fire('SetBuildSwipeEnable', 1)");
         EasyTouch.RaiseSwipe(g(200, 40, 0.01f));
         Assert.Equal(got[1], Assert.Single(got.Skip(3)));
         EasyTouch.RaiseSwipeEnd(g(0, 0, 0));

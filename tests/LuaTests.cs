@@ -475,5 +475,8 @@ return UGUIHelper.GetUGUIText(label), size.x, size.y, Prefs.GetInt('level'), cv,
         Assert.Same(label, r[7]);
         Assert.Equal(true, r[8]);
         Assert.Same(label, scene["label"]);
+        // A number for a string parameter goes in as its text (ToLua's lua_tostring).
+        Do("luanet.import_type('UGUIHelper').SetUGUIText(Scene.label, 42)");
+        Assert.Equal("42", label.GetComponent<Text>().text);
     }
 }

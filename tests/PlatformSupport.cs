@@ -1,35 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
 using ProtoBuf;
 using UnityEngine;
-using Xunit;
 
 /// <summary>Helpers of PlatformTests and UtilityTests.</summary>
 public static class Plat
 {
-    /// <summary>A Lua VM recording C# events in EventLog, for tests that need no whole boot.</summary>
-    public static void InitLua()
-    {
-        LuaManager.Ins.Init();
-        LuaManager.Ins.DoString("EventLog = {} function CSharpFireEvent(name, ...) EventLog[#EventLog+1] = table.pack(name, ...) end");
-        LuaFunSet.Init();
-    }
-
-    /// <summary>The object at a scene path, made (active) where missing.</summary>
-    public static GameObject Path(string path)
-    {
-        GameObject go = GameObjectHelper.Find(path);
-        if (go != null) return go;
-        int cut = path.LastIndexOf('/');
-        go = new GameObject(path.Substring(cut + 1));
-        if (cut > 0) go.transform.SetParent(Path(path.Substring(0, cut)).transform, false);
-        return go;
-    }
-
     /// <summary>Log lines written while the action runs.</summary>
     public static List<string> Logs(Action a)
     {
@@ -38,6 +19,14 @@ public static class Plat
         Application.logMessageReceived += cb;
         try { a(); } finally { Application.logMessageReceived -= cb; }
         return lines;
+    }
+
+    const string Activity = "AndroidJava Call com.unity3d.player.UnityPlayer.currentActivity.";
+
+    /// <summary>The calls the Android stand-in logged while the action runs; the current activity's without that prefix.</summary>
+    public static List<string> Calls(Action a)
+    {
+        return Logs(a).Where(l => l.StartsWith("AndroidJava Call")).Select(l => l.StartsWith(Activity) ? l.Substring(Activity.Length) : l).ToList();
     }
 }
 
@@ -81,16 +70,4 @@ public class TestChatMsg : IExtensible
     [ProtoMember(2)] public string text;
     IExtension ext;
     public IExtension GetExtensionObject(bool createIfMissing) { return Extensible.GetExtensionObject(ref ext, createIfMissing); }
-}
-
-public static class PlatScene
-{
-    /// <summary>The objects the dev SDK panels and bundle loads need, laid out as the boot scene has them; startup bundles loaded as the boot loads them.</summary>
-    public static GameObject Build()
-    {
-        Plat.Path("_ROOT/UI_SYSTEM/_UI_ROOT").AddComponent<RectTransform>();
-        Plat.Path("_ROOT/GLOBAL_MANAGER/BundleMgr").AddComponent<BundleMgr>();
-        Assert.True(BundleMgr.Ins.LoadStartupExclusiveBundles(new BundlePatchRoute()));
-        return Plat.Path("_ROOT/GLOBAL_MANAGER/_SDK_MANAGER");
-    }
 }

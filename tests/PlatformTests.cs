@@ -13,23 +13,34 @@ using Xunit;
 public class PlatformTests
 {
     const string SdkPath = "_ROOT/GLOBAL_MANAGER/_SDK_MANAGER";
-    const string Activity = "AndroidJava Call com.unity3d.player.UnityPlayer.currentActivity.";
+
+    static void Click(GameObject root, string name)
+    {
+        GameObjectHelper.FindChildByName(root, name).GetComponent<Button>().OnPointerClick(new PointerEventData(null));
+    }
+
+    // Steps frames (HTTP may be on the way) until Lua has as many events as wanted, then checks them.
+    static void Events(params string[] want)
+    {
+        Assert.True(World.RunUntil(() => LuaLog.Events().Count >= want.Length, 300, 5));
+        Assert.Equal(want, LuaLog.Events());
+    }
 
     [Fact]
     public void J53_PlatformSdkLoginLogoutPayAndExit()
     {
         World.Reset();
-        Plat.InitLua();
+        // The shipped Config's sdkLoginUrl is on 127.0.0.1:18080.
         using var server = new PortServer(18080) { Answer = "{\"session\":\"s1\"}" };
-        GlobeVar.sdkLoginUrl = "http://127.0.0.1:18080/hjlogin";
-        GameObject sdk = Plat.Path(SdkPath);
-        var logs = Plat.Logs(() => sdk.AddComponent<SDKConfig>());
-        Assert.Equal(new[] { Activity + "sendEventPoint(GAME_INIT_ST)", Activity + "init(" + SdkPath + ")" }, logs.Where(l => l.StartsWith(Activity)));
+        TestServer boot = null;
+        Assert.Equal(new[] { "sendEventPoint(GAME_INIT_ST)", "init(" + SdkPath + ")" }, Plat.Calls(() => boot = World.Boot()).Take(2));
+        using var _ = boot;
         Assert.Equal("Android_HJ", SDKSender.GetSDKType());
-        World.Run(1);
+        GameObject sdk = GameObject.Find(SdkPath);
+        LuaLog.Clear();
 
         // The phone's callbacks, sent as UnitySendMessage sends them.
-        logs = Plat.Logs(() =>
+        Assert.Equal(new[] { "sendEventPoint(GAME_INIT_FIN)", "login()", "showUserCenter()", "showExitGameView(bye)", "isSupportUserCenter()" }, Plat.Calls(() =>
         {
             sdk.SendMessage("InitResult", "success");
             SDKSender.ShowLogin(true);
@@ -37,64 +48,49 @@ public class PlatformTests
             SDKSender.SendSDKCommand("ShowExitGameView", "bye");
             Assert.Equal(GlobeVar.v2GameId, SDKSender.GetSDKParam("GAMEID"));
             Assert.True(string.IsNullOrEmpty(SDKSender.GetSDKParam("supportUserCenter")));
-        });
+        }));
         Assert.True(SDKReceiver.IsSDKReady());
-        Assert.Equal(new[] { "sendEventPoint(GAME_INIT_FIN)", "login()", "showUserCenter()", "showExitGameView(bye)", "isSupportUserCenter()" },
-            logs.Where(l => l.StartsWith(Activity)).Select(l => l.Substring(Activity.Length)));
-
-        logs = Plat.Logs(() => sdk.SendMessage("LoginResultSuccess", "1|||x|||hjch|||y|||uid42|||tok99"));
-        Assert.Contains(Activity + "sendEventPoint(GAME_LOGIN_OK)", logs);
-        Assert.True(World.RunUntil(() => LuaLog.Events().Count > 1, 300, 5));
-        Assert.Equal(new[] { "SDKUserLogin", "LoginToServerSuccess|{\"session\":\"s1\"}" }, LuaLog.Events());
+        Assert.Contains("sendEventPoint(GAME_LOGIN_OK)", Plat.Calls(() => sdk.SendMessage("LoginResultSuccess", "1|||x|||hjch|||y|||uid42|||tok99")));
+        Events("SDKUserLogin", "LoginToServerSuccess|{\"session\":\"s1\"}");
         Assert.Contains("\"HJUid\":\"uid42\",\"HJToken\":\"tok99\"", server.Bodies[0]);
         Assert.Contains("\"HJChannel\":\"hjch\",\"Version\":\"" + GlobeVar.binaryVersion + "\"", server.Bodies[0]);
         Assert.Equal("1|||x|||hjch|||y|||uid42|||tok99", SDKReceiver.GetLoginToken(false));
         Assert.True(SDKSender.IsSessionVaild());
-        Assert.DoesNotContain(Activity + "login()", Plat.Logs(() => SDKSender.ShowLogin(true)));
+        Assert.DoesNotContain("login()", Plat.Calls(() => SDKSender.ShowLogin(true)));
 
         LuaLog.Clear();
-        logs = Plat.Logs(() =>
+        Assert.Contains("logout()", Plat.Calls(() =>
         {
             sdk.SendMessage("LogoutResult", "");
             sdk.SendMessage("PaySuccess", "order1");
             sdk.SendMessage("PayFail", "order2");
             sdk.SendMessage("ExitApp", "now");
             SDKSender.Logout();
-        });
-        Assert.Contains(Activity + "logout()", logs);
-        Assert.Equal(new[] { "SDKUserLogout", "SDKGameLogout", "RechargePending|order1", "RechargeFailed|order2", "ApplicationExit|now" }, LuaLog.Events());
+        }));
+        Events("SDKUserLogout", "SDKGameLogout", "RechargePending|order1", "RechargeFailed|order2", "ApplicationExit|now");
         Assert.False(SDKSender.IsSessionVaild());
 
         // The login server refuses: Lua hears of the failure.
         LuaLog.Clear();
         server.Status = 500;
         sdk.SendMessage("LoginResultSuccess", "1|||x|||hjch|||y|||uid7|||tok7");
-        Assert.True(World.RunUntil(() => LuaLog.Events().Count > 1, 300, 5));
-        Assert.Equal(new[] { "SDKUserLogin", "NetworkConnectFail" }, LuaLog.Events());
+        Events("SDKUserLogin", "NetworkConnectFail");
         Assert.Equal(2, server.Count);
-
-    }
-
-    static void Click(GameObject root, string name)
-    {
-        GameObjectHelper.FindChildByName(root, name).GetComponent<Button>().OnPointerClick(new PointerEventData(null));
     }
 
     [Fact]
     public void J54_PaymentThroughSdkAndDevPanel()
     {
         World.Reset();
-        Plat.InitLua();
-        GameObject sdk = PlatScene.Build();
-        sdk.AddComponent<SDKConfig>();
-        World.Run(1);
+        using var boot = World.Boot();
+        GameObject sdk = GameObject.Find(SdkPath), uiRoot = GameObject.Find("_ROOT/UI_SYSTEM/_UI_ROOT");
+        LuaLog.Clear();
         // Pay through the SDK: the ten strings reach the phone; nothing answers paid.
-        var logs = Plat.Logs(() =>
+        Assert.Equal(new[] { "pay(6, Gems, p1, Game, Ann, u1, cp, 9, s1, ord7)" }, Plat.Calls(() =>
         {
             SDKSender.ShowPay("6", "Gems", "p1", "Game", "Ann", "u1", "cp", "9", "s1", "ord7");
             SDKSender.ShowGAEAPay("app", "s1", "u1", "6", "ord8", "gem", "6", "ext", "USD", "sig");
-        });
-        Assert.Equal(new[] { "pay(6, Gems, p1, Game, Ann, u1, cp, 9, s1, ord7)" }, logs.Where(l => l.StartsWith(Activity)).Select(l => l.Substring(Activity.Length)));
+        }));
         World.Run(5);
         Assert.Empty(LuaLog.Events());
 
@@ -103,11 +99,10 @@ public class PlatformTests
         SDKSender.SetSenderImpl(new SDKSender_Dev());
         sdk.AddComponent<SDKReceiver_Dev>();
         SDKSender.SendSDKCommand("SetGameServerAddress", "127.0.0.1");
-        GameObject uiRoot = GameObjectHelper.Find("_ROOT/UI_SYSTEM/_UI_ROOT");
         SDKSender.ShowGAEAPay("app1", "s3", "u1", "6", "ord8", "gem", "6", "ext", "USD", "ignored");
         World.Run(4);
         Assert.Equal("PanelDevSDKPayment(Clone)", uiRoot.transform.GetChild(0).name);
-        logs = Plat.Logs(() =>
+        var logs = Plat.Logs(() =>
         {
             Click(uiRoot, "confirmBtn");
             Assert.True(World.RunUntil(() => LuaLog.Events().Count > 0 && pay.Count > 0, 300, 5));
@@ -133,8 +128,8 @@ public class PlatformTests
     public void J55_DevLoginPanel()
     {
         World.Reset();
-        Plat.InitLua();
-        GameObject sdk = PlatScene.Build();
+        using var boot = World.Boot();
+        GameObject sdk = GameObject.Find(SdkPath), uiRoot = GameObject.Find("_ROOT/UI_SYSTEM/_UI_ROOT");
         using var login = new PortServer(18080) { Answer = "{\"token\":\"dev\"}" };
         SDKSender.SetSenderImpl(new SDKSender_Dev());
         sdk.AddComponent<SDKReceiver_Dev>();
@@ -143,7 +138,6 @@ public class PlatformTests
         World.Run(1);
         SDKReceiver.GetLoginToken(true);
         PlayerPrefs.SetString("LastLoginUserIp", "127.0.0.1");
-        GameObject uiRoot = GameObjectHelper.Find("_ROOT/UI_SYSTEM/_UI_ROOT");
         Func<DevSDK_LoginUI> show = () =>
         {
             SDKSender.ShowLogin(true);
@@ -161,8 +155,7 @@ public class PlatformTests
         GameObjectHelper.FindChildByName(layout, "accuntInput").GetComponent<InputField>().text = "tester";
         LuaLog.Clear();
         Click(layout, "submitBtn");
-        Assert.True(World.RunUntil(() => LuaLog.Events().Count > 2, 300, 5));
-        Assert.Equal(new[] { "SDKUserLogin", "StartDoSDKLogin", "LoginToServerSuccess|{\"token\":\"dev\"}" }, LuaLog.Events());
+        Events("SDKUserLogin", "StartDoSDKLogin", "LoginToServerSuccess|{\"token\":\"dev\"}");
         Assert.Equal("/debuglogin {\"DeviceID\":\"tester\"}", login.Bodies.Single());
         Assert.Equal(new[] { "tester", "127.0.0.1", "17800" }, new[] { "LastLoginUserName", "LastLoginUserIp", "LastLoginUserPort" }.Select(k => PlayerPrefs.GetString(k)));
         Assert.True(panel == null && uiRoot.transform.childCount == 0);
@@ -186,8 +179,7 @@ public class PlatformTests
         Assert.Empty(layout.GetComponentInChildren<Dropdown>().options);
         LuaLog.Clear();
         Click(layout, "submitBtn");
-        Assert.True(World.RunUntil(() => LuaLog.Events().Count > 2, 300, 5));
-        Assert.Equal(new[] { "SDKUserLogin", "StartDoSDKLogin", "NetworkConnectFail" }, LuaLog.Events());
+        Events("SDKUserLogin", "StartDoSDKLogin", "NetworkConnectFail");
         Assert.Single(login.Bodies);
         Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("LastLoginUserIp")));
     }
@@ -196,11 +188,12 @@ public class PlatformTests
     public void J56_BugReportWritesSessionLogAndUploadsItAtNextStart()
     {
         World.Reset();
-        var forms = new List<string>();
+        var forms = new List<Dictionary<string, string>>();
         var queries = new List<string>();
         using var server = new TestServer().Map("/bug", (req, rsp) =>
         {
-            lock (forms) { forms.Add(new StreamReader(req.InputStream).ReadToEnd()); queries.Add(req.Url.Query); }
+            var form = new StreamReader(req.InputStream).ReadToEnd().Split('&').ToDictionary(kv => kv.Split('=')[0], kv => WebUtility.UrlDecode(WebUtility.UrlDecode(kv.Split('=')[1])));
+            lock (forms) { forms.Add(form); queries.Add(req.Url.Query); }
         });
         GlobeVar.BugReportUrl = server.Url + "/bug";
         GlobeVar.bugMaxLen = 200 * 1024;
@@ -209,7 +202,7 @@ public class PlatformTests
         string logFile = Path.Combine(DirDefine.DOCUMENT_DIR, "_card_log.log");
         File.Delete(logFile);
 
-        var report = new GameObject("GameManager").AddComponent<BugReport>();
+        new GameObject("GameManager").AddComponent<BugReport>();
         World.Run(1);
         Eventer.Fire("BinaryPackageParamInitized");
         Debug.Log("plain line");
@@ -223,11 +216,8 @@ public class PlatformTests
         World.Run(1);
         string text = File.ReadAllText(logFile);
         Assert.Matches(@"^Time\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\]Bin\[[^\]]*\]Local\[[^\]]*\]`dev=[^;]*;uid=" + SystemInfo.deviceUniqueIdentifier + ";os=[^;]*;mem=\\d+;server_id=s9;`", text);
-        Assert.Contains("\t(W)warn one", text);
-        Assert.Contains("\t(E)error two", text);
-        Assert.Contains("boom", text);
-        Assert.DoesNotContain("plain line", text);
-        Assert.DoesNotContain("Animator has not", text);
+        Assert.True(text.Contains("\t(W)warn one") && text.Contains("\t(E)error two") && text.Contains("boom"));
+        Assert.False(text.Contains("plain line") || text.Contains("Animator has not"));
         Assert.Empty(forms);
 
         // Next start: the previous session's log is posted and deleted.
@@ -238,11 +228,9 @@ public class PlatformTests
         Assert.False(File.Exists(logFile));
         Assert.True(World.RunUntil(() => { lock (forms) return forms.Count == 1; }, 300, 5));
         Assert.Equal("?platform=1", queries[0]);
-        var form = forms[0].Split('&').ToDictionary(kv => kv.Split('=')[0], kv => WebUtility.UrlDecode(WebUtility.UrlDecode(kv.Split('=')[1])));
-        Assert.StartsWith("Time[", form["version"]);
-        Assert.StartsWith("dev=", form["deviceinfo"]);
-        Assert.Contains("\t(E)error two", form["content"]);
-        Assert.Equal(new[] { "10.1.1.1:15751", "L77", "A5", "Ann" }, new[] { form["svr"], form["login_id"], form["actor_id"], form["actor_name"] });
+        var f = forms[0];
+        Assert.True(f["version"].StartsWith("Time[") && f["deviceinfo"].StartsWith("dev=") && f["content"].Contains("\t(E)error two"));
+        Assert.Equal(new[] { "10.1.1.1:15751", "L77", "A5", "Ann" }, new[] { f["svr"], f["login_id"], f["actor_id"], f["actor_name"] });
 
         // On mobile data only bugMaxLen bytes of the log go; at shutdown it is sent too.
         Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
@@ -254,9 +242,9 @@ public class PlatformTests
         Assert.True(World.RunUntil(() => { lock (forms) return forms.Count == 2; }, 300, 5));
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Assert.False(File.Exists(logFile));
-        form = forms[1].Split('&').ToDictionary(kv => kv.Split('=')[0], kv => WebUtility.UrlDecode(WebUtility.UrlDecode(kv.Split('=')[1])));
+        f = forms[1];
         // The 3 bytes of the file's UTF-8 BOM count in bugMaxLen.
-        Assert.Equal(297, Encoding.UTF8.GetByteCount(form["version"] + "`" + form["deviceinfo"] + "`" + form["content"]));
+        Assert.Equal(297, Encoding.UTF8.GetByteCount(f["version"] + "`" + f["deviceinfo"] + "`" + f["content"]));
         GlobeVar.SetParam("server_id", "");
     }
 
@@ -291,8 +279,7 @@ public class PlatformTests
     public void J58_CaptureKeptAndImagesResized()
     {
         World.Reset();
-        var cam = new GameObject("ActorCamera").AddComponent<Camera>();
-        cam.gameObject.AddComponent<SceneCaptureControl>();
+        new GameObject("ActorCamera", typeof(Camera), typeof(SceneCaptureControl));
         var native = new GameObject("Native").AddComponent<NativeManager>();
         World.Run(1);
         native.UploadCaptureScreen("shot/", true, true, false, 0f, 0f, 0.5f, 1f);
@@ -325,46 +312,49 @@ public class PlatformTests
     public void J59_SystemInputAndUtilities()
     {
         World.Reset();
-        Plat.InitLua();
-        var input = new GameObject("SystemInput").AddComponent<SystemInput>();
-        Input.SetKey(KeyCode.Escape, true);
-        World.Run(1);
-        Input.SetKey(KeyCode.Escape, false);
-        input.gameObject.SendMessage("OnApplicationPause", true);
-        input.gameObject.SendMessage("OnApplicationFocus", false);
-        input.gameObject.SendMessage("OnApplicationFocus", true);
-        // Before Lua has started only the focus gets through.
+        using var boot = World.Boot();
+        GameObject input = GameObject.Find("_ROOT/GLOBAL_MANAGER/SystemInput");
+        Action send = () =>
+        {
+            Input.SetKey(KeyCode.Escape, true);
+            World.Run(1);
+            Input.SetKey(KeyCode.Escape, false);
+            World.Run(1);
+            input.SendMessage("OnApplicationPause", true);
+            input.SendMessage("OnApplicationFocus", false);
+            input.SendMessage("OnApplicationPause", false);
+            input.SendMessage("OnApplicationFocus", true);
+        };
+        LuaLog.Clear();
+        send();
+        Assert.Equal(new[] { "SystemInput|androidBackKey", "AppPause", "AppResume", "AppFocus" }, LuaLog.Events());
+        // A new VM not yet started (as GameManager makes at a reload): only the focus gets through.
+        LuaManager.Ins.Init();
+        LuaManager.Ins.DoString("EventLog = {} function CSharpFireEvent(...) EventLog[#EventLog+1] = table.pack(...) end");
+        LuaFunSet.Init();
+        send();
         Assert.Equal(new[] { "AppFocus" }, LuaLog.Events());
+
         SystemUtils.SetNeverSleep(true);
         Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
         SystemUtils.SetNeverSleep(false);
         Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
-        Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
-        Assert.True(SystemUtils.IsNetworkEnable());
-        Assert.False(SystemUtils.IsWifiEnable());
-        Application.internetReachability = NetworkReachability.NotReachable;
-        Assert.False(SystemUtils.IsNetworkEnable());
-        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        Assert.True(SystemUtils.IsWifiEnable());
+        Func<NetworkReachability, bool[]> net = r => { Application.internetReachability = r; return new[] { SystemUtils.IsNetworkEnable(), SystemUtils.IsWifiEnable() }; };
+        Assert.Equal(new[] { true, false }, net(NetworkReachability.ReachableViaCarrierDataNetwork));
+        Assert.False(net(NetworkReachability.NotReachable)[0]);
+        Assert.True(net(NetworkReachability.ReachableViaLocalAreaNetwork)[1]);
         Assert.Equal(SystemInfo.systemMemorySize < 750, SystemUtils.IsLowMemory());
         SystemUtils.SetQualityLevel(2);
         Assert.Equal(2, SystemUtils.GetCurrentQualityLevel());
         Assert.Equal(string.Format("os[{0}] name[{1}] uid[{2}]", SystemInfo.operatingSystem, SystemInfo.deviceModel, SystemInfo.deviceUniqueIdentifier), SystemUtils.GetFullDeviceInfo());
         string clip = "x";
-        var logs = Plat.Logs(() =>
+        Assert.Equal(new[] { "quitApp()", "restartApp()", "AndroidJava CallStatic com.obvivo.android.Utils.setClipboardString(hello)", "AndroidJava CallStatic com.obvivo.android.Utils.getClipboardString()" }, Plat.Calls(() =>
         {
             SystemUtils.QuitApp();
             SystemUtils.RestartApp();
             SystemUtils.SetClipBoardString("hello");
             clip = SystemUtils.GetClipBoardString();
-        });
-        Assert.Equal(new[]
-        {
-            Activity + "quitApp()",
-            Activity + "restartApp()",
-            "AndroidJava CallStatic com.obvivo.android.Utils.setClipboardString(hello)",
-            "AndroidJava CallStatic com.obvivo.android.Utils.getClipboardString()",
-        }, logs.Where(l => l.StartsWith("AndroidJava Call")));
+        }));
         Assert.Null(clip);
     }
 }

@@ -14,7 +14,8 @@ public class UtilityTests
     public void J60_MarqueeRollingNumberAndAccordion()
     {
         World.Reset();
-        Plat.InitLua();
+        using var boot = World.Boot();
+        LuaLog.Clear();
         // Marquee: 100 units at 100/s, one frame is 1/30 s.
         var lamp = new GameObject("lamp").AddComponent<HorseLampLabel>();
         var start = LuaManager.Ins.NewLuaTable();
@@ -160,9 +161,8 @@ public class UtilityTests
     public void J62_ChatFilterLoadsListAndMasksWords()
     {
         World.Reset();
-        PlatScene.Build();
-        ChatDirtyWords.Init();
-        World.Run(3);
+        // The boot loads the list (GameManager calls ChatDirtyWords.Init).
+        using var boot = World.Boot();
         Assert.True(ChatDirtyWords.IsValidString("hello there, idio"));
         Assert.False(ChatDirtyWords.IsValidString("you are stupid"));
         Assert.False(ChatDirtyWords.IsValidString("笨蛋!"));
@@ -317,6 +317,53 @@ public class UtilityTests
         Assert.Equal(4UL, delta.ProcessedProtos);
         Assert.Contains("包流量[收(5/4)", delta.ToString());
 
+    }
+
+    [Fact]
+    public void J65_PingReplyBecomesPingServerInfo()
+    {
+        World.Reset();
+        using var boot = World.Boot();
+        GameObject ping = GameObject.Find("_ROOT/GLOBAL_MANAGER/PingComponent");
+        LuaLog.Clear();
+        // The loop records ids 2, 3, ... (the request that would carry them to the server is missing from the code).
+        Eventer.Fire("ServerPingRsp", 2u);
+        Eventer.Fire("SceneServerValid");
+        Eventer.Fire("SceneServerValid");
+        Assert.True(ping.GetComponent<OssReport>().enabled);
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        System.Threading.Thread.Sleep(50);
+        Eventer.Fire("ServerPingRsp", 3u);
+        long wall = clock.ElapsedMilliseconds;
+        string[] info = LuaLog.Events().Single().Split('|');
+        Assert.Equal(new[] { "PingServerInfo", "2", "false" }, new[] { info[0], info[1], info[3] });
+        Assert.InRange(int.Parse(info[2]), 50, wall);
+        Assert.Equal(int.Parse(info[2]), PingComponent.PickPingValueAndClear);
+        Assert.Equal(0, PingComponent.PickPingValueAndClear);
+        // Answered, unknown and not yet sent ids are dropped; an older unanswered one still counts.
+        Eventer.Fire("ServerPingRsp", 3u);
+        Eventer.Fire("ServerPingRsp", 4u);
+        Eventer.Fire("ShowGameManagerDebugInfo");
+        Eventer.Fire("ServerPingRsp", 2u);
+        Assert.Equal(2, LuaLog.Events().Count);
+        Assert.EndsWith("|true", LuaLog.Events()[1]);
+        // One loop, one id every 2 s.
+        World.Run(61);
+        Eventer.Fire("ServerPingRsp", 5u);
+        Eventer.Fire("ServerPingRsp", 4u);
+        Assert.Equal(3, LuaLog.Events().Count);
+        // Each stop event ends the loop and disables the report.
+        uint id = 4;
+        foreach (string stop in new[] { "SceneServerInvalid", "NetworkDisconnect", "NetworkNeedRelogin" })
+        {
+            Eventer.Fire("SceneServerValid");
+            Assert.True(ping.GetComponent<OssReport>().enabled);
+            Eventer.Fire(stop);
+            Assert.False(ping.GetComponent<OssReport>().enabled);
+            World.Run(61);
+            Eventer.Fire("ServerPingRsp", ++id + 1);
+        }
+        Assert.Equal(3, LuaLog.Events().Count);
     }
 
     [Fact]

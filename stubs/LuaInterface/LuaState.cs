@@ -3,6 +3,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using KeraLua;
 
@@ -10,11 +12,12 @@ namespace LuaInterface
 {
     public class LuaState
     {
-        // C# methods reached through NLua get plain Lua tables as LuaInterface.LuaTable and return
-        // whole numbers as integers (so 3.0 prints as 3, as under LuaJIT); print goes to the log;
-        // the chunk returns the message handler for protected calls and a get and a set helper.
+        // C# methods reached through NLua get plain Lua tables as LuaInterface.LuaTable and numbers for
+        // string parameters as text, and return whole numbers as integers (so 3.0 prints as 3, as under
+        // LuaJIT); print goes to the log; the chunk returns the message handler for protected calls and a
+        // get and a set helper.
         const string Prelude = @"
-local wrapTable, searcher = ...
+local wrapTable, searcher, numbersAsText = ...
 local fm = debug.getregistry().luaNet_function
 local call = fm.__call
 local function whole(...)
@@ -33,7 +36,7 @@ fm.__call = function(f, ...)
         local v = a[i]
         if type(v) == 'table' and getmetatable(v) == nil then a[i] = wrapTable(v) end
     end
-    return whole(call(f, table.unpack(a, 1, n)))
+    return whole(call(numbersAsText(f, table.unpack(a, 1, n))))
 end
 table.insert(package.searchers, 2, searcher)
 luanet.load_assembly('Game')
@@ -53,6 +56,9 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
         static readonly List<LuaState> states = new List<LuaState>();
         static readonly KeraLua.LuaFunction wrapTableFn = WrapTable;
         static readonly KeraLua.LuaFunction searcherFn = SearchScript;
+        static readonly KeraLua.LuaFunction numbersAsTextFn = NumbersAsText;
+        static readonly Type methodWrapper = typeof(NLua.Lua).Assembly.GetType("NLua.Method.LuaMethodWrapper");
+        const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic;
 
         public IntPtr L;
         public ObjectTranslator translator;
@@ -70,13 +76,15 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
             L = state.Handle;
             states.Add(this);
             translator = new ObjectTranslator(this);
+            NumbersAsDouble();
             if (state.LoadString(Prelude, "=prelude") != LuaStatus.OK)
             {
                 throw new LuaException(state.ToString(-1, false));
             }
             state.PushCFunction(wrapTableFn);
             state.PushCFunction(searcherFn);
-            if (state.PCall(2, 3, 0) != LuaStatus.OK)
+            state.PushCFunction(numbersAsTextFn);
+            if (state.PCall(3, 3, 0) != LuaStatus.OK)
             {
                 throw new LuaException(state.ToString(-1, false));
             }
@@ -421,6 +429,44 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
             s.PushCopy(1);
             ls.PushObject(s, new LuaTable(s.Ref(LuaRegistry.Index), ls));
             return 1;
+        }
+
+        // ToLua hands C# every Lua number as a double: so NLua does for object (and params object[]) parameters.
+        void NumbersAsDouble()
+        {
+            object tr = typeof(NLua.Lua).GetProperty("Translator", Hidden).GetValue(lua);
+            object check = tr.GetType().GetField("typeChecker", Hidden).GetValue(tr);
+            var extract = (IDictionary)check.GetType().GetField("_extractValues", Hidden).GetValue(check);
+            var asObject = (Delegate)extract[typeof(object)];
+            Func<Lua, int, object> get = (s, i) => s.Type(i) == LuaType.Number ? s.ToNumber(i) : asObject.DynamicInvoke(s, i);
+            extract[typeof(object)] = Delegate.CreateDelegate(asObject.GetType(), get.Target, get.Method);
+        }
+
+        // Given an NLua method and its arguments, turns each number that every overload takes as a string
+        // into its text, as ToLua's lua_tostring does (NLua refuses it); returns the method and the arguments.
+        static int NumbersAsText(IntPtr L)
+        {
+            var s = Lua.FromIntPtr(L);
+            var ls = Find(L);
+            int n = s.GetTop();
+            s.PushCopy(1);
+            if (s.Handle != ls.L) s.XMove(ls.state, 1);
+            object w = (ls.lua.Pop() as Delegate)?.Target;
+            if (w == null || w.GetType() != methodWrapper) return n;
+            var methods = (MethodBase[])methodWrapper.GetField("_members", Hidden).GetValue(w)
+                ?? new[] { (MethodBase)methodWrapper.GetField("_method", Hidden).GetValue(w) };
+            // An instance method not bound to its object takes it first.
+            int first = methodWrapper.GetField("_target", Hidden).GetValue(w) != null || methods.All(m => m.IsStatic || m.IsConstructor) ? 2 : 3;
+            for (int i = first; i <= n; i++)
+            {
+                var types = methods.Select(m => m.GetParameters()).Where(ps => i - first < ps.Length).Select(ps => ps[i - first].ParameterType);
+                if (s.Type(i) == LuaType.Number && types.Any() && types.All(t => t == typeof(string)))
+                {
+                    s.PushString(ToText(s, i));
+                    s.Replace(i);
+                }
+            }
+            return n;
         }
 
         // require("a.b") loads LuaScript/a/b.lua the way LuaManager.LoadFile finds scripts.
