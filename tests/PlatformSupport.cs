@@ -7,10 +7,26 @@ using System.Text;
 using System.Threading;
 using ProtoBuf;
 using UnityEngine;
+using Xunit;
 
-/// <summary>Helpers of PlatformTests and UtilityTests.</summary>
 public static class Plat
 {
+    /// <summary>World.Reset and World.Boot, then Lua's event log emptied.</summary>
+    public static TestServer Boot()
+    {
+        World.Reset();
+        TestServer boot = World.Boot();
+        LuaLog.Clear();
+        return boot;
+    }
+
+    /// <summary>Steps frames (for HTTP) until Lua heard as many events as wanted; checks them.</summary>
+    public static void Events(params string[] want)
+    {
+        Assert.True(World.RunUntil(() => LuaLog.Events().Count >= want.Length, 300, 5));
+        Assert.Equal(want, LuaLog.Events());
+    }
+
     /// <summary>Log lines written while the action runs.</summary>
     public static List<string> Logs(Action a)
     {
@@ -23,20 +39,20 @@ public static class Plat
 
     const string Activity = "AndroidJava Call com.unity3d.player.UnityPlayer.currentActivity.";
 
-    /// <summary>The calls the Android stand-in logged while the action runs; the current activity's without that prefix.</summary>
+    /// <summary>The Android stand-in's calls while the action runs (the activity's without its prefix).</summary>
     public static List<string> Calls(Action a)
     {
         return Logs(a).Where(l => l.StartsWith("AndroidJava Call")).Select(l => l.StartsWith(Activity) ? l.Substring(Activity.Length) : l).ToList();
     }
 }
 
-/// <summary>An HTTP server on a fixed 127.0.0.1 port (for the addresses the code builds with its own port).</summary>
+/// <summary>An HTTP server on 127.0.0.1 at a port the code names; keeps "path body" of each request.</summary>
 public sealed class PortServer : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
     public readonly List<string> Bodies = new List<string>();
     public volatile int Status = 200;
-    public string Answer = "ok";
+    public string Answer;
 
     public PortServer(int port)
     {
@@ -44,16 +60,12 @@ public sealed class PortServer : IDisposable
         listener.Start();
         new Thread(() =>
         {
-            while (listener.IsListening)
+            for (HttpListenerContext ctx; listener.IsListening; ctx.Response.Close())
             {
-                HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch { return; }
-                string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-                lock (Bodies) Bodies.Add(ctx.Request.Url.AbsolutePath + " " + body);
+                lock (Bodies) Bodies.Add(ctx.Request.Url.AbsolutePath + " " + new StreamReader(ctx.Request.InputStream).ReadToEnd());
                 ctx.Response.StatusCode = Status;
-                byte[] b = Encoding.UTF8.GetBytes(Answer);
-                ctx.Response.OutputStream.Write(b, 0, b.Length);
-                ctx.Response.Close();
+                ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes(Answer));
             }
         }) { IsBackground = true }.Start();
     }
