@@ -114,6 +114,11 @@ public class BootTests
     {
         World.Reset();
         var asked = new List<int>();
+        var failed = new List<int>();
+        var started = new List<int>();
+        var probe = new Eventer.Scope(new GameObject("probe"));
+        probe.Listen("ServerVersionFileDownloadFail", args => failed.Add(Time.frameCount));
+        probe.Listen("ServerVersionFileDownloadStart", args => started.Add(Time.frameCount));
         using (var server = World.Boot((req, rsp) =>
         {
             lock (asked) asked.Add(Time.frameCount);
@@ -123,9 +128,11 @@ public class BootTests
         }, 1000))
         {
             Assert.Equal(3, asked.Count);
-            // WaitForSeconds(5) between tries: 150 frames of 1/30 s, plus the frames the failed request took.
-            Assert.InRange(asked[1] - asked[0], 150, 200);
-            Assert.InRange(asked[2] - asked[1], 150, 200);
+            // The next try starts 5 s (150 frames of 1/30 s) after each failure.
+            Assert.Equal(2, failed.Count);
+            Assert.Equal(3, started.Count);
+            Assert.InRange(started[1] - failed[0], 150, 151);
+            Assert.InRange(started[2] - failed[1], 150, 151);
             Assert.True(LuaManager.Ins.IsLuaStarted());
         }
     }
