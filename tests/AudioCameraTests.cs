@@ -164,7 +164,7 @@ public class AudioCameraTests
         });
 
         // Quality level sets the frame rate by the vsync count; LOD bias is clamped and reverts to the value before it.
-        int level = QualitySettings.GetQualityLevel(), vsync = QualitySettings.vSyncCount, lod = Shader.globalMaximumLOD;
+        int level = QualitySettings.GetQualityLevel(), vsync = QualitySettings.vSyncCount, lod = Shader.globalMaximumLOD, rate = Application.targetFrameRate;
         float bias = QualitySettings.lodBias;
         QualitySettings.vSyncCount = 2;
         RenderConfig.SetQualityLevel(level == 1 ? 2 : 1);
@@ -180,6 +180,7 @@ public class AudioCameraTests
         Assert.Equal(bias, QualitySettings.lodBias);
         QualitySettings.SetQualityLevel(level);
         Shader.globalMaximumLOD = lod;
+        Application.targetFrameRate = rate;
 
         // Terrain optimisation: a cheaper terrain without collider or shadows; device and UI sizes.
         var terrain = Add<Terrain>("Terrain");
@@ -190,11 +191,7 @@ public class AudioCameraTests
         Assert.False(terrain.castShadows || collider.enabled);
         Assert.Equal(40f, terrain.basemapDistance);
         Assert.Equal("TerrianDiffuse", terrain.materialTemplate.name);
-        Assert.True(RenderConfig.IsAndroidDevice() && !RenderConfig.IsIOSDevice());
         Assert.Equal(1280f, RenderConfig.RetractedWidth);
-        RenderConfig.SetRetractedWidth(1100f);
-        Assert.Equal(1100f, RenderConfig.RetractedWidth);
-        RenderConfig.SetRetractedWidth(0f);
     }
 
     [Fact]

@@ -189,7 +189,7 @@ C.ChangeCardCameraDepth(true)");
             SpriteRenderer cost = go.transform.Find("Cost/Num").GetComponent<SpriteRenderer>();
             Assert.Equal((7, 3, false, false, Color.red), (card.LogicId, card.SortId, go.transform.Find("Cost").gameObject.activeSelf, go.GetComponent<HandCardEventHandler>().enabled, cost.color));
             Assert.Equal(new[] { "card_001", "type_attack", "cost_1" }, new[] { card.CardImage.name, card.CardTypeImage.name, cost.sprite.name });
-            Assert.Equal(("Strike", "Deal 6"), (card.TitleText, go.transform.Find("Description/Text").GetComponent<TMPro.TextMeshPro>().text));
+            Assert.Equal(("Strike", "Deal 6"), (go.transform.Find("Title/Text").GetComponent<TMPro.TextMeshPro>().text, go.transform.Find("Description/Text").GetComponent<TMPro.TextMeshPro>().text));
             Assert.Equal((Color.red, Color.blue), (card.GetOutColor(), card.GetInColor()));
             Assert.Equal("UIFX_kapai_xiaoshi_01", card.SpecialAniRoot.transform.GetChild(0).name);
             HandAgenetHelp.SetAgentCardCanUse(go, true);
@@ -205,7 +205,7 @@ C.ChangeCardCameraDepth(true)");
             HandAgenetHelp.SetAgentTargetSelectMode(target.gameObject, 2);
             target.SetTargetImage("Card/Art/target_001");
             target.TitleText = "Slime";
-            Assert.Equal(("m1", 2, "target_001", "Slime"), (target.LogicId, target.SelectMode, target.TargetImage.name, target.TitleText));
+            Assert.Equal(("m1", 2, "target_001", "Slime"), (target.LogicId, target.SelectMode, target.TargetImage.name, target.transform.Find("Title/Text").GetComponent<TMPro.TextMeshPro>().text));
             Assert.Empty(errors);
             // An object without the agent: logged, unchanged.
             HandAgenetHelp.SetAgentCardCanUse(target.gameObject, false);
@@ -515,6 +515,7 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         Cmd("SetHandItem", item.gameObject);
         Assert.False(item.gameObject.activeSelf);
         World.Run(12);
+        Vector3 mouse = Input.mousePosition;
         try
         {
             foreach (bool onTarget in new[] { true, false })
@@ -541,6 +542,7 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         finally
         {
             Input.SetMouseButton(0, false);
+            Input.mousePosition = mouse;
         }
     }
 

@@ -25,13 +25,15 @@ public class DownloadTests
         using (World.Boot())
         {
             byte[] big = Data(200000);
-            web.Map("/big", (q, r) => { r.ContentLength64 = big.Length; r.OutputStream.Write(big, 0, 100000); r.OutputStream.Flush(); Thread.Sleep(300); r.OutputStream.Write(big, 100000, 100000); });
+            // The second half is held back until the game has reported progress on the first.
+            var half = new ManualResetEventSlim();
+            web.Map("/big", (q, r) => { r.ContentLength64 = big.Length; r.OutputStream.Write(big, 0, 100000); r.OutputStream.Flush(); half.Wait(10000); r.OutputStream.Write(big, 100000, 100000); });
             web.Map("/post", (q, r) => { byte[] b = Encoding.UTF8.GetBytes(q.HttpMethod + " " + new StreamReader(q.InputStream).ReadToEnd()); r.OutputStream.Write(b, 0, b.Length); });
             web.Map("/notice", "{\"result\":0,\"error\":\"\",\"content\":[{\"timeStamp\":7,\"info\":\"Hello%20World\"}]}");
             web.Map("/down", "{}", 500);
             web.Map("/servers", "s1;s2");
             var progress = new List<float>();
-            new Eventer.Scope(GameManager.Ins.gameObject).Listen("DownloadingFileProgress", a => { if (((string)a[0]).EndsWith("/big")) progress.Add((float)a[1]); });
+            new Eventer.Scope(GameManager.Ins.gameObject).Listen("DownloadingFileProgress", a => { if (((string)a[0]).EndsWith("/big")) { progress.Add((float)a[1]); if ((float)a[1] > 0f && (float)a[1] < 1f) half.Set(); } });
             var got = new List<string>();
             DownloadCallback cb = (e, u, w) => got.Add(u.Substring(web.Url.Length) + " " + (e ?? (w.downloadHandler.data.Length > 1000 ? w.downloadHandler.data.SequenceEqual(big).ToString() : w.downloadHandler.text)));
             DownloadManager.Ins.Download(web.Url + "/big", cb, true);

@@ -167,6 +167,9 @@ public class PatchTests
     public void J5_QaRedirectAndInstallNewBinaryPrompt()
     {
         World.Reset();
+        string listUrl = GlobeVar.serverListUrl, port = GlobeVar.serverPort;
+        try
+        {
         using (var boot = World.Boot("<version current='0.9.0.0'><qa><x bin='0.9.0.0' serverListUrl='http://127.0.0.1:1/no' serverPort='1'/>"
             + "<x bin='1.0.0.0' serverListUrl='http://127.0.0.1:1/qa' serverPort='4242'/></qa></version>"))
         {
@@ -187,6 +190,8 @@ public class PatchTests
             Assert.True(World.RunUntil(() => ev.Count > 1, 300, 5));
             Assert.Equal("ServerVersionFileInvalid", ev[1]);
         }
+        }
+        finally { GlobeVar.serverListUrl = listUrl; GlobeVar.serverPort = port; }
     }
 
     // Installed patches on disk before the start: 1.0.0.0 -> 1.0.0.1 (a replaced exclusive bundle, a diff bundle, a scene

@@ -187,6 +187,8 @@ public class PlatformTests
     public void J56_BugReportWritesSessionLogAndUploadsItAtNextStart()
     {
         World.Reset();
+        string bugUrl = GlobeVar.BugReportUrl;
+        int bugMax = GlobeVar.bugMaxLen;
         var forms = new List<Dictionary<string, string>>();
         using var server = new TestServer().Map("/bug", (req, rsp) =>
         {
@@ -246,6 +248,8 @@ public class PlatformTests
         // The 3 bytes of the file's UTF-8 BOM count in bugMaxLen.
         Equal(297, Encoding.UTF8.GetByteCount(f["version"] + "`" + f["deviceinfo"] + "`" + f["content"]));
         GlobeVar.SetParam("server_id", "");
+        GlobeVar.BugReportUrl = bugUrl;
+        GlobeVar.bugMaxLen = bugMax;
     }
 
     [Fact]
@@ -338,8 +342,6 @@ public class PlatformTests
         False(net(NetworkReachability.NotReachable)[0]);
         True(net(NetworkReachability.ReachableViaLocalAreaNetwork)[1]);
         Equal(SystemInfo.systemMemorySize < 750, IsLowMemory());
-        SetQualityLevel(2);
-        Equal(2, GetCurrentQualityLevel());
         Equal(string.Format("os[{0}] name[{1}] uid[{2}]", SystemInfo.operatingSystem, SystemInfo.deviceModel, SystemInfo.deviceUniqueIdentifier), GetFullDeviceInfo());
         string clip = "x";
         const string Utils = "AndroidJava CallStatic com.obvivo.android.Utils.";

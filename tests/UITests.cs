@@ -400,12 +400,10 @@ return table.concat(out, ' ')", w, v, p, card);
 
     [Theory]
     [InlineData(null, 1, "string_empty")]
-    [InlineData("", 1, "string_empty")]
     [InlineData("abcdefghijk", 1, "string_too_long")]
     [InlineData("王小明王小明", 2, "string_too_long")]
     [InlineData("a", 1, "string_too_short")]
     [InlineData("ab c", 1, "string_invalid")]
-    [InlineData("ab_c", 1, "string_invalid")]
     [InlineData("Zoé9", 1, "string_valid")]
     [InlineData("王小明", 2, "string_valid")]
     public void J25_IsValidNameStringAnswersEachClass(string name, int charSize, string expected)

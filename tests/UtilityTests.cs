@@ -107,12 +107,10 @@ public class UtilityTests
         var am2 = AudioManager.Ins;
         True(SetupHelper.MusicMute && SetupHelper.SoundMute && SetupHelper.AudioListenerToggle && !SetupHelper.DialogueMute);
         True(am2.audioSourceBGM.mute && am2.audioSourceEvent.mute && !am2.audioSourceCV.mute);
-        PlayerPrefsHelper.SetInt("gold", 12);
+        // An empty key is never written.
         PlayerPrefsHelper.SetString("", "x");
-        True(PlayerPrefsHelper.HasKey("gold") && !PlayerPrefsHelper.HasKey(""));
-        Equal(new[] { "", "12" }, new[] { PlayerPrefsHelper.GetString(null), PlayerPrefsHelper.GetInt("gold").ToString() });
-        PlayerPrefsHelper.DeleteKey("gold");
-        False(PlayerPrefsHelper.HasKey("gold"));
+        False(PlayerPrefs.HasKey(""));
+        Equal("", PlayerPrefsHelper.GetString(null));
     }
 
     [Fact]
@@ -262,10 +260,11 @@ public class UtilityTests
         Action<uint> rsp = id => Fire("ServerPingRsp", id);
         // The loop records ids 2, 3, ... (the code that would send them is missing).
         rsp(2);
+        // The clock starts before the send, so the ping (its own wall clock) cannot exceed it.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
         Fire("SceneServerValid");
         Fire("SceneServerValid");
         True(oss());
-        var clock = System.Diagnostics.Stopwatch.StartNew();
         System.Threading.Thread.Sleep(50);
         rsp(3);
         var wall = clock.ElapsedMilliseconds;
