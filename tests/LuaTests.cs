@@ -30,20 +30,7 @@ Mod = require('ui.mod')";
     {
         string path = Path.Combine(Application.persistentDataPath, VFSRuntimeMap.VFS_RUNTIME_DIR + package + ".bytes");
         Directory.CreateDirectory(Path.GetDirectoryName(path));
-        using (var w = new BinaryWriter(File.Create(path)))
-        {
-            for (int i = 0; i < 6; i++) w.Write(0);
-            w.Write(new byte[16]);
-            w.Write(files.Length);
-            foreach (var f in files)
-            {
-                byte[] n = Utf8(f.name);
-                w.Write(n.Length);
-                w.Write(n);
-                w.Write(f.data.Length);
-                w.Write(f.data);
-            }
-        }
+        File.WriteAllBytes(path, Vfs.Build(false, null, files));
     }
 
     static void MountVfs()

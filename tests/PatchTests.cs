@@ -24,19 +24,6 @@ public class PatchTests
         return ms.ToArray();
     }
 
-    // A VFS archive: seconds, ver[4], encrypt, md5[16], count, then (nameLen, name, dataLen, data), XOR 0x7F when encrypted.
-    static byte[] Vfs(bool xor, byte[] md5, params (string name, byte[] data)[] files)
-    {
-        var ms = new MemoryStream();
-        var w = new BinaryWriter(ms);
-        foreach (int x in new[] { 0, 1, 0, 0, 0, xor ? 1 : 0 }) w.Write(x);
-        w.Write(md5 ?? new byte[16]);
-        w.Write(files.Length);
-        Func<byte[], byte[]> X = b => xor ? b.Select(c => (byte)(c ^ 0x7F)).ToArray() : b;
-        foreach (var (n, d) in files) { w.Write(n.Length); w.Write(X(U(n))); w.Write(d.Length); w.Write(X(d)); }
-        return ms.ToArray();
-    }
-
     // The shipped Boot.lua (read from the shipped LuaScript archive) with extra Lua after it.
     static byte[] BootLua(string extra)
     {
@@ -63,7 +50,7 @@ public class PatchTests
     {
         string[] names = bundles.Select(b => b.name).ToArray();
         var list = new List<(string, byte[])> { ("assets/_p/desc.bytes", Desc(src, dst, code, names)), ("assets/_p/p_" + code + "/dep.bytes", Manifest(names)) };
-        list.Add(("assets/_p/vfs.bytes", Zip(("assets/resources/binarydata/stream/luascript32.bytes", Vfs(false, null, ("Boot.lua", BootLua(lua)))))));
+        list.Add(("assets/_p/vfs.bytes", Zip(("assets/resources/binarydata/stream/luascript32.bytes", Vfs.Build(false, null, ("Boot.lua", BootLua(lua)))))));
         list.AddRange(bundles.Select(b => ("assets/_p/" + b.name + ".bytes", b.data)));
         return Zip(list.ToArray());
     }
@@ -363,7 +350,7 @@ public class PatchTests
         World.Reset();
         // The shipped Lua only for 64 bits, XOR-encoded, and a BCTrans that rewrites it for this 32-bit process.
         byte[] md5a = Enumerable.Repeat((byte)0xA1, 16).ToArray(), md5b = Enumerable.Repeat((byte)0xB2, 16).ToArray();
-        byte[] lua64 = Vfs(true, md5a, ("Boot.lua", BootLua("Bits = 64")), ("sub/Extra.lua", U("return 'x'")));
+        byte[] lua64 = Vfs.Build(true, md5a, ("Boot.lua", BootLua("Bits = 64")), ("sub/Extra.lua", U("return 'x'")));
         var bc = new MemoryStream();
         bc.Write(md5a); bc.Write(md5b);
         int six = FindXor(lua64, "Bits = 64") + 7, four = six + 1;

@@ -98,6 +98,22 @@ public static class World
     }
 }
 
+/// <summary>A VFS archive as VFSPackage reads it: seconds, ver[4], encrypt, md5[16], count, then (nameLen, name, dataLen, data), XOR 0x7F when encrypted.</summary>
+public static class Vfs
+{
+    public static byte[] Build(bool xor, byte[] md5, params (string name, byte[] data)[] files)
+    {
+        var ms = new MemoryStream();
+        var w = new BinaryWriter(ms);
+        foreach (int x in new[] { 0, 1, 0, 0, 0, xor ? 1 : 0 }) w.Write(x);
+        w.Write(md5 ?? new byte[16]);
+        w.Write(files.Length);
+        Func<byte[], byte[]> X = b => { if (xor) { b = (byte[])b.Clone(); for (int i = 0; i < b.Length; i++) b[i] ^= 0x7F; } return b; };
+        foreach (var (n, d) in files) { byte[] name = Encoding.UTF8.GetBytes(n); w.Write(name.Length); w.Write(X(name)); w.Write(d.Length); w.Write(X(d)); }
+        return ms.ToArray();
+    }
+}
+
 /// <summary>An HTTP server on 127.0.0.1 for one test: routes by path, records what it was asked.</summary>
 public sealed class TestServer : IDisposable
 {
