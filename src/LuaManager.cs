@@ -38,6 +38,8 @@ public class LuaManager : ZBSingleton<LuaManager>
             // The old state is closed before a new one is made. Clearing updateFunction makes
             // IsLuaStarted false until StartLua runs again.
             luaState.Close();
+            // The cached key refs belong to the closed state.
+            LuaTable.Reset();
             updateFunction = null;
             luaState = new LuaState();
             LuaFunSet.Init(); //  重新加载表状态

@@ -115,7 +115,6 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
             if (closed) return;
             closed = true;
             states.Remove(this);
-            LuaTable.Reset();
             lua.Dispose();
             pinned.Clear();
         }
