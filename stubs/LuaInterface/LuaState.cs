@@ -446,8 +446,11 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
         static int NumbersAsText(IntPtr L)
         {
             var s = Lua.FromIntPtr(L);
-            var ls = Find(L);
             int n = s.GetTop();
+            int k = 2;
+            while (k <= n && s.Type(k) != LuaType.Number) k++;
+            if (k > n) return n;
+            var ls = Find(L);
             s.PushCopy(1);
             if (s.Handle != ls.L) s.XMove(ls.state, 1);
             object w = (ls.lua.Pop() as Delegate)?.Target;
