@@ -25,7 +25,11 @@ public static class BootScene
         Camera cardCamera = AddCamera(gm, "CardCamera", 2, false);
         Camera uiCamera = AddCamera(gm, "UICamera", 10, true);
         AddCamera(gm, "HeadTagCamera", 3, false).gameObject.layer = LayerMask.NameToLayer("HeadTag");
-        AddCamera(gm, "EnvCamera", 0, false);
+        Camera envCamera = AddCamera(gm, "EnvCamera", 0, false);
+        // The shock animators (UGUIHelper.Play*CameraShock): the controller art is not here, so each placeholder
+        // controller holds only the state "normal"; the shock states are the game's data.
+        foreach (Camera shaken in new[] { actorCamera, envCamera })
+            shaken.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { states = new[] { "normal" } };
         var cardRaycaster = cardCamera.gameObject.AddComponent<SortingGroup2DRaycaster>();
         actorCamera.gameObject.AddComponent<CameraControl>().mainCamera = actorCamera;
         actorCamera.gameObject.AddComponent<SceneCaptureControl>();
@@ -144,10 +148,12 @@ public static class Program
 {
     /// <summary>
     /// Runs the boot: frames paced at 30 per second (so HTTP has time) until Lua has run UpdateLua a few times in the
-    /// game state, or the frame limit. Args: [frameLimit].
+    /// game state, or the frame limit. Args: [frameLimit] [--editor] (run as in the editor: the dev SDK in place).
     /// </summary>
     public static int Main(string[] args)
     {
+        Application.isEditor = Array.IndexOf(args, "--editor") >= 0;
+        args = Array.FindAll(args, a => a != "--editor");
         int frameLimit = args.Length > 0 ? int.Parse(args[0]) : 1200;
         string repo = FindRepo(Directory.GetCurrentDirectory()) ?? FindRepo(AppContext.BaseDirectory);
         if (repo == null)
@@ -162,6 +168,7 @@ public static class Program
         Debug.LogFormat("[example] dataPath [{0}] persistentDataPath [{1}]", Application.dataPath, Application.persistentDataPath);
 
         GameObject gm = BootScene.Build();
+        Debug.LogFormat("[example] SDK {0} init answer [{1}]", SDKSender.GetSDKType(), SDKReceiver.GetInitParam());
         // Print each boot step as the game announces it.
         var trace = new Eventer.Scope(gm);
         foreach (string step in BootSteps)

@@ -143,7 +143,7 @@ class CmdBattleCard
     {
         // The full hierarchy path must match exactly. If the object is not found, the call does
         // nothing.
-        var obj = GameObject.Find("_ROOT/CARD_GROUP_ROOT/_HAND_CARDS_ROOT");
+        var obj = GameObjectHelper.Find("_ROOT/CARD_GROUP_ROOT/_HAND_CARDS_ROOT");
         if (null != obj)
         {
             obj.SetActive(isShow);

@@ -15,10 +15,10 @@ public class SimpleManagerDataItem
 public static class ManagerProfiler
 {
     /// <summary>
-    /// Callers receive null here, not an empty list.
+    /// The client (C#) managers' items: FxManager's when it exists, else an empty list.
     /// </summary>
     static public List<SimpleManagerDataItem> GetClientAllDataItems()
     {
-        return null;
+        return null != FxManager.Ins ? FxManager.Ins.__get_debug_info() : new List<SimpleManagerDataItem>();
     }
 }

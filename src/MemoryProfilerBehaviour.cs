@@ -17,6 +17,9 @@ public class MemoryProfilerBehaviour : MonoBehaviourX
 		{
             if (LogLuaMemory)
             {
+                LuaState luaState = LuaManager.Ins.GetLuaState();
+                if (null != luaState)
+                { Debug.LogFormat("[lua] memory in use: {0} KB", luaState.LuaGC(LuaGCOptions.LUA_GCCOUNT)); }
             }
 
             if (LogLfMgrObjects)

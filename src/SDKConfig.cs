@@ -19,9 +19,17 @@ public class SDKConfig : MonoBehaviour
             instance = this;
         }
 
-        SDKSender.SetSenderImpl(new SDKSender_Android_HJ());
-
-        this.gameObject.AddComponent<SDKReceiver_Android_HJ>();
+        // The dev SDK (login and payment panels) in the editor, the phone's SDK otherwise.
+        if (Application.isEditor)
+        {
+            SDKSender.SetSenderImpl(new SDKSender_Dev());
+            this.gameObject.AddComponent<SDKReceiver_Dev>();
+        }
+        else
+        {
+            SDKSender.SetSenderImpl(new SDKSender_Android_HJ());
+            this.gameObject.AddComponent<SDKReceiver_Android_HJ>();
+        }
 
         // The startup event is sent before InitSDK, so it is recorded even if initialization
         // fails.

@@ -1717,12 +1717,11 @@ class UGUIHelper
     {
         float distance = 0.0f;
 
-        RectTransform b_rect = b.transform as RectTransform;
         // global position
         Vector3 a_screen_pos = GetScreenPos(a);
         Vector2 a_b_local_pos = GetLocalPointFromScreenPoint(b, a_screen_pos.x, a_screen_pos.y);
 
-        distance = Vector2.Distance(b_rect.anchoredPosition, a_b_local_pos);
+        distance = a_b_local_pos.magnitude;
         
         return distance;
     }

@@ -470,12 +470,20 @@ public class ActorFxTests
         FxManager.Ins.PlayFx(a1, a1, "FX/revive_0", "", 0, 1f, 1f, false, 1f, 1f, null, false);
         for (int i = 0; i < 2; i++) FxManager.Ins.PlayFxWithTime(a1, "FX/revive_0", "", 0, 1f, 1f, 0f, 1f, false);
         Assert.Equal(new[] { "FxManager(C#),FlyTask=2", "FxManager(C#),FxObj=1" }, FxManager.Ins.__get_debug_info().ConvertAll(i => i.Key + "=" + i.Value).ToArray());
-        Assert.Null(ManagerProfiler.GetClientAllDataItems());
-        // Every 2 s the memory profiler dumps the .NET objects and GameObjects that Lua holds.
+        // Lua gets the client managers' items: FxManager's.
+        Assert.Equal("FxManager(C#),FlyTask=2 FxManager(C#),FxObj=1", LuaManager.Ins.DoString(@"local l, out = luanet.import_type('ManagerProfiler').GetClientAllDataItems(), {}
+for i = 0, l.Count - 1 do out[#out+1] = string.format('%s=%d', l[i].Key, l[i].Value) end
+return table.concat(out, ' ')")[0]);
+        // Every 2 s the memory profiler prints the Lua memory in use and dumps the .NET objects and GameObjects that Lua holds.
         LuaManager.Ins.DoString("HeldByLua = luanet.import_type('UnityEngine.GameObject')('HeldByLua')");
-        var dumps = new List<int>();
+        List<int> dumps = new List<int>(), memory = new List<int>();
         bool held = false;
-        Application.LogCallback log = (m, st, type) => { if (m.StartsWith("[lua] .NET")) dumps.Add(Time.frameCount); held |= m.Contains("HeldByLua (GameObject)"); };
+        Application.LogCallback log = (m, st, type) =>
+        {
+            if (m.StartsWith("[lua] .NET")) dumps.Add(Time.frameCount);
+            if (m.StartsWith("[lua] memory in use: ") && int.Parse(m.Split(' ')[4]) > 0) memory.Add(Time.frameCount);
+            held |= m.Contains("HeldByLua (GameObject)");
+        };
         Application.logMessageReceived += log;
         new GameObject("Profiler").AddComponent<MemoryProfilerBehaviour>().LogGameObjectsHoldByLua = true;
         World.RunUntil(() => dumps.Count > 0, 70);
@@ -484,5 +492,6 @@ public class ActorFxTests
         Assert.True(held);
         Assert.Equal(2, dumps.Count);
         Assert.Equal(61, dumps[1] - dumps[0]);
+        Assert.Equal(dumps, memory);
     }
 }

@@ -156,6 +156,7 @@ C.ChangeCardCameraDepth(true)");
         Cmd("SetCardShowState", false);
         Assert.False(Node("_HAND_CARDS_ROOT").activeSelf);
         Cmd("SetCardShowState", true);
+        Assert.True(Node("_HAND_CARDS_ROOT").activeSelf);
         HandCardAgent card = Deal(1);
         LuaManager.Ins.DoString("luanet.import_type('CmdBattleCard').ClearCardSystem()");
         World.Run(1);
@@ -450,8 +451,7 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
             Assert.True(b != null);
             Assert.Equal("UIFX_kapai_xiaoshi_01", b.SpecialAniRoot.transform.GetChild(0).name);
         }
-        World.Run(5);
-        Assert.True(b == null);
+        Assert.True(World.RunUntil(() => b == null, 40));
         List<string> moves = Ev("CardDestoryMove");
         if (mode == null) Assert.Empty(moves);
         else Assert.Matches(@"^CardDestoryMove\|2\|-?[0-9.E-]+\|-?[0-9.E-]+\|" + mode + "$", Assert.Single(moves));

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using DownloadCommander;
@@ -129,16 +130,19 @@ public class DownloadTests
             test.stopButton = new GameObject("Stop").AddComponent<Button>();
             World.Run(1);
             Assert.StartsWith("Download: 0", test.status.text);
+            // The test's four other downloads go to a host that does not resolve: each fails (re-enabling Start) in its
+            // own time, and all have ended before they are started again and before the test ends.
+            var downloads = new[] { "_download", "d2", "d3", "d4", "d5" }.Select(n => (Download)typeof(DownloaderTest).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(test)).ToArray();
             test.onStartClicked();
-            Assert.True(World.RunUntil(() => !test.status.text.StartsWith("Download: 0"), 300, 5));
+            Assert.True(World.RunUntil(() => !test.status.text.StartsWith("Download: 0") && downloads.Skip(1).All(d => d.state != Download.State.Downloading), 300, 5));
             test.onStopClicked();
             gate.Set();
             Assert.True(test.startButton.interactable);
             Assert.False(File.Exists(Path.Combine(Application.temporaryCachePath, "clip.mp4")));
             test.onStartClicked();
-            Assert.True(World.RunUntil(() => !test.startButton.interactable && !test.stopButton.interactable, 300, 5));
+            Assert.True(World.RunUntil(() => test.status.text.StartsWith("Download: 100") && downloads.All(d => d.state != Download.State.Downloading), 300, 5));
+            Assert.False(test.stopButton.interactable);
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(Application.temporaryCachePath, "clip.mp4")));
-            Assert.StartsWith("Download: 100", test.status.text);
             Assert.Equal(3, ranges.Count);
             Assert.Matches("^bytes=[1-9][0-9]*-$", ranges[2]);
         }

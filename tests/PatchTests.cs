@@ -113,7 +113,9 @@ public class PatchTests
             finally { Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
             Assert.Equal(new[] { "StartDownloadingFile|" + cdn.Url + "/gone|0", "StartDownloadingFile|" + cdn.Url + "/p1|" + p1.Length, "DownloadingFileDone|" + cdn.Url + "/p1",
                 "StartDownloadingFile|" + cdn.Url + "/p2|" + p2.Length, "DownloadingFileDone|" + cdn.Url + "/p2", "VersionUpdateFinished|2", "VersionUpdateFinished|0" }, ev);
-            Assert.Equal(new[] { "GET /list.xml", "GET /gone", "GET /p1", "GET /p1", "GET /p2" }, cdn.Requests);
+            // The size probes may reach the server in either order: the order is the events'.
+            Assert.True(World.RunUntil(() => cdn.Requests.Count >= 5, 300, 5));
+            Assert.Equal(new[] { "GET /gone", "GET /list.xml", "GET /p1", "GET /p1", "GET /p2" }, cdn.Requests.OrderBy(r => r, StringComparer.Ordinal));
             Assert.Equal(new[] { "p1", "p2" }, shown);
             Assert.Equal("1.0.1.1", File.ReadAllText(Doc("BinaryData/Config/Version.bytes")));
             foreach (string f in new[] { "Patch/1.0.0.0", "Patch/1.0.1.0", "Patch/p_10/dep", "Patch/p_11/dep", "BinaryData/Stream/LuaScript32.bytes" }) Assert.True(File.Exists(Doc(f)), f);
@@ -315,8 +317,10 @@ public class PatchTests
         Asset("StreamingAssets/Android/res/other.mp4/assets/bundleresource/mat/glow.mat", new byte[0]);
         Asset("StreamingAssets/Android/res/other.mp4/assets/bundleresource/uiatlas/common.spriteatlas", U("btn_ok\nbtn_no"));
         Asset("StreamingAssets/Android/base.mp4/assets/bundleresource/rtt/note.bytes", U("in base"));
+        Asset("StreamingAssets/Android/base.mp4/assets/bundleresource/rtt/minimap.renderTexture", new byte[0]);
         using (World.Boot())
         {
+            Assert.True(ResourceMgr.SetCameraTargetTexture(new GameObject("Cam", typeof(Camera)), "rtt/minimap"));
             Assert.Equal("hit", ResourceMgr.Load<AudioClip>("Sound/Hit").name);
             Assert.Equal("in base", ((TextAsset)ResourceMgr.Load("rtt/note")).text);
             Assert.NotNull(ResourceMgr.Load<Font>("Font/Content"));

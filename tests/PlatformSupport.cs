@@ -46,25 +46,24 @@ public static class Plat
     }
 }
 
-/// <summary>An HTTP server on 127.0.0.1 at a port the code names; keeps "path body" of each request.</summary>
+/// <summary>An HTTP server on 127.0.0.1 at a port the code names (fails naming it when busy); keeps "path body" of each request.</summary>
 public sealed class PortServer : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
     public readonly List<string> Bodies = new List<string>();
-    public volatile int Status = 200;
     public string Answer;
 
     public PortServer(int port)
     {
         listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-        listener.Start();
+        try { listener.Start(); }
+        catch (HttpListenerException e) { throw new InvalidOperationException("port " + port + ", which the game's code names, is busy: " + e.Message, e); }
         new Thread(() =>
         {
             for (HttpListenerContext ctx; listener.IsListening; ctx.Response.Close())
             {
                 try { ctx = listener.GetContext(); } catch { return; }
                 lock (Bodies) Bodies.Add(ctx.Request.Url.AbsolutePath + " " + new StreamReader(ctx.Request.InputStream).ReadToEnd());
-                ctx.Response.StatusCode = Status;
                 ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes(Answer));
             }
         }) { IsBackground = true }.Start();

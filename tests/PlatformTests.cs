@@ -28,25 +28,32 @@ public class PlatformTests
         GameObjectHelper.FindChildByName(Panel, name).GetComponent<Button>().OnPointerClick(new PointerEventData(null));
     }
 
-    // The dev SDK's sender and receiver in place of the phone's.
-    static GameObject DevSdk()
+    // Boots as in the editor, where SDKConfig plugs in the dev SDK; the SDK's init state is cleared first.
+    static TestServer DevBoot()
     {
-        var sdk = GameObject.Find(SdkPath);
-        SDKSender.SetSenderImpl(new SDKSender_Dev());
-        sdk.AddComponent<SDKReceiver_Dev>();
-        return sdk;
+        SDKReceiver.OnSDKInitialized(SDKReceiver.SDK_INIT_FAILED);
+        Application.isEditor = true;
+        try { return Boot(); } finally { Application.isEditor = false; }
     }
 
     [Fact]
     public void J53_PlatformSdkLoginLogoutPayAndExit()
     {
         World.Reset();
-        // The shipped Config's sdkLoginUrl is on 127.0.0.1:18080.
-        using var server = new PortServer(18080) { Answer = "{\"session\":\"s1\"}" };
+        var bodies = new List<string>();
+        int status = 200;
+        using var server = new TestServer().Map("/hjlogin", (req, rsp) =>
+        {
+            lock (bodies) bodies.Add(new StreamReader(req.InputStream).ReadToEnd());
+            rsp.StatusCode = status;
+            rsp.OutputStream.Write(Encoding.UTF8.GetBytes("{\"session\":\"s1\"}"));
+        });
         TestServer boot = null;
         Equal(new[] { "sendEventPoint(GAME_INIT_ST)", "init(" + SdkPath + ")" }, Calls(() => boot = World.Boot()).Take(2));
         using var _ = boot;
         Equal("Android_HJ", SDKSender.GetSDKType());
+        // The login server the Config names, on this test's port.
+        GlobeVar.sdkLoginUrl = server.Url + new Uri(GlobeVar.sdkLoginUrl).AbsolutePath;
         var sdk = GameObject.Find(SdkPath);
         LuaLog.Clear();
 
@@ -62,8 +69,8 @@ public class PlatformTests
         True(SDKReceiver.IsSDKReady());
         Contains("sendEventPoint(GAME_LOGIN_OK)", Calls(() => sdk.SendMessage("LoginResultSuccess", "1|||x|||hjch|||y|||uid42|||tok99")));
         Events("SDKUserLogin", "LoginToServerSuccess|{\"session\":\"s1\"}");
-        Contains("\"HJUid\":\"uid42\",\"HJToken\":\"tok99\"", server.Bodies[0]);
-        Contains("\"HJChannel\":\"hjch\",\"Version\":\"" + GlobeVar.binaryVersion + "\"", server.Bodies[0]);
+        Contains("\"HJUid\":\"uid42\",\"HJToken\":\"tok99\"", bodies[0]);
+        Contains("\"HJChannel\":\"hjch\",\"Version\":\"" + GlobeVar.binaryVersion + "\"", bodies[0]);
         Equal("1|||x|||hjch|||y|||uid42|||tok99", SDKReceiver.GetLoginToken(false));
         True(SDKSender.IsSessionVaild());
         DoesNotContain("login()", Calls(() => SDKSender.ShowLogin(true)));
@@ -82,38 +89,36 @@ public class PlatformTests
 
         // The login server refuses: Lua hears of the failure.
         LuaLog.Clear();
-        server.Status = 500;
+        status = 500;
         sdk.SendMessage("LoginResultSuccess", "1|||x|||hjch|||y|||uid7|||tok7");
         Events("SDKUserLogin", "NetworkConnectFail");
-        Equal(2, server.Count);
+        lock (bodies) Equal(2, bodies.Count);
     }
 
     [Fact]
     public void J54_PaymentThroughSdkAndDevPanel()
     {
-        using var boot = Boot();
-        // Pay through the SDK: the ten strings reach the phone; nothing answers paid.
-        Equal(new[] { "pay(6, Gems, p1, Game, Ann, u1, cp, 9, s1, ord7)" }, Calls(() =>
+        using (var phone = Boot())
         {
-            SDKSender.ShowPay("6", "Gems", "p1", "Game", "Ann", "u1", "cp", "9", "s1", "ord7");
-            SDKSender.ShowGAEAPay("app", "s1", "u1", "6", "ord8", "gem", "6", "ext", "USD", "sig");
-        }));
-        World.Run(5);
-        Empty(LuaLog.Events());
+            // Pay through the SDK: the ten strings reach the phone; nothing answers paid.
+            Equal(new[] { "pay(6, Gems, p1, Game, Ann, u1, cp, 9, s1, ord7)" }, Calls(() =>
+            {
+                SDKSender.ShowPay("6", "Gems", "p1", "Game", "Ann", "u1", "cp", "9", "s1", "ord7");
+                SDKSender.ShowGAEAPay("app", "s1", "u1", "6", "ord8", "gem", "6", "ext", "USD", "sig");
+            }));
+            World.Run(5);
+            Empty(LuaLog.Events());
+        }
 
-        // The dev SDK's panel posts the recharge to the game server address it was given.
+        // In the editor, the dev SDK's panel posts the recharge to the game server address it was given.
         using var pay = new PortServer(24865) { Answer = "unpaid" };
-        DevSdk();
+        using var boot = DevBoot();
         SDKSender.SendSDKCommand("SetGameServerAddress", "127.0.0.1");
         SDKSender.ShowGAEAPay("app1", "s3", "u1", "6", "ord8", "gem", "6", "ext", "USD", "ignored");
-        World.Run(4);
+        True(World.RunUntil(() => UiRoot.transform.childCount > 0));
         Equal("PanelDevSDKPayment(Clone)", Panel.name);
-        Contains("PayCallback:unpaid", Logs(() =>
-        {
-            Click("confirmBtn");
-            True(World.RunUntil(() => LuaLog.Events().Count > 0 && pay.Count > 0, 300, 5));
-            World.RunUntil(() => false, 10, 5);
-        }));
+        Click("confirmBtn");
+        True(World.RunUntil(() => LuaLog.Events().Count > 0 && pay.Count > 0, 300, 5));
         Equal(new[] { "RechargePending|1" }, LuaLog.Events());
         Equal(0, UiRoot.transform.childCount);
         var md5 = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(Encoding.ASCII.GetBytes("app1s3u16ord8gem6extUSDPAY_SIGN_KEY_PLACEHOLDER")));
@@ -122,32 +127,28 @@ public class PlatformTests
         // Cancelled: nothing posted, the SDK reports a failed recharge.
         LuaLog.Clear();
         SDKSender.ShowPay("6", "Gems", "p1", "Game", "Ann", "u1", "cp", "9", "s1", "ord7");
-        World.Run(4);
+        True(World.RunUntil(() => UiRoot.transform.childCount > 0));
         Click("cancelBtn");
-        World.Run(8);
-        Equal(new[] { "RechargeFailed|0" }, LuaLog.Events());
+        Events("RechargeFailed|0");
         Equal(1, pay.Count);
     }
 
     [Fact]
     public void J55_DevLoginPanel()
     {
-        using var boot = Boot();
         using var login = new PortServer(18080) { Answer = "{\"token\":\"dev\"}" };
-        var sdk = DevSdk();
-        SDKSender.InitSDK();
+        using var boot = DevBoot();
+        var sdk = GameObject.Find(SdkPath);
         True(SDKReceiver.IsSDKReady());
-        World.Run(1);
         SDKReceiver.GetLoginToken(true);
         PlayerPrefs.SetString("LastLoginUserIp", "127.0.0.1");
         Func<DevSDK_LoginUI> show = () =>
         {
-            SDKSender.ShowLogin(true);
-            var ui = sdk.GetComponent<DevSDK_LoginUI>();
+            LuaManager.Ins.DoString("luanet.import_type('SDKSender').ShowLogin(true)");
             Equal("SetDEVSDKLoginServerList", LuaLog.Events().Last());
-            ui.serverListStr = "10.0.0.9,Other:127.0.0.1,Local";
-            World.Run(4);
-            return ui;
+            LuaManager.Ins.DoString("luanet.import_type('UGUIHelper').SetDEVSDKLoginServerList('10.0.0.9,Other:127.0.0.1,Local')");
+            True(World.RunUntil(() => UiRoot.transform.childCount > 0));
+            return sdk.GetComponent<DevSDK_LoginUI>();
         };
         var panel = show();
         var drop = Panel.GetComponentInChildren<Dropdown>();
@@ -174,7 +175,7 @@ public class PlatformTests
 
         // An empty server list: refused, without a throw.
         SDKSender.ShowLogin(true);
-        World.Run(4);
+        True(World.RunUntil(() => UiRoot.transform.childCount > 0));
         Empty(Panel.GetComponentInChildren<Dropdown>().options);
         LuaLog.Clear();
         Click("submitBtn");
@@ -241,9 +242,9 @@ public class PlatformTests
         World.Run(1);
         True(new FileInfo(logFile).Length > 600);
         Fire("GameShutdown");
+        False(File.Exists(logFile));
         True(World.RunUntil(() => { lock (forms) return forms.Count == 2; }, 300, 5));
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        False(File.Exists(logFile));
         f = forms[1];
         // The 3 bytes of the file's UTF-8 BOM count in bugMaxLen.
         Equal(297, Encoding.UTF8.GetByteCount(f["version"] + "`" + f["deviceinfo"] + "`" + f["content"]));

@@ -12,6 +12,13 @@ using Xunit;
 // The engine stand-in is one process-wide world: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+static class TestRun
+{
+    /// <summary>HTTP completions run on pool workers; enough of them from the start that none waits for a new one.</summary>
+    [ModuleInitializer]
+    internal static void Init() { ThreadPool.SetMinThreads(32, 32); }
+}
+
 /// <summary>A fresh world for each test: no objects, shipped Assets, empty persistent and cache folders.</summary>
 public static class World
 {

@@ -272,7 +272,7 @@ H.FadeDurationTween(F('Group'), 0, 0.5)", panel);
         head.transform.SetPositionAndRotation(ui.transform.position, ui.transform.rotation);
         Canvas canvas = GameObjectHelper.Find("_ROOT/UI_SYSTEM/_UI_ROOT").GetComponent<Canvas>();
         canvas.worldCamera = ui;
-        GameObject w = Widget("W", panel, 100, 50), v = Widget("V", panel, 0, 0), p = Widget("P", panel, 0, 0), t = Widget("T", panel, 600, 0);
+        GameObject w = Widget("W", panel, 100, 50), v = Widget("V", panel, -200, 50), p = Widget("P", panel, 0, 0), t = Widget("T", panel, 600, 0);
         ((RectTransform)p.transform).pivot = Vector2.zero;
         // Seen by the perspective card camera at 5/8 across and 3/4 up the screen.
         Camera cardCam = GameManager.Ins.CardCamera.GetComponent<Camera>();
@@ -285,7 +285,7 @@ local out = { v(H.GetScreenPos(a)), v(H.GetUiPosionFromCardCamera(d)), v(H.GetLo
 H.SetUGUIRectPosFromScreenPos(b, 540, 260)
 out[#out+1] = v(H.GetScreenPos(b))
 return table.concat(out, ' ')", w, v, p, card);
-        Assert.Equal("740.0,410.0 160.0,180.0 50.0,25.0 111.80 50.0,25.0 540.0,260.0", r[0]);
+        Assert.Equal("740.0,410.0 160.0,180.0 50.0,25.0 300.00 50.0,25.0 540.0,260.0", r[0]);
 
         // A head tag past the right edge is pulled back inside the screen.
         Lua("H.AdaptationScene(a)", t);
@@ -308,15 +308,16 @@ return table.concat(out, ' ')", w, v, p, card);
         Assert.Equal(-8f, Child(panel, "L").transform.localPosition.x);
         Assert.Equal(8f, Child(panel, "R").transform.localPosition.x);
 
-        // Camera shock: the named state of the camera's animator, or "normal" when it has none by that name.
-        Animator actor = GameManager.Ins.ActorCamera.AddComponent<Animator>(), env = GameManager.Ins.EnvCamera.AddComponent<Animator>();
-        actor.states = new[] { "normal", "shake" };
-        env.states = new[] { "normal", "quake" };
+        // Camera shock on the boot scene's camera animators: the named state (given as the game's data), or "normal" when it has none by that name.
+        Animator actor = GameManager.Ins.ActorCamera.GetComponent<Animator>(), env = GameManager.Ins.EnvCamera.GetComponent<Animator>();
+        actor.states = new[] { "shake" };
+        env.states = new[] { "quake" };
         Lua("H.PlayActorCameraShock('shake') H.PlayEnvCameraShock('quake')");
         Assert.True(actor.GetCurrentAnimatorStateInfo(0).IsName("shake"));
         Assert.True(env.GetCurrentAnimatorStateInfo(0).IsName("quake"));
-        Lua("H.PlayActorCameraShock('boom')");
+        Lua("H.PlayActorCameraShock('boom') H.PlayEnvCameraShock('boom')");
         Assert.True(actor.GetCurrentAnimatorStateInfo(0).IsName("normal"));
+        Assert.True(env.GetCurrentAnimatorStateInfo(0).IsName("normal"));
     }
 
     [Fact]

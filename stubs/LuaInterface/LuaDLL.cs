@@ -24,6 +24,11 @@ namespace LuaInterface
         LUA_TTHREAD = 8,
     }
 
+    public enum LuaGCOptions
+    {
+        LUA_GCCOUNT = 3,
+    }
+
     public static class LuaDLL
     {
         static IntPtr tableNameBuffer;

@@ -195,6 +195,12 @@ end, function(t, k) return t[k] end, function(t, k, v) t[k] = v end";
             return new LuaTable(state.Ref(LuaRegistry.Index), this);
         }
 
+        public int LuaGC(LuaGCOptions what, int data = 0)
+        {
+            CheckOpen();
+            return state.GarbageCollector((KeraLua.LuaGC)what, data);
+        }
+
         public object getObject(int reference, string field) { return getObject(reference, (object)field); }
 
         public object getObject(int reference, object field)

@@ -20,7 +20,7 @@ namespace UnityEngine
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
+        public static bool isEditor { get; set; }
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static string version { get; set; } = "1.0.0";
         public static string identifier { get; set; } = "com.example.game";

@@ -115,7 +115,7 @@ namespace UnityEngine
     // made with a static FromAsset(string name, byte[] bytes) on the type when it has one, else its parameterless constructor.
     internal static class AssetDecode
     {
-        static readonly string[] Placeholders = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".bmp", ".gif", ".exr", ".wav", ".mp3", ".ogg", ".aif", ".mat", ".ttf", ".otf", ".fontsettings", ".shader", ".anim", ".controller", ".spriteatlas", ".mesh", ".fbx", ".physicmaterial", ".mixer", ".renderTexture", ".unity" };
+        static readonly string[] Placeholders = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".bmp", ".gif", ".exr", ".wav", ".mp3", ".ogg", ".aif", ".mat", ".ttf", ".otf", ".fontsettings", ".shader", ".anim", ".controller", ".spriteatlas", ".mesh", ".fbx", ".physicmaterial", ".mixer", ".rendertexture", ".unity" };
         const string Manifest = "assetbundlemanifest";
         static readonly Dictionary<string, string> Untyped = new Dictionary<string, string>
         {
