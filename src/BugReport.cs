@@ -84,7 +84,7 @@ public class BugReport : MonoBehaviourX
             string log = string.Empty;
             try
             {
-                FileStream logFile = File.OpenRead(BugReport.outFilename);
+                using FileStream logFile = File.OpenRead(BugReport.outFilename);
 
                 int sz = Math.Min((int)logFile.Length, maxPostSize);
 
@@ -110,7 +110,10 @@ public class BugReport : MonoBehaviourX
         }
 
         // Pending cached lines are dropped. Update then opens a new file with a fresh header.
-        BugReport.cache.Length = 0;
+        lock (lockObj)
+        {
+            BugReport.cache.Length = 0;
+        }
         BugReport.writer = null;
     }
 
@@ -275,6 +278,7 @@ public class BugReport : MonoBehaviourX
 
         var www = new WWW(url, form);
         yield return www;
+        www.Dispose();
     }
 
     private void Update()

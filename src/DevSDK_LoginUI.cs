@@ -76,10 +76,10 @@ public class DevSDK_LoginUI: MonoBehaviour
 		{
 			string @string = PlayerPrefs.GetString("LastLoginUserIp");
 			int selectedIndex = 0;
-			this.serverList = this.serverListStr.Split(new char[]
+			this.serverList = Array.FindAll(this.serverListStr.Split(new char[]
 			{
 				':'
-			});
+			}), s => s.Split(',').Length == 2);
 			System.Collections.Generic.List<Dropdown.OptionData> list = new System.Collections.Generic.List<Dropdown.OptionData>();
 			for (int i = 0; i < this.serverList.Length; i++)
 			{
@@ -158,7 +158,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 			this.port = "17800";
 		}
 		int value = this.ipSelectDrop.value;
-		if (this.serverList != null)
+		if (this.serverList != null && value < this.serverList.Length)
 		{
 			string[] array = this.serverList[value].Split(new char[]
 			{

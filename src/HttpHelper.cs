@@ -34,9 +34,8 @@ public static class HttpHelper
     /// <returns></returns>
     public static string ParseFromUTF8String(string utf8str)
     {
-        // Matches a backslash, u or U and four characters; the class also admits letters beyond a
-        // to f.
-        var re = new Regex("\\\\[uU]([0-9a-zA-Z]{4})", RegexOptions.IgnoreCase);
+        // Matches a backslash, u or U and four hex digits; other text is left as it is.
+        var re = new Regex("\\\\[uU]([0-9a-fA-F]{4})", RegexOptions.IgnoreCase);
         return re.Replace(utf8str, m => ParseUnicode(m.Groups[1].Value).ToString());
     }
 

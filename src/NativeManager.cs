@@ -4,7 +4,7 @@ using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Scene singleton. Awake registers the newest instance and logs when one already exists; OnDestroy
-/// clears it.
+/// clears it if it is still the registered one.
 /// </summary>
 public class NativeManager : MonoBehaviourX
 {
@@ -29,7 +29,10 @@ public class NativeManager : MonoBehaviourX
     void OnDestroy()
     {
         this.DestroyScope();
-        ins = null;
+        if (ins == this)
+        {
+            ins = null;
+        }
     }
 
 

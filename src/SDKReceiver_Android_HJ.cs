@@ -124,6 +124,7 @@ public class SDKReceiver_Android_HJ : MonoBehaviourX
         {
             LuaFunSet.FireEvent("LoginToServerSuccess", webRequest.downloadHandler.text);
         }
+        webRequest.Dispose();
     }
 
     class SDKMessageJson

@@ -107,6 +107,7 @@ public class SDKReceiver_Dev: MonoBehaviour
 			string p = webRequest.downloadHandler.text;
 			LuaFunSet.FireEvent("LoginToServerSuccess", p);
 		}
+		webRequest.Dispose();
 		yield break;
 	}
 }

@@ -52,7 +52,8 @@ public class PlatformTests
         Equal(new[] { "sendEventPoint(GAME_INIT_ST)", "init(" + SdkPath + ")" }, Calls(() => boot = World.Boot()).Take(2));
         using var _ = boot;
         Equal("Android_HJ", SDKSender.GetSDKType());
-        // The login server the Config names, on this test's port.
+        // The uid and token go to the login server over HTTPS; here to its path on this test's plain HTTP server.
+        StartsWith("https://", GlobeVar.sdkLoginUrl);
         GlobeVar.sdkLoginUrl = server.Url + new Uri(GlobeVar.sdkLoginUrl).AbsolutePath;
         var sdk = GameObject.Find(SdkPath);
         LuaLog.Clear();

@@ -196,6 +196,8 @@ public class UtilityTests
         var path = BezierUtils.GetBeizerList(Vector3.zero, new Vector3(4, 8, 0), new Vector3(8, 0, 0), 4);
         True(path.Length == 4 && path[1] == new Vector3(4, 4, 0) && path[3] == new Vector3(8, 0, 0));
         Equal("你好 A!", HttpHelper.ParseFromUTF8String("\\u4f60\\U597D \\u0041!"));
+        // A backslash before a word that is not four hex digits stays as it is.
+        Equal("C:\\Users\\user A", HttpHelper.ParseFromUTF8String("C:\\Users\\user \\u0041"));
     }
 
     static byte[] Proto(uint id, string text)

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine's WWW and WWWForm (UnityEngine.UnityWebRequestWWWModule), written from the callers in src/.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
@@ -8,7 +9,7 @@ using UnityEngine.Networking;
 namespace UnityEngine
 {
     // A WWW is a UnityWebRequest that a coroutine can wait on.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly UnityWebRequest request;
 
@@ -28,6 +29,7 @@ namespace UnityEngine
         public string error { get { return request.error; } }
         public string text { get { return isDone ? request.downloadHandler.text : ""; } }
         public byte[] bytes { get { return isDone ? request.downloadHandler.data : new byte[0]; } }
+        public void Dispose() { request.Dispose(); }
 
         public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
         public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
