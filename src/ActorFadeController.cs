@@ -52,7 +52,8 @@ public class ActorFadeController : MonoBehaviour
 				renderer.enabled = true;
 				if (renderer.sharedMaterials != null)
 				{
-					if (needCreated)
+					// A fade started over a running one keeps the originals recorded first.
+					if (needCreated && !this.sharedMaterialsRecord.ContainsKey(renderer))
 					{
 						this.sharedMaterialsRecord.Add(renderer, renderer.sharedMaterials);
 					}
@@ -76,9 +77,11 @@ public class ActorFadeController : MonoBehaviour
 								material2.SetFloat(ActorFadeController.idDestBlend, 10f);
 								material2.EnableKeyword("FADING_IN");
 								material2.renderQueue = ActorFadeController.fadeRenderQueue;
-								if (needCreated)
+								// Renderer.materials copied every slot, so all of its copies are kept
+								// for FinishFade to destroy.
+								if (needCreated && !this.createdMaterials.Contains(material2))
 								{
-									this.createdMaterials.Add(material2);
+									this.createdMaterials.AddRange(renderer.materials);
 								}
 							}
 						}

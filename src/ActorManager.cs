@@ -111,8 +111,8 @@ public class ActorManager : MonoBehaviourX{
             name = name.Replace("(Clone)", string.Empty);
             prefabRoot.name = name;
             actor.name = name;
-            // Reusing an id overwrites the map entry without destroying the previous wrapper,
-            // which stays parented under this manager.
+            // Reusing an id replaces the previous wrapper, which is destroyed with its model.
+            RemoveActor(actorId);
             actorMap[actorId] = prefabRoot;
         } else {
             Log.Error("创建角色prefab失败 {0}", path);
@@ -425,9 +425,8 @@ public class ActorManager : MonoBehaviourX{
         if(actor != null) {
             //修改birdge的父节点
             obj.transform.SetParent(actor.transform, false);
-            // The height comes from the actor's world y but is applied as a local offset under the
-            // actor, 10 units above it and -100 on z.
-            obj.transform.localPosition = new Vector3(0, actor.transform.position.y + 10,-100);
+            // A local offset under the actor, 10 units above it and -100 on z.
+            obj.transform.localPosition = new Vector3(0, 10,-100);
             obj.transform.rotation = Quaternion.Euler(0, 0, 0);
             GameObjectHelper.ChangeLayer(obj, GameManager.Ins.HeadTagCamera.layer);
             return true;
@@ -450,8 +449,9 @@ public class ActorManager : MonoBehaviourX{
     }
 
     public void Clear() {
-        // Destroys every child, but actorMap and dummys keep their entries, so GetActor can return
-        // destroyed objects until those are replaced.
+        // Destroys every child and forgets every id in actorMap and dummys.
         GameObjectHelper.DestroyAllChildGameObject(gameObject);
+        actorMap.Clear();
+        dummys.Clear();
     }
 }

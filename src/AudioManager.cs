@@ -135,11 +135,15 @@ public class AudioManager : MonoBehaviourX
 	{
 		AudioSource source = null;
 		// Both unlooped and looped sounds share this dictionary, keyed by path, so one path owns
-		// at most one source. A repeat call only re-enables the existing source and does not
-		// restart it.
+		// at most one source. A repeat call re-enables the existing source and plays it again
+		// once its last play has ended.
 		if(loopingAudioSources.TryGetValue(path, out source))
 		{
 			source.enabled = true;
+			if(!source.isPlaying)
+			{
+				source.PlayOneShot(source.clip);
+			}
 			return true;
 		}
 

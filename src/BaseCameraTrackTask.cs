@@ -84,11 +84,11 @@ public abstract class BaseCameraTrackTask
 
 		Vector3 euler = dummy.eulerAngles;
 		Vector3 pos = child.localPosition;
-		// The tolerance is 0.3 on each axis. eulerAngles come back in the range 0–360, so targets
-		// given as negatives, such as -10, never match.
-		return  MathHelper.FastApproximately(euler.x, m_Config.pitch, 0.3f) &&
+		// The tolerance is 0.3 on each axis. eulerAngles come back in the range 0–360, so angles
+		// are compared by their shortest difference, and targets such as -10 match 350.
+		return  MathHelper.FastApproximately(Mathf.DeltaAngle(euler.x, m_Config.pitch), 0f, 0.3f) &&
 				MathHelper.FastApproximately(-pos.z, m_Config.displacement, 0.3f) &&
-				MathHelper.FastApproximately(euler.y, yaw, 0.3f);
+				MathHelper.FastApproximately(Mathf.DeltaAngle(euler.y, yaw), 0f, 0.3f);
 	}
 
 	protected bool IsStopNoYaw(Transform dummy, Transform child)
@@ -100,7 +100,7 @@ public abstract class BaseCameraTrackTask
 		
 		Vector3 euler = dummy.eulerAngles;
 		Vector3 pos = child.localPosition;
-		return  MathHelper.FastApproximately(euler.x, m_Config.pitch, 0.3f) &&
+		return  MathHelper.FastApproximately(Mathf.DeltaAngle(euler.x, m_Config.pitch), 0f, 0.3f) &&
 				MathHelper.FastApproximately(-pos.z, m_Config.displacement, 0.3f);
 	}
 

@@ -39,7 +39,7 @@ public class CameraRotationLocker : MonoBehaviour
 	/// </summary>
 	public Quaternion GetLightRotation()
 	{
-		if (null == this.lightNode)
+		if (null == this.lightNode && base.transform.childCount > 0)
 		{
 			this.lightNode = base.transform.GetChild(0);
 		}

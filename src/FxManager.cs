@@ -234,6 +234,9 @@ public class FxManager : MonoBehaviourX
             return bRet;
 
         bRet = RemoveFly(instanceId);
+        // RemoveFx marked the id as not found; a live fly needs no mark.
+        if (bRet == true)
+            removeNotFoundGUIDs.Remove(instanceId);
         return bRet;
     }
 

@@ -65,7 +65,11 @@ public class FxSpawnBehaviour : MonoBehaviour
 
     void Awake()
     {
-        collectAllResource();
+        // SpawnForUse has collected already if it ran while this instance was inactive.
+        if (animators == null || particles == null)
+        {
+            collectAllResource();
+        }
     }
 
     /// <summary>

@@ -21,6 +21,11 @@ public class MultiRenderingObject : MonoBehaviour
 	}
 	public void ShowForRendering()
 	{
+		// Only a hidden object has a saved position to go back to.
+		if (!this.hidden)
+		{
+			return;
+		}
 		base.transform.localPosition = this.orginalLocalPosition;
 		this.hidden = false;
 	}

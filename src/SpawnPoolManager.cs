@@ -196,6 +196,7 @@ public class SpawnPoolManager : MonoBehaviourX
     void OnDestroy()
     {
 		DestroyScope();
-        ins = null;
+        if (ins == this)
+            ins = null;
     }
 }

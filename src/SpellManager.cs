@@ -24,7 +24,10 @@ public class SpellManager : MonoBehaviourX
     void OnDestroy()
     {
 		DestroyScope();
-        ins = null;
+        if (ins == this)
+        {
+            ins = null;
+        }
     }
     //由于手指按在施法键上不放 必须在一秒内松开。。所以释放技能时的锁定值至少一秒 所以这里利用时间锁定 并且阻止显示SpellError 协议
     protected float spellLockOverTime;

@@ -98,6 +98,10 @@ public class ActorFxTests
         Assert.Null(am.GetActor("1"));
         World.Run(1);
         Assert.True(tag == null && a1 == null && a2 != null);
+        // Creating an id again replaces its actor: the earlier one leaves the scene.
+        am.CreateActor("2", "Actor/Placeholder");
+        Assert.True(World.RunUntil(() => a2 == null));
+        Assert.True(am.GetActor("2") != null);
     }
 
     [Fact]
@@ -157,6 +161,13 @@ public class ActorFxTests
         Assert.Single(AudioManager.Ins.audioSourceCV.oneShots);
         SpellAction.PlayPose("skill", "1", "", true, "2", 1, 0, false);
         Assert.True(am.IsPose("1", "attack"));
+
+        // A second SpellManager, once destroyed, leaves the first one in place.
+        SpellManager spells = SpellManager.Ins;
+        var extra = new GameObject("SpellManager2").AddComponent<SpellManager>();
+        UnityEngine.Object.Destroy(extra.gameObject);
+        Assert.True(World.RunUntil(() => extra == null));
+        Assert.True(spells != null && SpellManager.Ins == spells);
     }
 
     [Fact]
@@ -287,6 +298,11 @@ public class ActorFxTests
             World.Run(1);
             Assert.True(d == null);
         });
+        // A second manager, once destroyed, leaves the first one in place.
+        var extra = new GameObject("SpawnPoolManager2").AddComponent<SpawnPoolManager>();
+        UnityEngine.Object.Destroy(extra.gameObject);
+        Assert.True(World.RunUntil(() => extra == null));
+        Assert.Same(pools, SpawnPoolManager.Ins);
     }
 
     [Fact]
@@ -319,6 +335,9 @@ public class ActorFxTests
         Assert.True(AudioHelper.StartEventUnLoopSFX("ButtonClick", 1f));
         AudioSource once = am.loopingAudioSources["ButtonClick"];
         Assert.True(once.isPlaying && !once.loop);
+        // Once it has ended, the same unlooped sound plays again on its source.
+        Assert.True(World.RunUntil(() => !once.isPlaying));
+        Assert.True(AudioHelper.StartEventUnLoopSFX("ButtonClick", 1f) && once.isPlaying && am.loopingAudioSources["ButtonClick"] == once);
         am.ResetAudio();
         World.Run(1);
         Assert.True(loop == null && once == null && am.loopingAudioSources.Count == 0 && am.mainMixer.currentSnapshot.name == "Normal");

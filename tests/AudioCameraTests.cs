@@ -214,6 +214,12 @@ public class AudioCameraTests
         Assert.True(mr.enabled && mr.sharedMaterial.IsKeywordEnabled("FADING_IN"));
         World.Run(20);
         Assert.True(fade == null && mr.sharedMaterial == mat);
+        // A fade started again before the first one ends still ends with the shared material back.
+        fade = mr.transform.parent.gameObject.AddComponent<ActorFadeController>();
+        fade.StartFade(0.5f, true);
+        fade.StartFade(0.5f, true);
+        Assert.True(World.RunUntil(() => fade == null));
+        Assert.True(mr.sharedMaterial == mat);
 
         // The highlight pulses the tint alpha (0.9 s in: +0.1) through a property block and clears it on disable.
         var glow = Add<MeshRenderer>("Glow");
