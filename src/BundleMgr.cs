@@ -601,8 +601,9 @@ public class BundleMgr : MonoBehaviourX {
         if (!SystemUtils.IsLowMemory()) {
             var requstor = preloadBundle.LoadAllAssetsAsync();
             yield return requstor;
-            // This assumes allAssets lines up index for index with GetAllAssetNames, one asset per
-            // name. Duplicate keys, such as the same path with two extensions, keep the first.
+            // allAssets also holds sub-assets, such as a texture's sprites, in no set order, so each
+            // name takes its own asset, already loaded by the request. Duplicate keys, such as the
+            // same path with two extensions, keep the first.
             for (int i = 0; i < assetNames.Length; ++i) {
                 var name = assetNames[i];
                 int dotIndx = name.LastIndexOf('.');
@@ -610,7 +611,7 @@ public class BundleMgr : MonoBehaviourX {
                 // Every name needs the prefix and an extension.
                 string assetPathKey = name.Substring(bunldeResourcesPrefixLength, dotIndx - bunldeResourcesPrefixLength);
                 if (!preloadedAssets.ContainsKey(assetPathKey)) {
-                    preloadedAssets.Add(assetPathKey, requstor.allAssets[i]);
+                    preloadedAssets.Add(assetPathKey, preloadBundle.LoadAsset(name));
                 }
             }
         } else {
@@ -676,7 +677,7 @@ public class BundleMgr : MonoBehaviourX {
         /// </summary>
         public void Excute() {
             if (null != bundleRequest) {
-                if (bundleRequest.asset != null) {
+                if (bundleRequest.asset != null && null != this.delegates) {
                     try {
                         this.delegates(bundleRequest.asset);
                     } catch (Exception e) {
@@ -765,11 +766,12 @@ public class BundleMgr : MonoBehaviourX {
 
     /// <summary>
     /// Finished tasks are collected and removed after the loop, because removing entries from a
-    /// Dictionary while enumerating it throws.
+    /// Dictionary while enumerating it throws. The loop runs over a copy, since a callback may
+    /// start another load and add a task.
     /// </summary>
     private void handleFinishedAsyncLoadTask(Dictionary<string, AsyncLoadAssetTask> tasks) {
         HashSet<string> blackKeys = null;
-        foreach (var kv in tasks) {
+        foreach (var kv in new List<KeyValuePair<string, AsyncLoadAssetTask>>(tasks)) {
             var resPathKey = kv.Key;
             var task = kv.Value;
 

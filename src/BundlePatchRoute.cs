@@ -262,6 +262,7 @@ public class BundlePatchRoute
         AssetBundleManifest[] mani = ab.LoadAllAssets<AssetBundleManifest>();
         if (null == mani || mani.Length <= 0)
         {
+            ab.Unload(true);
             return false;
         }
         AssetBundleManifest manifest = mani[0];

@@ -230,6 +230,7 @@ public class GameManager : MonoBehaviourX
         if (null == ret || 0 == ret.Length)
         {
             Debug.LogErrorFormat("patch desc bundle BAD asset", patchBundlePath);
+            patchBundle.Unload(true);
             return false;
         }
         PatchDesc desc = ret[0];
@@ -327,6 +328,7 @@ public class GameManager : MonoBehaviourX
             Debug.LogWarningFormat("[Boot] checkPatchValid [{0}] ms", stopWatch.ElapsedMilliseconds);
 
             //load bundles which must be load at startup
+            stopWatch.Reset();
             stopWatch.Start();
             BundleMgr.Ins.LoadStartupExclusiveBundles(bundlePatchRoute);
 
@@ -342,8 +344,7 @@ public class GameManager : MonoBehaviourX
             Eventer.Fire("GameStartProgressValue", 0.1f);
             yield return new WaitForEndOfFrame();
 
-            // Reset is needed here because the earlier Start calls after Stop accumulate time
-            // across both phases.
+            // Reset is needed here because Start after Stop goes on from the time already counted.
             stopWatch.Reset();
             stopWatch.Start();
             ThreadPriority defaultPriority = Application.backgroundLoadingPriority;

@@ -236,6 +236,7 @@ public static class PatchFileUpdate {
 		PatchDesc[] descObjects = descBundle.LoadAllAssets<PatchDesc>();
 		if (null == descObjects || 0 == descObjects.Length) {
 			Debug.LogErrorFormat ("ReleasePatchFiles BAD descObjects [{0}]", task.destVersion.ToString ());
+			descBundle.Unload (true);
 			return false;
 		}
 
@@ -275,6 +276,7 @@ public static class PatchFileUpdate {
 
 			if( !installPatchVFSPackages(vfsPatchBundle) ) {
 				Debug.LogError ("ReleasePatchFiles installPatchVFSPackages Failed");
+				vfsPatchBundle.Unload (true);
 				return false;
 			}
 			vfsPatchBundle.Unload (true);
@@ -312,16 +314,16 @@ public static class PatchFileUpdate {
 					long totalByte = myResponse.ContentLength;
 					myResponse.Close();
 
-					if( null != callback ) {
-						callback( url , totalByte );
-						callback = null;
+					RemoteFileSizeCallback cb = System.Threading.Interlocked.Exchange( ref callback , null );
+					if( null != cb ) {
+						cb( url , totalByte );
 					}
 					return;
 				} catch(Exception) {}
 
-				if( null != callback ) {
-					callback( url , 0 );
-					callback = null;
+				RemoteFileSizeCallback failCb = System.Threading.Interlocked.Exchange( ref callback , null );
+				if( null != failCb ) {
+					failCb( url , 0 );
 				}
 			} , null);
 		} catch( Exception ) {
@@ -338,9 +340,9 @@ public static class PatchFileUpdate {
 		}
 
 		// 时间兜底
-		if( null != callback ) {
-			callback( url , 0 );
-			callback = null;
+		RemoteFileSizeCallback timeoutCb = System.Threading.Interlocked.Exchange( ref callback , null );
+		if( null != timeoutCb ) {
+			timeoutCb( url , 0 );
 		}
 	}
 }

@@ -93,6 +93,7 @@ public static class VfsHelper
         {
             bf.Close();
             ms.Close();
+            Resources.UnloadAsset(textAsset);
         }
     }
     /// <summary>
@@ -223,6 +224,7 @@ public static class VfsHelper
         if (!string.IsNullOrEmpty(diffPatch) && !applyVFSPatch(buff, diffPatch))
         {
             Debug.LogErrorFormat("apply VFSPatch [{0}] to [{1}] failed",diffPatch, src);
+            Resources.UnloadAsset(textAsset);
             return false;
         }
 
@@ -234,7 +236,10 @@ public static class VfsHelper
         {
             var dir = Path.GetDirectoryName(dst);
             if (!BaseHelper.MakDirValid(dir))
+            {
+                Resources.UnloadAsset(textAsset);
                 return false;
+            }
 
             //如果不需要强制覆盖
             bool needReleaseVFS = true;

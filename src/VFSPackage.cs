@@ -100,8 +100,16 @@ public class VFSPackage
                         byte[] buf = new byte[node.size];
                         fs.Seek(node.offset, SeekOrigin.Begin);
                         // The package is reopened for every read; a single Read call may return
-                        // fewer bytes than asked, leaving the tail zero.
-                        fs.Read(buf, 0, (int)node.size);
+                        // fewer bytes than asked, so it is repeated, and a file that ends early fails.
+                        int readLen = 0, n;
+                        while (readLen < buf.Length && (n = fs.Read(buf, readLen, buf.Length - readLen)) > 0)
+                        {
+                            readLen += n;
+                        }
+                        if (readLen < buf.Length)
+                        {
+                            throw new EndOfStreamException();
+                        }
                         fs.Close();
                         fs.Dispose();
                         // Streaming mode XORs on each read; full mode XORs once at Load, so

@@ -349,6 +349,37 @@ public class PatchTests
     }
 
     [Fact]
+    public void J10_CallbackStartingAnotherLoadAndPreloadWithSpriteSubAssets()
+    {
+        World.Reset();
+        Asset("StreamingAssets/Android/res/other.mp4/assets/bundleresource/ui/bg.png", new byte[0]);
+        Asset("StreamingAssets/Android/res/other.mp4/assets/bundleresource/mat/glow.mat", new byte[0]);
+        string prefab = Path.GetDirectoryName(Application.persistentDataPath) + "/prefab.mp4/assets/bundleresource/ui/";
+        Directory.CreateDirectory(prefab);
+        File.WriteAllBytes(prefab + "icon.png", new byte[0]);
+        File.WriteAllText(prefab + "panel.prefab", "{\"name\": \"panel\"}");
+        using (World.Boot())
+        {
+            // A completion callback that starts another load: each callback runs once.
+            int bgCalls = 0, glowCalls = 0;
+            Material glow = null;
+            ResourceMgr.AsyncLoadWithCallback<Texture2D>("UI/Bg", t => { bgCalls++; ResourceMgr.AsyncLoadWithCallback<Material>("Mat/Glow", m => { glow = m; glowCalls++; }); });
+            Assert.True(World.RunUntil(() => glow != null, 10));
+            Assert.Equal("glow", glow.name);
+            Assert.Equal(1, bgCalls);
+            Assert.Equal(1, glowCalls);
+            // The preload bundle's texture also brings its sprite: each path still maps to its own asset.
+            var bundle = AssetBundle.LoadFromFile(Path.GetDirectoryName(Application.persistentDataPath) + "/prefab.mp4");
+            typeof(BundleMgr).GetField("preloadBundle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(BundleMgr.Ins, bundle);
+            Assert.True(BundleMgr.Ins.PreloadHotAssets());
+            Assert.True(World.RunUntil(() => BundleMgr.Ins.IsPreloadDone, 10));
+            Assert.Equal("icon", BundleMgr.Ins.LoadAsset<Texture2D>("UI/Icon").name);
+            Assert.Equal("panel", BundleMgr.Ins.LoadAsset<GameObject>("UI/Panel")?.name);
+            bundle.Unload(true);
+        }
+    }
+
+    [Fact]
     public void J11_VfsReadsXorArchiveMadeFromOtherBitnessWithBCTrans()
     {
         World.Reset();

@@ -87,6 +87,7 @@ namespace UnityEngine
         }
         void Add(string name, byte[] bytes) { m_entries.Add((name.Replace('\\', '/').ToLowerInvariant(), name, bytes)); }
 
+        static readonly string[] Images = { ".png", ".jpg", ".jpeg", ".tga", ".psd" };
         static string NoExt(string s) { int dot = s.LastIndexOf('.'), slash = s.LastIndexOf('/'); return dot > slash ? s.Substring(0, dot) : s; }
         static string FileOf(string s) { return s.Substring(s.LastIndexOf('/') + 1); }
 
@@ -120,9 +121,12 @@ namespace UnityEngine
         }
         public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
         public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
+        // Asked for every type, an image also gives its sprite, as a sub-asset after the texture.
         public Object[] LoadAllAssets(Type type)
         {
-            return m_entries.Where(e => !e.key.EndsWith(".unity")).Select(e => Get(e, type)).Where(o => o != null).ToArray();
+            return m_entries.Where(e => !e.key.EndsWith(".unity"))
+                .SelectMany(e => type == typeof(Object) && Images.Contains(Path.GetExtension(e.key)) ? new[] { Get(e, type), Get(e, typeof(Sprite)) } : new[] { Get(e, type) })
+                .Where(o => o != null).ToArray();
         }
 
         public AssetBundleRequest LoadAssetAsync(string name) { return Request(new[] { LoadAsset(name) }); }
