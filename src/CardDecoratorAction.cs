@@ -74,7 +74,7 @@ public class AllCostDestoryAction : CardDecoratorAction {
 		}
 		myCard.Interactable = false ;
 		// 根据顺序来延迟
-		float waittime = showData.sort * 5f;
+		float waittime = showData.sort * 0.1f;
 		yield return new WaitForSecondsRealtime( waittime );
 		myCard.TweenToPositionMoveTo (new Vector3(0, 0.5f, 0), 0.1f);
 		myCard.ExpandCollider (false, true);

@@ -266,16 +266,16 @@ public class CardTargetAgent : MonoBehaviour {
 
 
     /// <summary>
-    /// In hide mode the sprite is made clear and the whole object is deactivated; in other modes it
-    /// is white and active.
+    /// In hide mode, unless selected, the sprite is made clear and the whole object is deactivated;
+    /// otherwise it is white and active.
     /// </summary>
-    void IsHidShow()
+    void IsHidShow(bool isSelect = false)
     {
         if (null != targetImage)
         {    //设置目标显示或隐藏
-            if (IsHideMode())
+            if (IsHideMode() && !isSelect)
             { targetImage.color = Color.clear; } else { targetImage.color = Color.white; }
-            gameObject.SetActive(!IsHideMode());
+            gameObject.SetActive(!IsHideMode() || isSelect);
         }
     }
 
@@ -285,7 +285,7 @@ public class CardTargetAgent : MonoBehaviour {
     public void SelectAction(bool isSelect)
     {
         if (!IsHideMode()) { SetSelectTargetAnimaShow(isSelect); }
-        IsHidShow();
+        IsHidShow(isSelect);
         if (isSelect)
         {
             transform.DOScale(1f, 0.1f);

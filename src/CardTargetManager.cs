@@ -219,9 +219,9 @@ public class CardTargetManager : MonoBehaviourX {
             if (null != item)
             {
                 GameObject.Destroy(item.gameObject);
-                // A null entry is left in the list, and the later rearrange would then fail on it.
-                currentTargets.RemoveAt(i);
             }
+            // A null entry is removed too, so the later rearrange never meets it.
+            currentTargets.RemoveAt(i);
         }
         ArranageAllTargets();
     }

@@ -70,10 +70,13 @@ public class CurrentCardAgent : MonoBehaviourX {
     }
 
     void InitCurrentCardAggent(object[] args) {
-        // If loading fails, cardAgent is null and the next lines throw.
+        // If loading fails there is no preview to set up.
         initCardAgent();
-        cardAgent.ShowDescription = true;
-        cardAgent.ShowTitle = true;
+        if (null != cardAgent)
+        {
+            cardAgent.ShowDescription = true;
+            cardAgent.ShowTitle = true;
+        }
     }
     
     // 切换 当前卡片显示隐藏

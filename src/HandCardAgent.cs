@@ -154,11 +154,11 @@ public class HandCardAgent : HandAgentBase
 
             return null;
         }
-        // Null is ignored so an existing sprite is never cleared; unlike the getter, there is no
-        // check that costText is assigned.
+        // Null is ignored so an existing sprite is never cleared; like the getter, it does nothing
+        // when costText is unassigned.
         set
         {
-            if(null != value)
+            if(null != value && null != costText)
                 costText.sprite = value;
         }
     }
@@ -270,11 +270,17 @@ public class HandCardAgent : HandAgentBase
         {
             if (value)
             {
-                costText.color = Color.white;
+                if (null != costText)
+                {
+                    costText.color = Color.white;
+                }
             }
             else
             {
-                costText.color = Color.red;
+                if (null != costText)
+                {
+                    costText.color = Color.red;
+                }
                 SetPlayerCanUseAnimaShow(value);
             }
             canUse = value;

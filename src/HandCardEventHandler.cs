@@ -32,11 +32,11 @@ public class HandCardEventHandler : EventHandActionBase
 	}
 
 	/// <summary>
-	/// With no agent, the base class rule decides usability.
+	/// With no agent, or one that is not a HandCardAgent, the base class rule decides usability.
 	/// </summary>
 	public override bool CheckUse(HandAgentBase handlerAgent)
 	{
-		if (null != handlerAgent)
+		if (null != (handlerAgent as HandCardAgent))
 			return (handlerAgent as HandCardAgent).CanUse;
 		return base.CheckUse(handlerAgent);
 	}

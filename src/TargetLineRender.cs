@@ -15,12 +15,16 @@ public class TargetLineRender : MonoBehaviour
     public string LineRenderPrefab = string.Empty;
 
     /// <summary>
-    /// Ends starts empty, so no lines are made until ends are added and IsStart is set.
+    /// Ends starts empty unless already assigned, so no lines are made until ends are added and
+    /// IsStart is set.
     /// </summary>
     void Start () 
 	{
 		lineRenderers = new List<LineRenderer>();
-		ends = new List<Vector3> ();
+		if (ends == null)
+		{
+			ends = new List<Vector3> ();
+		}
 		CreateLineRendersIfNeed ();
 	}
 
@@ -83,10 +87,15 @@ public class TargetLineRender : MonoBehaviour
                         {
                             GameObject newLineRenderBehaviacGo = GameObject.Instantiate(go);
                             newLineRenderBehaviacGo.transform.SetParent(transform, false);
-                            LineRenderer newLineRender = newLineRenderBehaviacGo.GetComponent<LineRenderer>();
+                            LineRenderer newLineRender = newLineRenderBehaviacGo.GetComponentInChildren<LineRenderer>();
                             if (newLineRender != null)
                             {
                                 lineRenderers.Add(newLineRender);
+                            }
+                            else
+                            {
+                                // Nothing to draw with, so the copy is not kept for the next try.
+                                GameObject.Destroy(newLineRenderBehaviacGo);
                             }
                         }
                     }
@@ -130,9 +139,8 @@ public class TargetLineRender : MonoBehaviour
 			Vector3 tempEnd = ends [i];
 			LineRenderer renderer = lineRenderers [i];
 
-			// positionCount only grows; lowering pointAmount leaves old points at the tail of the
-			// line.
-			if (renderer.positionCount < pointAmount) 
+			// positionCount follows pointAmount, so lowering it leaves no old points at the tail.
+			if (renderer.positionCount != pointAmount) 
 			{
 				renderer.positionCount = pointAmount;
 			}

@@ -105,7 +105,10 @@ public class TutorialManager : MonoBehaviourX
     void OnDestroy()
     {
         DestroyScope();
-        ins = null;
+        if (ins == this)
+        {
+            ins = null;
+        }
     }
 
     [SerializeField]

@@ -195,6 +195,10 @@ C.ChangeCardCameraDepth(true)");
             Assert.Equal("UIFX_kapai_xiaoshi_01", card.SpecialAniRoot.transform.GetChild(0).name);
             HandAgenetHelp.SetAgentCardCanUse(go, true);
             Assert.Equal(Color.white, cost.color);
+            // A card with no cost renderer still takes the flag.
+            GameObject bare = new GameObject("Bare", typeof(HandCardAgent), typeof(HandCardEventHandler));
+            HandAgenetHelp.SetAgentCardCanUse(bare, false);
+            Assert.False(bare.GetComponent<HandCardEventHandler>().CheckUse(bare.GetComponent<HandCardAgent>()));
 
             HandItemAgent item = Make<HandItemAgent>("Card/HandItem", "_HAND_ITEM_ROOT");
             HandAgenetHelp.SetAgentItemSelectType(item.gameObject, 2);
@@ -316,6 +320,8 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         LuaLog.Clear();
         new Finger().Down(a.transform.position).Up();
         Assert.Equal(new[] { "SelectCardPop", "DragDown" }, LuaLog.Events().Where(e => e == "SelectCardPop" || e == "DragDown"));
+        // An agent that is not a card gets the base rule, not the card's refusal.
+        Assert.True(c.GetComponent<HandCardEventHandler>().CheckUse(Make<HandItemAgent>("Card/HandItem", "_HAND_ITEM_ROOT")));
     }
 
     // Deals cards, lays out n targets and lifts card 1 past the threshold.
@@ -414,6 +420,11 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         }
         Assert.True(ts.All(t => t.gameObject.activeSelf));
         Assert.False(hidden.gameObject.activeSelf);
+        // The hidden target shows while selected and hides again when another one is.
+        CardTargetManager.ins.SetSelectedTarget(hidden);
+        Assert.True(hidden.gameObject.activeSelf && hidden.transform.Find("Image").GetComponent<SpriteRenderer>().color == Color.white);
+        CardTargetManager.ins.SetSelectedTarget(ts[0]);
+        Assert.False(hidden.gameObject.activeSelf);
         Cmd("SetTargetType", 2);
         Assert.Equal(TargetEnum.TARGET_TYPE_SELF, CardTargetManager.ins.curTargetType);
         Cmd("RemoveAllTarget");
@@ -465,6 +476,12 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
             World.Run(1);
             Assert.True(a == null && c == null);
             Assert.Equal(new[] { "CardDestoryMove|3", "CardDestoryMove|1" }, Ev("CardDestoryMove").Select(e => string.Join("|", e.Split('|').Take(2))));
+        }
+        if (lostType == 3)
+        {
+            // Removing all by cost: each slot waits a little longer, and all are gone within a second.
+            HandCardsManager.ins.RemoveAllCard(false, 0, 0, 3);
+            Assert.True(World.RunUntil(() => a == null && c == null, 30));
         }
     }
 
@@ -632,6 +649,11 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         line.Clear();
         World.Run(1);
         Assert.True(line.transform.childCount == 0 && line.ends.Count == 0);
+        // A prefab with no line renderer draws nothing, and its copies do not pile up.
+        line.LineRenderPrefab = "UIFX/UIFX_kapai_xiaoshi_01";
+        line.ends.Add(new Vector3(4, 0, 5));
+        line.IsStart = true;
+        Assert.False(World.RunUntil(() => line.transform.childCount > 1, 5));
     }
 
     [Fact]
@@ -656,6 +678,11 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         LuaLog.Clear();
         tm.EndCurTutorial();
         Assert.Equal(new[] { "ForceCloseTutorial" }, LuaLog.Events());
+        // A newer manager stays the one in use when the older one goes.
+        TutorialManager second = new GameObject("TutorialManager2").AddComponent<TutorialManager>();
+        Object.Destroy(tm.gameObject);
+        Assert.True(World.RunUntil(() => tm == null, 5));
+        Assert.Same(second, TutorialManager.Ins);
     }
 
     [Fact]
