@@ -83,6 +83,6 @@ public static class DataTableManager {
             UnityEngine.Debug.LogErrorFormat("[Table Data] FillTable Failed [{0}]", fileName);
         }
         subTbl.Dispose();
-        return true;
+        return !string.IsNullOrEmpty(tableClassname);
     }
 }

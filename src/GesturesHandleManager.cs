@@ -295,6 +295,9 @@ public class GesturesHandleManager : MonoBehaviourX
     void OnDestroy()
     {
         DestroyScope();
-        GesturesHandleManager.ins = null;
+        if (GesturesHandleManager.ins == this)
+        {
+            GesturesHandleManager.ins = null;
+        }
     }
 }

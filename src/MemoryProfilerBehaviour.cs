@@ -29,7 +29,7 @@ public class MemoryProfilerBehaviour : MonoBehaviourX
 			if (LogDotNetObjectHoldByLua || LogGameObjectsHoldByLua || LogRegistryObjects)
 			{
                 // The translator is fetched only when at least one dump flag is set.
-                var objTranslator = LuaInterface.ObjectTranslator.FromState(System.IntPtr.Zero);
+                var objTranslator = LuaInterface.ObjectTranslator.FromState(LuaManager.Ins.GetLuaState().L);
 				if(LogDotNetObjectHoldByLua)
 				{ objTranslator.DebugDumpObjects(); }
 

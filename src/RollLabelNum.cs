@@ -13,8 +13,9 @@ public class RollLabelNum : MonoBehaviour
 
     void Start()
     {
-        // Auto-kill is off so the sequence is kept and reused; each call appends one more tween,
-        // so tweens play one after another and are not replaced.
+        // A started sequence takes no more tweens, so each call makes a new one that first waits
+        // out what is left of the one before (this one at first); tweens play one after another
+        // and are not replaced.
         mScoreSequence = DOTween.Sequence();
         mScoreSequence.SetAutoKill(false);
     }
@@ -32,7 +33,7 @@ public class RollLabelNum : MonoBehaviour
         {
             Log.Error("此功能需要 控件 text 支持");
         }
-        mScoreSequence.Append(
+        mScoreSequence = DOTween.Sequence().AppendInterval(mScoreSequence.Duration() - mScoreSequence.Elapsed()).Append(
             DOTween.To(
                 value =>
                 {

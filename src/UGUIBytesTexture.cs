@@ -57,7 +57,15 @@ public class UGUIBytesTexture : MonoBehaviour {
                 // code.
                 Texture tempTexture = _texture.texture;
                 _texture.texture = null;
-                Destroy(tempTexture);
+                // Edit mode allows only DestroyImmediate.
+                if (Application.isPlaying)
+                {
+                    Destroy(tempTexture);
+                }
+                else
+                {
+                    DestroyImmediate(tempTexture);
+                }
             }
         }
     }

@@ -718,7 +718,14 @@ class UGUIHelper
             Slider slider = obj.GetComponent<Slider>();
             if (null != slider)
             {
+                // Without notify the change callbacks are set aside while the value is set.
+                Slider.SliderEvent onChanged = slider.onValueChanged;
+                if (!isNotify)
+                {
+                    slider.onValueChanged = new Slider.SliderEvent();
+                }
                 slider.value = value;
+                slider.onValueChanged = onChanged;
             }
         }
     }
@@ -914,6 +921,7 @@ class UGUIHelper
                 {
                     datas.Add(new Dropdown.OptionData(content[i]));
                 }
+                dropDown.ClearOptions();
                 dropDown.AddOptions(datas);
             }
         }
@@ -1548,6 +1556,7 @@ class UGUIHelper
                     return null;
                 return obj.AddComponent(type);
             }
+            return com;
         }
         return null;
     }

@@ -10,7 +10,8 @@ public class UGUIImageSlider : MonoBehaviour
     void Start()
     {
         mScoreSequence = DOTween.Sequence();
-        // Kept alive after finishing so later calls can keep appending; PlayImageFillAmount before
+        // A started sequence takes no more tweens, so each call queues in a new one that first
+        // waits out what is left of the one before (this one at first); PlayImageFillAmount before
         // Start would find no sequence.
         mScoreSequence.SetAutoKill(false);
     }
@@ -27,7 +28,7 @@ public class UGUIImageSlider : MonoBehaviour
         // Non-filled images do nothing, and the event is never fired.
         if(slider.type == Image.Type.Filled)
         {
-            mScoreSequence.Append(DOTween.To(value =>
+            mScoreSequence = DOTween.Sequence().AppendInterval(mScoreSequence.Duration() - mScoreSequence.Elapsed()).Append(DOTween.To(value =>
             {
                 slider.fillAmount = value;
             }, fromNum, toNum, time).OnComplete(() =>

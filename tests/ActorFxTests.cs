@@ -504,9 +504,12 @@ return table.concat(out, ' ')")[0]);
             held |= m.Contains("HeldByLua (GameObject)");
         };
         Application.logMessageReceived += log;
+        // Another Lua state open beside the game's is not the one dumped.
+        var other = new LuaInterface.LuaState();
         new GameObject("Profiler").AddComponent<MemoryProfilerBehaviour>().LogGameObjectsHoldByLua = true;
         World.RunUntil(() => dumps.Count > 0, 70);
         World.Run(62);
+        other.Close();
         Application.logMessageReceived -= log;
         Assert.True(held);
         Assert.Equal(2, dumps.Count);

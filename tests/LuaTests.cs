@@ -380,7 +380,7 @@ Mod = require('ui.mod')";
             // The package is unloaded once the tables are in Lua.
             Assert.Null(VFSManager.Ins.ReadBytes("TableData/list.bytes"));
 
-            // A table file that cannot be read is logged and skipped; a missing one stops the load.
+            // A table file that cannot be read is logged and, like a missing one, stops the load.
             WriteVfs("TableData", ("list.bytes", ListFile("item", "broken", "missing", "skill")), ("item.bytes", ItemTable),
                 ("broken.bytes", ItemTable.Take(20).ToArray()), ("skill.bytes", SkillTable));
             MountVfs();

@@ -91,6 +91,8 @@ public class UITests
     public void J19_WidgetStateSetAndReadBackFromLua()
     {
         GameObject panel = Panel();
+        var slid = new List<float>();
+        Child(panel, "Slider").GetComponent<Slider>().onValueChanged.AddListener(slid.Add);
         var r = Lua(@"
 local F = function(n) return luanet.import_type('GameObjectHelper').FindChildByName(a, n) end
 local out = {}
@@ -146,6 +148,15 @@ return table.concat(out, ' ')", panel);
         Assert.Equal(7, panel.GetComponent<Canvas>().sortingOrder);
         Assert.False(panel.GetComponent<GraphicRaycaster>().enabled);
         Assert.Single(label.GetComponents<UGUIButtonAnim>());
+        Assert.Same(label.GetComponent<UGUIButtonAnim>(), Lua("return H.SafeAddComponent(a, 'UGUIButtonAnim')", label)[0]);
+        // New dropdown options replace the old; a slider set without notify calls no listener.
+        GameObject drop = Child(panel, "Drop");
+        Lua("H.SetUGUIDropdownOptions(a, 'one:two')", drop);
+        Assert.Equal(new[] { "one", "two" }, drop.GetComponent<Dropdown>().options.Select(o => o.text));
+        Assert.Equal("one", Lua("return H.GetUGUICurrentOptiona(a)", drop)[0]);
+        Assert.Empty(slid);
+        Lua("H.SetUGUISliderValue(a, 0.75, true)", Child(panel, "Slider"));
+        Assert.Equal(new[] { 0.75f }, slid);
         Assert.Null(Child(panel, "Toggle"));
         // A disabled button no longer takes clicks.
         int clicks = 0;
@@ -248,6 +259,14 @@ H.FadeDurationTween(F('Group'), 0, 0.5)", panel);
         // The item now sits at the middle of the viewport.
         Vector3 item = Child(panel, "Item").transform.position, view = Child(panel, "View").transform.position;
         Assert.Equal(view.y, item.y, 2);
+
+        // Two fills asked for at once play one after the other.
+        GameObject fill = Child(panel, "Fill");
+        Lua("H.TweenImageFillAmount(a, 1, 0, 0.5, 'Down', 'f') H.TweenImageFillAmount(a, 0, 0.5, 0.5, 'Up', 'f')", fill);
+        Assert.True(World.RunUntil(() => LuaLog.Events().Contains("Down|f"), 30));
+        Assert.DoesNotContain("Up|f", LuaLog.Events());
+        Assert.True(World.RunUntil(() => LuaLog.Events().Contains("Up|f"), 30));
+        Assert.Equal(0.5f, fill.GetComponent<Image>().fillAmount);
     }
 
     static GameObject Widget(string name, GameObject parent, float x, float y, float w = 100, float h = 50)

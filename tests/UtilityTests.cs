@@ -47,6 +47,13 @@ public class UtilityTests
         World.Run(32);
         Equal("Gold 40 g", text.text);
         Equal(new[] { "RollDone", "RollDone2" }, LuaLog.Events());
+        // Changes asked for once those have played queue the same way.
+        roll.PlayerNumChange("Gold ", 40, 0, 1f, " g", "RollDone3");
+        roll.PlayerNumChange("Gold ", 0, 10, 1f, " g", "RollDone4");
+        True(World.RunUntil(() => LuaLog.Events().Count > 2, 40));
+        Equal("RollDone3", LuaLog.Events().Last());
+        True(World.RunUntil(() => LuaLog.Events().Count > 3, 40));
+        Equal("Gold 10 g", text.text);
 
         // Accordion: rows of 100 with Space 10 and Top 20; a child adds 50.
         var menuGo = new GameObject("menu");
@@ -323,5 +330,9 @@ public class UtilityTests
         desc.Enqueue(12);
         desc.Remove(10);
         Equal(new[] { 12, 6, 4, 1 }, Enumerable.Range(0, desc.Count).Select(_ => desc.Dequeue()).ToList());
+
+        // A null item is looked for like any other.
+        var names = new PriorityQueue<string>(new[] { "b", null, "a" }, StringComparer.Ordinal);
+        True(names.Contains(null) && names.Contains("b") && !names.Contains("c"));
     }
 }

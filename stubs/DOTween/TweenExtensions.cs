@@ -57,6 +57,13 @@ namespace DG.Tweening
             return s;
         }
 
+        public static Sequence AppendInterval(this Sequence s, float interval)
+        {
+            if (s != null && !s.startupDone && !s.killed)
+                s.duration += interval;
+            return s;
+        }
+
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
         {
             if (s != null && callback != null)
@@ -95,6 +102,14 @@ namespace DG.Tweening
             if (t == null || t.killed)
                 return 0f;
             return includeLoops ? t.FullDuration : t.duration;
+        }
+
+        // Time played over all loops, delay left out.
+        public static float Elapsed(this Tween t)
+        {
+            if (t == null || t.killed)
+                return 0f;
+            return t.elapsed;
         }
     }
 }

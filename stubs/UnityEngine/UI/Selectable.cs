@@ -291,6 +291,13 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
+        public void ClearOptions()
+        {
+            options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
         public void RefreshShownValue()
         {
             if (captionText != null)

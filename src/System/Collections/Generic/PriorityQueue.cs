@@ -613,9 +613,9 @@ namespace System.Collections.Generic
         {
             for (int i = 0; i < _size; i++)
             {
-                // Uses the item's Equals, not the comparer, so an item that merely compares equal
+                // Uses Equals, null items too, not the comparer, so an item that merely compares equal
                 // may not be found.
-                if (_items[i].Equals(item))
+                if (EqualityComparer<T>.Default.Equals(_items[i], item))
                 {
                     return true;
                 }
