@@ -64,6 +64,10 @@ public class DownloaderTest : MonoBehaviour
         stopButton.interactable = false;
 
         _download.Stop();
+		d2.Stop ();
+		d3.Stop ();
+		d4.Stop ();
+		d5.Stop ();
     }
 
     #endregion

@@ -61,8 +61,8 @@ public class DownloadTests
         }
     }
 
-    // The server drops the first transfer halfway; Lua hears the failure, schedules again and the rest comes with Range
-    // (or, from a server without Range support, the whole file again).
+    // The server drops the first transfer halfway; the job waits, reconnects and the rest comes with Range (or, from a
+    // server without Range support, the whole file again). Lua hears only the success.
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -87,9 +87,8 @@ public class DownloadTests
             string url = web.Url + "/big.bin", file = Path.Combine(Application.temporaryCachePath, "big.bin");
             string schedule = "return luanet.import_type('LargeFileDownloadMgr').ScheduleDownloadToTemporary('" + url + "', 'DlOk', 'DlFail')";
             Assert.True((bool)Lua(schedule));
-            Assert.True(World.RunUntil(() => LuaLog.Events().Contains("DlFail|" + url), 300, 5));
-            Assert.True((bool)Lua(schedule));
-            Assert.True(World.RunUntil(() => LuaLog.Events().Contains("DlOk|" + url), 300, 5));
+            Assert.True(World.RunUntil(() => LuaLog.Events().Any(e => e.StartsWith("Dl")), 1500, 5));
+            Assert.Equal(new[] { "DlOk|" + url }, LuaLog.Events().Where(e => e.StartsWith("Dl")));
             Assert.Equal(data, File.ReadAllBytes(file));
             Assert.Equal(new[] { "big.bin" }, Directory.GetFiles(Application.temporaryCachePath).Select(Path.GetFileName));
             Assert.Equal(3, ranges.Count);
@@ -146,5 +145,110 @@ public class DownloadTests
             Assert.Equal(3, ranges.Count);
             Assert.Matches("^bytes=[1-9][0-9]*-$", ranges[2]);
         }
+    }
+
+    // What a DownloadJob reports (on its own thread), and that thread.
+    sealed class JobEvents : DownloadJob.IHandler
+    {
+        public readonly List<string> Got = new List<string>();
+        public Thread Thread;
+        public void OnUpdate(long done, long size, float progress) { Thread = Thread.CurrentThread; }
+        public void OnComplete() { lock (Got) Got.Add("Complete"); }
+        public void OnFailed(DownloadError error) { lock (Got) Got.Add("Failed " + error); }
+        public void OnFailedHttp(System.Net.HttpWebResponse r) { lock (Got) Got.Add("FailedHttp " + (int)r.StatusCode); }
+        public void OnStopped() { lock (Got) Got.Add("Stopped"); }
+    }
+
+    // A stop while the read waits for the first bytes, and one in the wait before a reconnect, both report Stopped, and
+    // the job starts again and finishes the file.
+    [Fact]
+    public void J13_JobStopsMidReadAndInItsRetryWaitAndStartsAgain()
+    {
+        World.Reset();
+        byte[] data = Data(300000);
+        var config = new Downloader.Configuration();
+        string file = Path.Combine(Application.temporaryCachePath, "clip.bin");
+        Func<JobEvents, bool> waiting = e => e.Thread != null && e.Thread.ThreadState == ThreadState.WaitSleepJoin;
+        // A server that sends its headers and then nothing.
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        silent.Start();
+        var accepted = silent.AcceptSocketAsync();
+        var events = new JobEvents();
+        var job = new DownloadJob(config, events, new MemoryPool(config), "http://" + silent.LocalEndpoint + "/clip.bin", new DownloadedToFile(config, file));
+        job.Start();
+        Assert.True(World.RunUntil(() => accepted.IsCompleted, 1000, 5));
+        accepted.Result.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + data.Length + "\r\n\r\n"));
+        FieldInfo stream = typeof(DownloadJob).GetField("_responseStream", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(World.RunUntil(() => stream.GetValue(job) != null, 1000, 5));
+        job.Stop();
+        accepted.Result.Close();
+        silent.Stop();
+        Assert.Equal(new[] { "Stopped" }, events.Got);
+        // This server drops the first transfer after 120000 bytes: the job waits before it reconnects, and is stopped there.
+        var ranges = new List<string>();
+        int failures = 0;
+        Application.LogCallback log = (m, st, t) => { if (m.StartsWith("Download failed")) Interlocked.Increment(ref failures); };
+        Application.logMessageReceivedThreaded += log;
+        using (var web = new TestServer())
+        try
+        {
+            web.Map("/clip.bin", (q, r) =>
+            {
+                string range = q.Headers["Range"];
+                ranges.Add(range ?? "-");
+                int from = range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
+                if (from > 0) r.StatusCode = 206;
+                r.ContentLength64 = data.Length - from;
+                r.OutputStream.Write(data, from, ranges.Count == 1 ? 120000 : data.Length - from);
+                if (ranges.Count == 1) throw new IOException("dropped");
+            });
+            events = new JobEvents();
+            job = new DownloadJob(config, events, new MemoryPool(config), web.Url + "/clip.bin", new DownloadedToFile(config, file));
+            job.Start();
+            Assert.True(World.RunUntil(() => failures == 1 && waiting(events), 1000, 5));
+            job.Stop();
+            Assert.Equal(new[] { "Stopped" }, events.Got);
+            job.Start();
+            Assert.True(World.RunUntil(() => events.Got.Count == 2, 1000, 5));
+            Assert.Equal("Complete", events.Got[1]);
+            Assert.Equal(data, File.ReadAllBytes(file));
+            Assert.Equal(new[] { "-", "-", "bytes=120000-" }, ranges);
+        }
+        finally { Application.logMessageReceivedThreaded -= log; }
+    }
+
+    // A stored part past 2 GB (a sparse file) resumes from its own offset.
+    [Fact]
+    public void J13_JobResumesPastTwoGigabytes()
+    {
+        string tmp = World.Reset();
+        long size = 3L << 30, stored = 5L << 29;
+        var ranges = new List<string>();
+        string file = Path.Combine(Application.temporaryCachePath, "huge.bin");
+        using (var f = new FileStream(file + ".downloading", FileMode.Create))
+        using (var w = new BinaryWriter(f))
+        {
+            f.SetLength(size + 8);
+            f.Position = size;
+            w.Write(stored);
+        }
+        using (var web = new TestServer())
+        {
+            web.Map("/huge.bin", (q, r) =>
+            {
+                ranges.Add(q.Headers["Range"] ?? "-");
+                if (ranges.Count > 1) { r.StatusCode = 404; return; }
+                r.ContentLength64 = size;
+                r.OutputStream.Write(new byte[1], 0, 1);
+                throw new IOException("not read");
+            });
+            var config = new Downloader.Configuration();
+            var events = new JobEvents();
+            new DownloadJob(config, events, new MemoryPool(config), web.Url + "/huge.bin", new DownloadedToFile(config, file)).Start();
+            Assert.True(World.RunUntil(() => events.Got.Count == 1, 1000, 5));
+            Assert.Equal(new[] { "FailedHttp 404" }, events.Got);
+            Assert.Equal(new[] { "-", "bytes=" + stored + "-" }, ranges);
+        }
+        Directory.Delete(tmp, true);
     }
 }

@@ -81,14 +81,19 @@ namespace DownloadCommander
       // The job thread is freed by aborting the request or closing the stream, so its blocked call
       // throws on that thread (Thread.Abort is not supported on .NET).
       // With no response stream yet, the thread can only be blocked in GetResponse, and aborting
-      // the request interrupts that call.
-      if (_responseStream == null)
+      // the request interrupts that call. Before the first request and in the wait between passes
+      // there is no request.
+      // The job thread clears both fields after each pass, so they are read once.
+      HttpWebRequest request = _request;
+      Stream responseStream = _responseStream;
+      if (responseStream == null)
       {
-        _request.Abort();
+        if (request != null)
+          request.Abort();
       }
       else
       {
-        _responseStream.Close();
+        responseStream.Close();
       }
       
       // Blocks the caller until the job thread has released its resources and reported OnStopped.
@@ -118,7 +123,7 @@ namespace DownloadCommander
           if (_state != State.Downloading)
             break;
 
-          numBytesDownloadedThisSession = DownloadData();
+          DownloadData(ref numBytesDownloadedThisSession);
           if (_state != State.Downloading)
             break;
 
@@ -196,7 +201,9 @@ namespace DownloadCommander
         catch (Exception ex)
         {
           Debug.LogError("Download failed: error=" + ex + "\n  url=" + _url);
-          onDownloadError(numBytesDownloadedThisSession, ref retryDuration);
+          // A stop closes the stream under the blocked read; the finally block reports it.
+          if (_state != State.Stopping)
+            onDownloadError(numBytesDownloadedThisSession, ref retryDuration);
         }
         finally
         {
@@ -220,8 +227,8 @@ namespace DownloadCommander
             _response = null;
           }
 
-          // Covers a stop that ended without an exception. The catch blocks already move Stopping
-          // to Idle, so OnStopped is reported once.
+          // Covers a stop that ended without an exception or in the last catch block. The other
+          // catch blocks already move Stopping to Idle, so OnStopped is reported once.
           if (_state == State.Stopping)
           {
             _state = State.Idle;
@@ -238,6 +245,14 @@ namespace DownloadCommander
             Debug.Log("Retrying download...");
           }
         }
+      }
+
+      // A stop in the wait between passes, or before the first pass, ends the loop without a pass.
+      if (_state == State.Stopping)
+      {
+        _state = State.Idle;
+        if (_handler != null)
+          _handler.OnStopped();
       }
     }
 
@@ -337,7 +352,7 @@ namespace DownloadCommander
       }
     }
 
-    private void InitWebRequest(int rangeStart)
+    private void InitWebRequest(long rangeStart)
     {
       _request = (HttpWebRequest)WebRequest.Create(new Uri(_url));
       _request.Method = "GET";
@@ -376,7 +391,7 @@ namespace DownloadCommander
         _response.Close();
         _response = null;
 
-        InitWebRequest((int)_downloaded.totalBytesDownloaded);
+        InitWebRequest(_downloaded.totalBytesDownloaded);
 
         // Handle case where offset request is not supported
         if (_response.StatusCode != HttpStatusCode.PartialContent)
@@ -389,9 +404,10 @@ namespace DownloadCommander
       }
     }
 
-    private long DownloadData()
+    // Counts into the caller's variable as it reads, so a pass that fails midway still shows what it
+    // received.
+    private void DownloadData(ref long numBytesDownloadedThisSession)
     {
-      long numBytesDownloadedThisSession = 0;
       byte[] buffer = _memoryPool.allocate();
       try
       {
@@ -433,8 +449,6 @@ namespace DownloadCommander
         // The buffer goes back to the pool on every exit path.
         _memoryPool.deallocate(buffer);
       }
-
-      return numBytesDownloadedThisSession;
     }
 
     private void UpdateProgress()

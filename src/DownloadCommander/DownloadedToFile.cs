@@ -171,6 +171,7 @@ public class DownloadedToFile : IDownloaded {
         try {
             _localFileStream.SetLength(_onlineFileSize + sizeof(long));
         } catch (IOException e) {
+            _localFileStream.Close();
 			File.Delete(_localFileStream.Name);
             if (e.IsDiskFull()) {
                 return DownloadError.DiskFull;
