@@ -26,7 +26,9 @@ public class ActorManager : MonoBehaviourX{
     private void OnDestroy() {
         DestroyScope();
         
-        ins = null;
+        if(ins == this) {
+            ins = null;
+        }
     }
 
     public GameObject GetActorOrDummy(String actorId) {

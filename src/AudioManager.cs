@@ -48,9 +48,12 @@ public class AudioManager : MonoBehaviourX
 	private void OnDestroy()
 	{
 		// Clearing ins lets later callers see a null Ins; code using AudioManager.Ins after
-		// teardown will throw.
+		// teardown will throw. A replaced instance leaves the newer one in place.
 		DestroyScope();
-		ins = null;
+		if(ins == this)
+		{
+			ins = null;
+		}
 	}
 	#endregion
 	

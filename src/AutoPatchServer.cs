@@ -44,7 +44,8 @@ public class AutoPatchServer : MonoBehaviourX
     void OnDestroy()
     {
         this.DestroyScope();
-        ins = null;        
+        if (ins == this)
+            ins = null;        
     }
     void OnEnterVersionCheck(object[] args)
     {

@@ -26,6 +26,9 @@ public sealed class CameraControl : MonoBehaviourX
 	private void OnDestroy()
 	{
 		DestroyScope();
-		ins = null;
+		if(ins == this)
+		{
+			ins = null;
+		}
 	}
 }

@@ -93,7 +93,10 @@ public class FxManager : MonoBehaviourX
     void OnDestroy()
     {
         DestroyScope();
-        ins = null;
+        if (ins == this)
+        {
+            ins = null;
+        }
     }
 
     public List<SimpleManagerDataItem> __get_debug_info()

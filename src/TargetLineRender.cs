@@ -157,15 +157,15 @@ public class TargetLineRender : MonoBehaviour
 				} 
 				else 
 				{
-					// Divides by pointAmount rather than pointAmount - 1, so the last point in
-					// between stops short of the end before the final point jumps to it.
-					Vector3 curDir = (tempEnd - start) / (float)pointAmount * j;
+					// Divides by pointAmount - 1, the number of steps, so the points in between lead
+					// evenly up to the final point.
+					Vector3 curDir = (tempEnd - start) / (float)(pointAmount - 1) * j;
 					Vector3 tempEndPos = start + curDir;
                     if (parabolaHeight > 0)
                     {
-                        float shift = ((float)j / (float)pointAmount);
+                        float shift = ((float)j / (float)(pointAmount - 1));
                         // Power goes from -1 to 1, so the lift 1 - power² peaks at parabolaHeight
-                        // halfway, for example j = 25 of 50 gives power 0 and full height.
+                        // halfway and falls to 0 at the end point.
                         float power = Mathf.Lerp(-1.0f, 1.0f, shift);
                         tempEndPos.y = tempEndPos.y + parabolaHeight * (1f - power * power);
                     }

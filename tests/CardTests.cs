@@ -641,8 +641,8 @@ Deal(1, 0, 0, 0) Deal(2, 0, 0, 0)");
         // From the start to each end, lifted half-way by the full height.
         Near(new Vector3(4, 0, 5), lines[0].GetPosition(49));
         Near(new Vector3(-2, 2, 5), lines[1].GetPosition(49));
-        Near(new Vector3(2, 2, 5), lines[0].GetPosition(25));
-        Near(new Vector3(-1, 3, 5), lines[1].GetPosition(25));
+        Near(new Vector3(4 * 25 / 49f, 2, 5), lines[0].GetPosition(25));
+        Near(new Vector3(-2 * 25 / 49f, 2 * 25 / 49f + 2, 5), lines[1].GetPosition(25));
         line.IsStart = false;
         World.Run(1);
         Assert.All(lines, l => Assert.False(l.enabled));
