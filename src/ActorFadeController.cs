@@ -77,11 +77,18 @@ public class ActorFadeController : MonoBehaviour
 								material2.SetFloat(ActorFadeController.idDestBlend, 10f);
 								material2.EnableKeyword("FADING_IN");
 								material2.renderQueue = ActorFadeController.fadeRenderQueue;
-								// Renderer.materials copied every slot, so all of its copies are kept
-								// for FinishFade to destroy.
+								// Renderer.materials copied every slot the renderer did not own yet, so
+								// those copies are kept for FinishFade to destroy; one it owned already
+								// is recorded as its original and put back.
 								if (needCreated && !this.createdMaterials.Contains(material2))
 								{
-									this.createdMaterials.AddRange(renderer.materials);
+									foreach (Material copy in renderer.materials)
+									{
+										if (System.Array.IndexOf(this.sharedMaterialsRecord[renderer], copy) < 0 && !this.createdMaterials.Contains(copy))
+										{
+											this.createdMaterials.Add(copy);
+										}
+									}
 								}
 							}
 						}

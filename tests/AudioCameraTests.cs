@@ -220,6 +220,12 @@ public class AudioCameraTests
         fade.StartFade(0.5f, true);
         Assert.True(World.RunUntil(() => fade == null));
         Assert.True(mr.sharedMaterial == mat);
+        // A renderer that owns its material already, as a highlighted actor does, gets that one back, not destroyed.
+        Material own = mr.material;
+        fade = mr.transform.parent.gameObject.AddComponent<ActorFadeController>();
+        fade.StartFade(0.5f, true);
+        Assert.True(World.RunUntil(() => fade == null));
+        Assert.True(own != null && mr.sharedMaterial == own);
 
         // The highlight pulses the tint alpha (0.9 s in: +0.1) through a property block and clears it on disable.
         var glow = Add<MeshRenderer>("Glow");
