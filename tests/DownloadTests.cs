@@ -248,6 +248,26 @@ public class DownloadTests
             Assert.True(World.RunUntil(() => events.Got.Count == 1, 1000, 5));
             Assert.Equal(new[] { "FailedHttp 404" }, events.Got);
             Assert.Equal(new[] { "-", "bytes=" + stored + "-" }, ranges);
+            // A part left from an earlier run, met by a new job whose first request fails, is kept for the next job.
+            string part = Path.Combine(Application.temporaryCachePath, "part.bin");
+            using (var w = new BinaryWriter(File.Create(part + ".downloading"))) { w.Write(new byte[1000]); w.Write(600L); }
+            ranges.Clear();
+            web.Map("/part.bin", (q, r) =>
+            {
+                ranges.Add(q.Headers["Range"] ?? "-");
+                if (ranges.Count != 2) { r.StatusCode = ranges.Count == 1 ? 503 : 404; return; }
+                r.ContentLength64 = 1000;
+                r.OutputStream.Write(new byte[1], 0, 1);
+                throw new IOException("not read");
+            });
+            foreach (string status in new[] { "503", "404" })
+            {
+                events = new JobEvents();
+                new DownloadJob(config, events, new MemoryPool(config), web.Url + "/part.bin", new DownloadedToFile(config, part)).Start();
+                Assert.True(World.RunUntil(() => events.Got.Count == 1, 1000, 5));
+                Assert.Equal(new[] { "FailedHttp " + status }, events.Got);
+            }
+            Assert.Equal(new[] { "-", "-", "bytes=600-" }, ranges);
         }
         Directory.Delete(tmp, true);
     }

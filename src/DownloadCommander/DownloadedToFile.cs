@@ -137,6 +137,10 @@ public class DownloadedToFile : IDownloaded {
         if (_localFileStream != null) {
             _localFileStream.Close();
             _localFileStream = null;
+        } else {
+            // Nothing was opened in this pass, so the count may not be this file's: a downloading
+            // file left from before keeps its own count at its end.
+            return;
         }
 
         if (!File.Exists(downloadingFilepath)) {
