@@ -200,6 +200,7 @@ public class BundleMgr : MonoBehaviourX {
 
         var manifests = bundle.LoadAllAssets<AssetBundleManifest>();
         if ((null == manifests) || (manifests.Length <= 0)) {
+            bundle.Unload(true);
             return false;
         }
 
