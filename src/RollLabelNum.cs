@@ -15,8 +15,9 @@ public class RollLabelNum : MonoBehaviour
     {
         // A started sequence takes no more tweens, so each call makes a new one that first waits
         // out what is left of the one before (this one at first); tweens play one after another
-        // and are not replaced.
-        mScoreSequence = DOTween.Sequence();
+        // and are not replaced. One made by a call before Start is kept, so later calls queue
+        // after it.
+        mScoreSequence = mScoreSequence ?? DOTween.Sequence();
         mScoreSequence.SetAutoKill(false);
     }
 
@@ -46,6 +47,9 @@ public class RollLabelNum : MonoBehaviour
                 toNum, time
                 ).OnComplete(() =>
                 {
+                    // The tween counts in floats, exact only up to 16777216, so the end shows toNum
+                    // itself.
+                    text.text = title + toNum + string.Empty + endStr;
                     // Fires when this tween finishes, not when the whole sequence finishes.
                     LuaFunSet.FireEvent(eventName, null);
                 }

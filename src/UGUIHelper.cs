@@ -1054,6 +1054,8 @@ class UGUIHelper
                 {
                     foreach (Toggle toggle in toggles)
                     {
+                        // A listener bound before is outdated, as with the triggers below.
+                        toggle.onValueChanged.RemoveAllListeners();
                         toggle.onValueChanged.AddListener((value) =>
                         {
                             toggle.interactable = !value;
@@ -1208,6 +1210,8 @@ class UGUIHelper
             if (null != input)
             {
                 EventListenerCleaner.Trace(go, lua);
+                // A listener bound before is outdated, as with the triggers above.
+                input.onValueChanged.RemoveAllListeners();
                 input.onValueChanged.AddListener((data) =>
                 {
                     LuaFunSet.FireUIEvent(lua);

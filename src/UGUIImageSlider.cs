@@ -9,10 +9,10 @@ public class UGUIImageSlider : MonoBehaviour
 
     void Start()
     {
-        mScoreSequence = DOTween.Sequence();
+        mScoreSequence = mScoreSequence ?? DOTween.Sequence();
         // A started sequence takes no more tweens, so each call queues in a new one that first
-        // waits out what is left of the one before (this one at first); PlayImageFillAmount before
-        // Start would find no sequence.
+        // waits out what is left of the one before (this one at first); one made by a call before
+        // Start is kept, so later calls queue after it.
         mScoreSequence.SetAutoKill(false);
     }
 

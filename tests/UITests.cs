@@ -224,6 +224,11 @@ return table.concat(out, ' ')", panel);
         Send(btn, Ptr(0, 0), ExecuteEvents.pointerEnterHandler);
         Send(btn, Ptr(0, 0), ExecuteEvents.pointerExitHandler);
         Assert.Equal(new[] { "LuaCallback0|21", "LuaCallback1|24|1", "LuaCallback1|24|0" }, LuaLog.Events());
+        LuaLog.Clear();
+        Lua("H.BindInputChangeEvent(a, 26) H.BindToggleGroupEvent(b, 27)", input, group);
+        input.GetComponent<InputField>().text = "y";
+        Send(Child(panel, "T2"), Ptr(0, 0), ExecuteEvents.pointerClickHandler);
+        Assert.Equal(new[] { "LuaCallback0|26", "LuaCallback1|27|T2" }, LuaLog.Events());
     }
 
     [Fact]
@@ -267,6 +272,18 @@ H.FadeDurationTween(F('Group'), 0, 0.5)", panel);
         Assert.DoesNotContain("Up|f", LuaLog.Events());
         Assert.True(World.RunUntil(() => LuaLog.Events().Contains("Up|f"), 30));
         Assert.Equal(0.5f, fill.GetComponent<Image>().fillAmount);
+
+        // A fill asked for before Start still has the next one wait for it.
+        var late = new GameObject("Late").AddComponent<Image>();
+        late.type = Image.Type.Filled;
+        late.gameObject.AddComponent<UGUIImageSlider>();
+        Lua("H.TweenImageFillAmount(a, 0, 1, 0.5, 'Full', 'g')", late.gameObject);
+        World.Run(1);
+        Lua("H.TweenImageFillAmount(a, 1, 0.25, 0.2, 'Part', 'g')", late.gameObject);
+        Assert.True(World.RunUntil(() => LuaLog.Events().Contains("Full|g"), 30));
+        Assert.DoesNotContain("Part|g", LuaLog.Events());
+        Assert.True(World.RunUntil(() => LuaLog.Events().Contains("Part|g"), 30));
+        Assert.Equal(0.25f, late.fillAmount);
     }
 
     static GameObject Widget(string name, GameObject parent, float x, float y, float w = 100, float h = 50)

@@ -54,6 +54,16 @@ public class UtilityTests
         Equal("RollDone3", LuaLog.Events().Last());
         True(World.RunUntil(() => LuaLog.Events().Count > 3, 40));
         Equal("Gold 10 g", text.text);
+        // One asked for before Start still has the next wait for it, and a large number ends exact.
+        var text2 = new GameObject("num2").AddComponent<Text>();
+        var roll2 = text2.gameObject.AddComponent<RollLabelNum>();
+        roll2.PlayerNumChange("Gold ", 0, 5, 1f, " g", "RollSmall");
+        World.Run(1);
+        roll2.PlayerNumChange("Gold ", 5, 123456789, 0.2f, " g", "RollBig");
+        True(World.RunUntil(() => LuaLog.Events().Contains("RollSmall"), 40));
+        DoesNotContain("RollBig", LuaLog.Events());
+        True(World.RunUntil(() => LuaLog.Events().Contains("RollBig"), 40));
+        Equal("Gold 123456789 g", text2.text);
 
         // Accordion: rows of 100 with Space 10 and Top 20; a child adds 50.
         var menuGo = new GameObject("menu");
