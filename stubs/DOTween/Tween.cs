@@ -399,7 +399,7 @@ namespace DG.Tweening
                     return;
                 if (item.tween != null)
                 {
-                    // As in DOTween, a sequence at or past a tween's end puts it at its end, whatever the rounding.
+                    // A sequence at or past a tween's end puts it at its end, whatever the rounding, so it completes.
                     if (at >= item.at || item.tween.startupDone)
                         item.tween.Goto(at >= item.at + item.tween.FullDuration ? item.tween.FullDuration : Mathf.Clamp(at - item.at, 0f, item.tween.FullDuration), fromUpdate);
                 }
