@@ -201,7 +201,7 @@ namespace DownloadCommander
         catch (Exception ex)
         {
           Debug.LogError("Download failed: error=" + ex + "\n  url=" + _url);
-          // A stop closes the stream under the blocked read; the finally block reports it.
+          // A stop closes the stream under the blocked read; it is reported after the loop.
           if (_state != State.Stopping)
             onDownloadError(numBytesDownloadedThisSession, ref retryDuration);
         }
@@ -226,15 +226,6 @@ namespace DownloadCommander
             _response.Close();
             _response = null;
           }
-
-          // Covers a stop that ended without an exception or in the last catch block. The other
-          // catch blocks already move Stopping to Idle, so OnStopped is reported once.
-          if (_state == State.Stopping)
-          {
-            _state = State.Idle;
-            if (_handler != null)
-              _handler.OnStopped();
-          }
         }
 
         if (_state == State.Downloading)
@@ -247,7 +238,9 @@ namespace DownloadCommander
         }
       }
 
-      // A stop in the wait between passes, or before the first pass, ends the loop without a pass.
+      // A stop ends the loop. The first two catch blocks already move Stopping to Idle; any other
+      // stop (a pass that ended without an exception or in the last catch block, the wait between
+      // passes, or before the first pass) is reported here, so OnStopped is reported once.
       if (_state == State.Stopping)
       {
         _state = State.Idle;
