@@ -74,16 +74,7 @@ public class DownloadTests
         using (var web = new TestServer())
         using (World.Boot())
         {
-            web.Map("/big.bin", (q, r) =>
-            {
-                string range = q.Headers["Range"];
-                ranges.Add(range ?? "-");
-                int from = rangeSupported && range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
-                if (from > 0) r.StatusCode = 206;
-                r.ContentLength64 = data.Length - from;
-                r.OutputStream.Write(data, from, ranges.Count == 1 ? 120000 : data.Length - from);
-                if (ranges.Count == 1) throw new IOException("dropped");
-            });
+            web.Map("/big.bin", Ranged(data, ranges, 120000, () => throw new IOException("dropped"), rangeSupported));
             string url = web.Url + "/big.bin", file = Path.Combine(Application.temporaryCachePath, "big.bin");
             string schedule = "return luanet.import_type('LargeFileDownloadMgr').ScheduleDownloadToTemporary('" + url + "', 'DlOk', 'DlFail')";
             Assert.True((bool)Lua(schedule));
@@ -111,16 +102,7 @@ public class DownloadTests
         var gate = new ManualResetEventSlim();
         using (var web = new TestServer())
         {
-            web.Map("/clip.mp4", (q, r) =>
-            {
-                string range = q.Headers["Range"];
-                ranges.Add(range ?? "-");
-                int from = range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
-                if (from > 0) r.StatusCode = 206;
-                r.ContentLength64 = data.Length - from;
-                r.OutputStream.Write(data, from, ranges.Count == 1 ? 150000 : data.Length - from);
-                if (ranges.Count == 1) gate.Wait(10000);
-            });
+            web.Map("/clip.mp4", Ranged(data, ranges, 150000, () => gate.Wait(10000)));
             new GameObject("Downloader").AddComponent<Downloader>();
             var test = new GameObject("DownloaderTest").AddComponent<DownloaderTest>();
             test.url = web.Url + "/clip.mp4";
@@ -145,6 +127,22 @@ public class DownloadTests
             Assert.Equal(3, ranges.Count);
             Assert.Matches("^bytes=[1-9][0-9]*-$", ranges[2]);
         }
+    }
+
+    // Serves data from the asked range and records each Range header; the first answer stops after cut bytes, then
+    // runs first (drops or holds the transfer).
+    static TestServer.Handler Ranged(byte[] data, List<string> ranges, int cut, Action first, bool rangeSupported = true)
+    {
+        return (q, r) =>
+        {
+            string range = q.Headers["Range"];
+            ranges.Add(range ?? "-");
+            int from = rangeSupported && range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
+            if (from > 0) r.StatusCode = 206;
+            r.ContentLength64 = data.Length - from;
+            r.OutputStream.Write(data, from, ranges.Count == 1 ? cut : data.Length - from);
+            if (ranges.Count == 1) first();
+        };
     }
 
     // What a DownloadJob reports (on its own thread), and that thread.
@@ -192,16 +190,7 @@ public class DownloadTests
         using (var web = new TestServer())
         try
         {
-            web.Map("/clip.bin", (q, r) =>
-            {
-                string range = q.Headers["Range"];
-                ranges.Add(range ?? "-");
-                int from = range != null ? int.Parse(range.Substring(6).TrimEnd('-')) : 0;
-                if (from > 0) r.StatusCode = 206;
-                r.ContentLength64 = data.Length - from;
-                r.OutputStream.Write(data, from, ranges.Count == 1 ? 120000 : data.Length - from);
-                if (ranges.Count == 1) throw new IOException("dropped");
-            });
+            web.Map("/clip.bin", Ranged(data, ranges, 120000, () => throw new IOException("dropped")));
             events = new JobEvents();
             job = new DownloadJob(config, events, new MemoryPool(config), web.Url + "/clip.bin", new DownloadedToFile(config, file));
             job.Start();
