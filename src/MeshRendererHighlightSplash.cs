@@ -42,12 +42,12 @@ public class MeshRendererHighlightSplash : MonoBehaviour
 		{
 			return;
 		}
-		float num = Time.realtimeSinceStartup - this.startTick;
+		float elapsed = Time.realtimeSinceStartup - this.startTick;
 		// The offset runs from -0.2 to 0.4 and back every 1.2 s. At 0.9 s PingPong gives 0.3, so
 		// the offset is 0.1.
-		float num2 = Mathf.PingPong(num, 0.6f) - 0.2f;
+		float alphaOffset = Mathf.PingPong(elapsed, 0.6f) - 0.2f;
 		Color color = this.orginalColor;
-		color.a += num2;
+		color.a += alphaOffset;
 		this.propertyBlock.SetColor(MeshRendererHighlightSplash.tintColorId, color);
 		this.targetRenderer.SetPropertyBlock(this.propertyBlock);
 	}
