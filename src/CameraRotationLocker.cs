@@ -18,21 +18,21 @@ public class CameraRotationLocker : MonoBehaviour
 		}
 		// Only the locked axes take the camera's Euler angle plus the delta. The other axes keep
 		// this object's own angle.
-		Vector3 eulerAngles = camera.transform.rotation.eulerAngles;
-		Vector3 eulerAngles2 = base.transform.rotation.eulerAngles;
+		Vector3 cameraAngles = camera.transform.rotation.eulerAngles;
+		Vector3 ownAngles = base.transform.rotation.eulerAngles;
 		if (this.lockX)
 		{
-			eulerAngles2.x = eulerAngles.x + this.cameraRotationDelta.x;
+			ownAngles.x = cameraAngles.x + this.cameraRotationDelta.x;
 		}
 		if (this.lockY)
 		{
-			eulerAngles2.y = eulerAngles.y + this.cameraRotationDelta.y;
+			ownAngles.y = cameraAngles.y + this.cameraRotationDelta.y;
 		}
 		if (this.lockZ)
 		{
-			eulerAngles2.z = eulerAngles.z + this.cameraRotationDelta.z;
+			ownAngles.z = cameraAngles.z + this.cameraRotationDelta.z;
 		}
-		base.transform.rotation = Quaternion.Euler(eulerAngles2);
+		base.transform.rotation = Quaternion.Euler(ownAngles);
 	}
 	/// <summary>
 	/// Expects the light as child 0. Returns an all-zero quaternion, not identity, if it is gone.
