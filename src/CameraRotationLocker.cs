@@ -11,7 +11,7 @@ public class CameraRotationLocker : MonoBehaviour
 	{
 		// Uses specialTargetCamera when set, otherwise Camera.main. Does nothing if neither
 		// exists.
-		Camera camera = (!(null == this.specialTargetCamera)) ? this.specialTargetCamera : Camera.main;
+		Camera camera = (null != this.specialTargetCamera) ? this.specialTargetCamera : Camera.main;
 		if (null == camera)
 		{
 			return;
