@@ -15,7 +15,7 @@ public class CameraFit : MonoBehaviour
         float size = 9.6f;
         float width = Screen.width;
         float height = Screen.height;
-        float ratio = (float)width / (float)height;
+        float ratio = width / height;
         // Visible width in pixels at size 9.6; a 1080x1920 screen gives exactly 1080.
         float showSize = size * 2 * ratio * PIXEL_PER_UNITE;
         if (showSize < DESIGN_WIDTH)

@@ -19,7 +19,7 @@ public class ClearCameraControl : MonoBehaviour
 
     private void Awake()
     {
-		clearCamera = GetComponent<Camera>() as Camera;
+		clearCamera = GetComponent<Camera>();
 		if (null != clearCamera)
         {
             clearCameraTrans = clearCamera.transform;
