@@ -64,12 +64,12 @@ public class PlaymateEyesightControl : MonoBehaviour
                 break;
             case EyesightMoveStage.Reset:
                 {
-                    float absttf = Mathf.Abs(this.current.x);
-                    if (motionRangeFix && absttf > 0.7f)
+                    float offsetX = Mathf.Abs(this.current.x);
+                    if (motionRangeFix && offsetX > 0.7f)
                     {
                         // Eyes further than 0.7 from centre take longer to return: x = 1.4 doubles
                         // a 0.2 s reset to 0.4 s.
-                        this.currentStageLastingTime = this.resetDuration * absttf / 0.7f;
+                        this.currentStageLastingTime = this.resetDuration * offsetX / 0.7f;
                     }
                     else
                     {
@@ -105,35 +105,35 @@ public class PlaymateEyesightControl : MonoBehaviour
             return;
         }
 
-        Vector3 toper = cam.WorldToViewportPoint(this.ReferencePoint.position);
+        Vector3 referencePos = cam.WorldToViewportPoint(this.ReferencePoint.position);
         Vector2 localpos = Vector2.zero;
         // Each axis is scaled by the distance from the reference point to the viewport edge on
         // that side, so on-screen targets land in -1..1. E.g. reference x 0.4, target x 0.1 gives
         // -0.3 / 0.4 = -0.75.
-        if (viewportPos.x < toper.x)
+        if (viewportPos.x < referencePos.x)
         {
-            localpos.x = (viewportPos.x - toper.x) / (toper.x);
+            localpos.x = (viewportPos.x - referencePos.x) / (referencePos.x);
         }
         else
         {
-            localpos.x = (viewportPos.x - toper.x) / (1f - toper.x);
+            localpos.x = (viewportPos.x - referencePos.x) / (1f - referencePos.x);
         }
-        if (viewportPos.y < toper.y)
+        if (viewportPos.y < referencePos.y)
         {
-            localpos.y = (viewportPos.y - toper.y) / (toper.y);
+            localpos.y = (viewportPos.y - referencePos.y) / (referencePos.y);
         }
         else
         {
-            localpos.y = (viewportPos.y - toper.y) / (1f - toper.y);
+            localpos.y = (viewportPos.y - referencePos.y) / (1f - referencePos.y);
         }
         this.dest = localpos;
 
-        float absttf = Mathf.Abs(this.current.x - this.dest.x);
+        float travelX = Mathf.Abs(this.current.x - this.dest.x);
         // Long horizontal jumps slow down in proportion: a travel of 1.5 gives rate 2, so a 0.3 s
         // fade takes 0.6 s.
-        if (this.motionRangeFix && absttf > 0.75f)
+        if (this.motionRangeFix && travelX > 0.75f)
         {
-            this.motionRangeDurationRate = absttf / 0.75f;
+            this.motionRangeDurationRate = travelX / 0.75f;
         }
         else
         {
