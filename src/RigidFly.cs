@@ -21,7 +21,7 @@ public class RigidFly : FlyBase
     protected float acceleration;   // 速度衰减比 能量衰减的线性系数，也称速度的变化量除以时间
 
     protected Quaternion sourceBeginQuaternion;
-    protected bool flag;
+    protected bool rotationOffsetSaved;
 
     public bool Init(FxSpawnBehaviour _effect, GameObject _caster, GameObject _source, GameObject _target, Vector3 _targetPosition, bool _staticTarget, float _timeLen, float _parabolaHeight, bool _keepLookForward, float _acceleration)
     {
@@ -58,7 +58,7 @@ public class RigidFly : FlyBase
         // and 0.5+0.5=1, so the effect always lands exactly on the target.
         velocityStart = 1.0f - (acceleration * 0.5f);
 
-        flag = false;
+        rotationOffsetSaved = false;
         // Runs one step at once so the effect is placed on the path in the same frame it is
         // created, not one frame late.
         Update();
@@ -103,7 +103,7 @@ public class RigidFly : FlyBase
             {
                 // The offset is captured on one frame and applied only from the next one on, so
                 // rotation follows the target one frame after arrival.
-                if (!flag)
+                if (!rotationOffsetSaved)
                 {
                     //计算初始的方向变换矩阵
                     Quaternion sourceQuaternion = effect.transform.rotation;
@@ -111,7 +111,7 @@ public class RigidFly : FlyBase
                     // rotation and the target's rotation, so later frames keep that relative
                     // orientation.
                     sourceBeginQuaternion = BaseHelper.Inv(BaseHelper.Inv(sourceQuaternion) * transTarget.rotation);
-                    flag = true;
+                    rotationOffsetSaved = true;
                 }
                 else
                 {
