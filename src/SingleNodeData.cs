@@ -54,23 +54,23 @@ public class SingleNodeData {
 	{
 		if (data != null && data.Id != this.Id) 
 		{
-			int a = 0;
-			int.TryParse (this.sort, out a);
-			int b = 0;
-			int.TryParse (data.sort, out b);
-			int c = 0;
-			int.TryParse (this.floor, out c);
-			int d = 0;
-			int.TryParse (data.floor, out d);
+			int mySort = 0;
+			int.TryParse (this.sort, out mySort);
+			int otherSort = 0;
+			int.TryParse (data.sort, out otherSort);
+			int myFloor = 0;
+			int.TryParse (this.floor, out myFloor);
+			int otherFloor = 0;
+			int.TryParse (data.floor, out otherFloor);
 			// Unparsable fields count as 0. Odd floors shift the window down by one, even floors
 			// do not. Floor 3 sort 4 connects to floor 4 sort 3 or 4; floor 2 sort 4 connects to
 			// floor 3 sort 4 or 5.
-			int f = -(c%2);
-			int aa = a + f;
-			int bb = a + f + 1;
-			if (b == aa || b == bb) {
+			int shift = -(myFloor%2);
+			int lowSort = mySort + shift;
+			int highSort = mySort + shift + 1;
+			if (otherSort == lowSort || otherSort == highSort) {
 				// Only links to the floor directly above, never below or the same floor.
-				if (d == 1 + c) {
+				if (otherFloor == 1 + myFloor) {
 					return true;
 				}
 			}
