@@ -61,14 +61,14 @@ public class StageNodeData
         {
             // A child that fails to parse is logged and skipped, so the list can be shorter than
             // the file. File order is kept.
-            foreach (SecurityElement obj in NodeInfos)
+            foreach (SecurityElement child in NodeInfos)
             {
-                if (null == obj) continue;
+                if (null == child) continue;
 
-                var refreshRule = SingleNodeData.ParserData(obj);
-                if (null == refreshRule) continue;
+                var node = SingleNodeData.ParserData(child);
+                if (null == node) continue;
 
-                nodeDoc.mNodeList.Add(refreshRule);
+                nodeDoc.mNodeList.Add(node);
             }
         }
 
