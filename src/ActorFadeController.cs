@@ -68,19 +68,19 @@ public class ActorFadeController : MonoBehaviour
 							{
 								// Renderer.materials returns per-renderer copies, so the shared
 								// asset is left unchanged.
-								Material material2 = renderer.materials[j];
+								Material fadeMaterial = renderer.materials[j];
 								// The shader gets the same clock that Update checks, so both agree
 								// on when the fade ends.
-								material2.SetFloat(ActorFadeController.idFadeInTick, Time.timeSinceLevelLoad);
-								material2.SetFloat(ActorFadeController.idFadeInDuration, this.fadeDuration);
-								material2.SetFloat(ActorFadeController.idFadeDirection, this.fadeDirection);
-								material2.SetFloat(ActorFadeController.idDestBlend, 10f);
-								material2.EnableKeyword("FADING_IN");
-								material2.renderQueue = ActorFadeController.fadeRenderQueue;
+								fadeMaterial.SetFloat(ActorFadeController.idFadeInTick, Time.timeSinceLevelLoad);
+								fadeMaterial.SetFloat(ActorFadeController.idFadeInDuration, this.fadeDuration);
+								fadeMaterial.SetFloat(ActorFadeController.idFadeDirection, this.fadeDirection);
+								fadeMaterial.SetFloat(ActorFadeController.idDestBlend, 10f);
+								fadeMaterial.EnableKeyword("FADING_IN");
+								fadeMaterial.renderQueue = ActorFadeController.fadeRenderQueue;
 								// Renderer.materials copied every slot the renderer did not own yet, so
 								// those copies are kept for FinishFade to destroy; one it owned already
 								// is recorded as its original and put back.
-								if (needCreated && !this.createdMaterials.Contains(material2))
+								if (needCreated && !this.createdMaterials.Contains(fadeMaterial))
 								{
 									foreach (Material copy in renderer.materials)
 									{
@@ -122,9 +122,9 @@ public class ActorFadeController : MonoBehaviour
 					keyValuePair.Key.sharedMaterials = keyValuePair.Value;
 				}
 			}
-			foreach (Material obj in this.createdMaterials)
+			foreach (Material created in this.createdMaterials)
 			{
-				Object.Destroy(obj);
+				Object.Destroy(created);
 			}
 		}
 		// After a fade-out, renderers are disabled so the object stays hidden once its original
