@@ -54,10 +54,10 @@ public class ScreenCameraRectKeeper : MonoBehaviour
         // 真实宽高比
         float realAspect = (float)Screen.width / (float)Screen.height;
         // 透视矩阵的X缩放维持不变，而Y会跟随宽高比变化
-        float xScale = realAspect / this.standardAspect;
+        float yScale = realAspect / this.standardAspect;
         // Uses the full screen, not the camera rect. For a standard of 16:9 on a 4:3 screen,
-        // xScale is 0.75: [1,1] shrinks, so more is seen vertically, while [0,0] stays the same.
-        newProjectionMatrix[1, 1] *= xScale;
+        // yScale is 0.75: [1,1] shrinks, so more is seen vertically, while [0,0] stays the same.
+        newProjectionMatrix[1, 1] *= yScale;
 
         // 处理特殊情况，如果渲染矩形超出了主屏幕范围，则先把超出范围做平移处理
         Rect nRect = targetCamera.rect;
@@ -88,20 +88,20 @@ public class ScreenCameraRectKeeper : MonoBehaviour
         {
             // Same correction along Y, using heights.
             float deltaY = -nRect.y;
-            float reduceWidth = nRect.height - deltaY;
-            newProjectionMatrix[1, 2] += (deltaY / reduceWidth);
-            float widthScale = this.standardNormalizedRect.height / reduceWidth;
+            float reduceHeight = nRect.height - deltaY;
+            newProjectionMatrix[1, 2] += (deltaY / reduceHeight);
+            float heightScale = this.standardNormalizedRect.height / reduceHeight;
             // 缩小Y轴缩放量
-            newProjectionMatrix[1, 1] *= widthScale;
+            newProjectionMatrix[1, 1] *= heightScale;
         }
         else if (nRect.yMax > 1.0f)
         {
             float deltaY = nRect.yMax - 1.0f;
-            float reduceWidth = 1.0f - nRect.y;
-            newProjectionMatrix[1, 2] -= (deltaY / reduceWidth);
-            float widthScale = this.standardNormalizedRect.height / reduceWidth;
+            float reduceHeight = 1.0f - nRect.y;
+            newProjectionMatrix[1, 2] -= (deltaY / reduceHeight);
+            float heightScale = this.standardNormalizedRect.height / reduceHeight;
             // 缩小Y轴缩放量
-            newProjectionMatrix[1, 1] *= widthScale;
+            newProjectionMatrix[1, 1] *= heightScale;
         }
 
         targetCamera.projectionMatrix = newProjectionMatrix;
