@@ -124,7 +124,7 @@ public static class RenderConfig
             // 1280x720, keeping its aspect ratio.
             if (_deviceWidth > _width)
             {
-                int _height = Mathf.RoundToInt(1280f * _deviceHeight / _deviceWidth);
+                int _height = Mathf.RoundToInt(_width * _deviceHeight / _deviceWidth);
 
                 Screen.SetResolution(_width, _height, Screen.fullScreen);
             }
