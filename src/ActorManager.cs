@@ -86,8 +86,7 @@ public class ActorManager : MonoBehaviourX{
 
         // The offset is given in the actor's local space, so it turns and scales with the actor; a
         // missing actor yields the world origin.
-        Vector3 worldDelta = actor.transform.position + actor.transform.TransformVector(deltaPos);
-        return worldDelta;
+        return actor.transform.position + actor.transform.TransformVector(deltaPos);
     }
 
     /// <summary>
