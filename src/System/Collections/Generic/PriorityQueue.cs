@@ -222,9 +222,9 @@ namespace System.Collections.Generic
             // Sized collections are copied in once, then each index is sifted up in order. Index i
             // only moves within the prefix [0, i], which is already a heap, so after the loop the
             // whole array is one.
-            if (collection is ICollection<T> collection2)
+            if (collection is ICollection<T> sized)
             {
-                int count = collection2.Count;
+                int count = sized.Count;
                 if (count == 0)
                 {
                     _items = _emptyArray;
@@ -232,7 +232,7 @@ namespace System.Collections.Generic
                 }
 
                 _items = new T[count];
-                collection2.CopyTo(_items, 0);
+                sized.CopyTo(_items, 0);
                 _size = count;
                 for (int i = 0; i < _size; i++)
                 {
@@ -402,13 +402,13 @@ namespace System.Collections.Generic
             {
                 // Doubles the current length, starting at 4: 0 -> 4 -> 8 -> 16. If the doubled
                 // size is still below min, min is used.
-                int num = ((_items.Length != 0) ? (_items.Length * 2) : 4);
-                if (num < min)
+                int newCapacity = ((_items.Length != 0) ? (_items.Length * 2) : 4);
+                if (newCapacity < min)
                 {
-                    num = min;
+                    newCapacity = min;
                 }
 
-                Capacity = num;
+                Capacity = newCapacity;
             }
         }
 
@@ -421,20 +421,20 @@ namespace System.Collections.Generic
             i++;
             while (i > 1)
             {
-                int num = i / 2;
-                int num2 = i - 1;
-                int num3 = num - 1;
+                int parent = i / 2;
+                int childIndex = i - 1;
+                int parentIndex = parent - 1;
                 // Stops as soon as the child is not smaller than its parent, so equal items never
                 // swap.
-                if (_comparer.Compare(_items[num2], _items[num3]) >= 0)
+                if (_comparer.Compare(_items[childIndex], _items[parentIndex]) >= 0)
                 {
                     break;
                 }
 
-                T val = _items[num2];
-                _items[num2] = _items[num3];
-                _items[num3] = val;
-                i = num;
+                T swap = _items[childIndex];
+                _items[childIndex] = _items[parentIndex];
+                _items[parentIndex] = swap;
+                i = parent;
             }
         }
 
@@ -447,37 +447,37 @@ namespace System.Collections.Generic
             i++;
             while (i <= _size)
             {
-                int num = i - 1;
-                int num2 = i * 2;
-                int num3 = num2 - 1;
-                int num4 = 0;
-                T val = _items[num];
-                if (num3 < _size && _comparer.Compare(_items[num3], val) < 0)
+                int index = i - 1;
+                int right = i * 2;
+                int left = right - 1;
+                int smallerChild = 0;
+                T smallest = _items[index];
+                if (left < _size && _comparer.Compare(_items[left], smallest) < 0)
                 {
-                    num4 = 1;
-                    val = _items[num3];
+                    smallerChild = 1;
+                    smallest = _items[left];
                 }
 
                 // The right child wins only if strictly smaller than both the parent and the left
-                // child; num4 records which child to swap with (1 left, 2 right).
-                if (num2 < _size && _comparer.Compare(_items[num2], val) < 0)
+                // child; smallerChild records which child to swap with (1 left, 2 right).
+                if (right < _size && _comparer.Compare(_items[right], smallest) < 0)
                 {
-                    num4 = 2;
-                    val = _items[num2];
+                    smallerChild = 2;
+                    smallest = _items[right];
                 }
 
-                if (num4 == 0)
+                if (smallerChild == 0)
                 {
                     break;
                 }
 
                 // Equals 2k+1 or 2k+2 for the chosen child.
-                int num5 = num * 2 + num4;
-                T val2 = _items[num];
-                _items[num] = _items[num5];
-                _items[num5] = val2;
+                int childIndex = index * 2 + smallerChild;
+                T swap = _items[index];
+                _items[index] = _items[childIndex];
+                _items[childIndex] = swap;
                 // Back to a 1-based position for the loop test.
-                i = num5 + 1;
+                i = childIndex + 1;
             }
         }
 
