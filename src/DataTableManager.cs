@@ -19,15 +19,10 @@ public static class DataTableManager {
     /// </summary>
     public static byte[] loadTableDataFile(string filename) {
         var fullName = TABLE_DATA_ROOT + filename + TABLE_DATA_POSTFIX;
-        var releaseMode = BuildSetting.ReleaseMode;
-        if (releaseMode) {
-            var bytes = ZBSingleton<VFSManager>.Ins.ReadBytes(fullName);
-            return bytes;
+        if (BuildSetting.ReleaseMode) {
+            return ZBSingleton<VFSManager>.Ins.ReadBytes(fullName);
         }
-        {
-            var bytes = BaseHelper.ReadStreamingAssetByte(fullName, true);
-            return bytes;
-        }
+        return BaseHelper.ReadStreamingAssetByte(fullName, true);
     }
 
     /// <summary>

@@ -111,8 +111,7 @@ public class GesturesHandleManager : MonoBehaviourX
         {
             // Script numbers arrive boxed as double, so they are unboxed to double before the cast
             // to int.
-            int swipeable = (int)(double)args[0];
-            this.buildSwipeEnable = swipeable;
+            this.buildSwipeEnable = (int)(double)args[0];
         });
     }
 
@@ -178,8 +177,7 @@ public class GesturesHandleManager : MonoBehaviourX
         // Moves under 0.1 pixel in length are ignored as jitter.
         if (dp.sqrMagnitude > 0.01f)
         {
-            Vector2 dcm = dp / this.deviceDpi;
-            Vector2 swipeAmount = dcm;
+            Vector2 swipeAmount = dp / this.deviceDpi;
 
             //慢速灵敏度
             float timeFactor = 1.0f;

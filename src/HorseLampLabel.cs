@@ -72,9 +72,8 @@ public class HorseLampLabel : MonoBehaviour
 
     public void PauseMoveLabel(int isPauseMovingLabel)
     {
-        int i = isPauseMovingLabel;
         // Only 1 pauses; any other value resumes, even when no scroll was ever started.
-        if (i == 1)
+        if (isPauseMovingLabel == 1)
         {
             _enable = false;
         }

@@ -79,9 +79,7 @@ public class LuaManager : ZBSingleton<LuaManager>
         string luaFilePath = LUA_SCRIPT_ROOT + filename;
         string chunkname = Path.GetFileName(filename);
 
-        bool debugMode = !BuildSetting.ReleaseMode;
-
-        if (!debugMode)
+        if (BuildSetting.ReleaseMode)
         {
             byte[] luaBytecode = VFSManager.Ins.ReadBytes(luaFilePath);
             if(null != luaBytecode)
@@ -115,16 +113,14 @@ public class LuaManager : ZBSingleton<LuaManager>
         string luaFilePath = LUA_SCRIPT_ROOT + filename;
         string chunkname = Path.GetFileName(filename);
 
-        bool debugMode = !BuildSetting.ReleaseMode;
-        if (!debugMode)
+        if (BuildSetting.ReleaseMode)
         {
             byte[] luaBytecode = VFSManager.Ins.ReadBytes(luaFilePath);
             if (null != luaBytecode)
             {
                 luaLoadFiles++;
                 luaLoadBytes += (uint)luaBytecode.Length;
-                object[] ret0 = luaState.DoBuffer(luaBytecode, chunkname, null);
-                return ret0;
+                return luaState.DoBuffer(luaBytecode, chunkname, null);
             }
         }
         else
@@ -135,8 +131,7 @@ public class LuaManager : ZBSingleton<LuaManager>
             {
                 luaLoadFiles++;
                 luaLoadBytes += (uint)bytecode.Length;
-                object[] ret0 = luaState.DoBuffer(bytecode, chunkname, null);
-                return ret0;
+                return luaState.DoBuffer(bytecode, chunkname, null);
             }
         }
 
