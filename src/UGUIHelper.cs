@@ -2031,8 +2031,8 @@ class UGUIHelper
             if (uiCamera != null && headTagCamera != null)
             {
                 Vector3 point = headTagCamera.WorldToScreenPoint(obj.transform.position);
-                float screenHeight = (float)BaseHelper.GetScreenHeight();
-                float screenWidth = (float)BaseHelper.GetScreenWidth();
+                float screenHeight = BaseHelper.GetScreenHeight();
+                float screenWidth = BaseHelper.GetScreenWidth();
 
                 RectTransform retTran = obj.GetComponent<RectTransform>();
                 if(retTran)

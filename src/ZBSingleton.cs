@@ -18,7 +18,7 @@ public class ZBSingleton<T> where T:new()
             {
                 // For reference types default(T) is null, so new T() runs; for value types
                 // default(T) becomes the instance.
-                instance = ((T)default(T) == null) ? new T() : default(T);
+                instance = (default(T) == null) ? new T() : default(T);
             }
             return instance;
         }
