@@ -194,7 +194,7 @@ public class ITweenTool
         {
             // From() swaps the ends, so the object starts at (x, y, z) and moves back to where it
             // was.
-            go.transform.DOLocalMove(new Vector3(x, y, z), duration, false).SetDelay(delayTime).From(); ;
+            go.transform.DOLocalMove(new Vector3(x, y, z), duration, false).SetDelay(delayTime).From();
         }
     }
 

@@ -17,7 +17,6 @@ public class UGUIButtonAnim : MonoBehaviour, IPointerDownHandler, IPointerUpHand
     void Start()
     {
         FindUIButton(gameObject);
-        var trigger = transform.GetComponent<EventTrigger>();
     }
 
     void FindUIButton(GameObject obj)

@@ -32,7 +32,6 @@ public class UGUIDragScrollView : MonoBehaviour, IBeginDragHandler, IDragHandler
     void Start()
     {
         FindScrollRect(gameObject);
-        var trigger = transform.GetComponent<EventTrigger>();
         raycast = gameObject.GetComponent<MaskableGraphic>();
     }
 

@@ -374,7 +374,6 @@ class UGUIHelper
     {
         if (obj != null)
         {
-            Text messageText = obj.GetComponent<Text>();
             RollLabelNum rollLabelNum = obj.GetComponent<RollLabelNum>();
             if (null != rollLabelNum)
             {
@@ -1902,7 +1901,6 @@ class UGUIHelper
     {
         if (obj != null)
         {
-            Image messageImage = obj.GetComponent<Image>();
             UGUIImageSlider imgSlider = obj.GetComponent<UGUIImageSlider>();
             if (null != imgSlider)
             {
