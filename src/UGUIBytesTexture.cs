@@ -6,11 +6,11 @@ using UnityEngine.UI;
 public class UGUIBytesTexture : MonoBehaviour {
     public string ResPath;
 
-    private RawImage _texture;
+    private RawImage _rawImage;
 
     void Awake()
     {
-        _texture = this.GetComponent<RawImage>();
+        _rawImage = this.GetComponent<RawImage>();
     }
 
     public void SetTexture(string path )
@@ -24,7 +24,7 @@ public class UGUIBytesTexture : MonoBehaviour {
 
     void OnEnable()
     {
-        if (_texture == null)
+        if (_rawImage == null)
         {
             return;
         }
@@ -38,25 +38,25 @@ public class UGUIBytesTexture : MonoBehaviour {
             }
             // LoadImage resizes this 2x2 texture to the image; passing true drops the CPU-side
             // copy.
-            Texture2D _tempTexture = new Texture2D(2,2);
-            _tempTexture.LoadImage(ta.bytes, true);
+            Texture2D texture = new Texture2D(2,2);
+            texture.LoadImage(ta.bytes, true);
             // Only the bytes were needed, so the text asset is released right after decoding.
             Resources.UnloadAsset(ta);
             ta = null;
-            _texture.texture = _tempTexture;
+            _rawImage.texture = texture;
         }
     }
 
     void OnDisable()
     {
-        if (_texture != null)
+        if (_rawImage != null)
         {
-            if (_texture.texture != null)
+            if (_rawImage.texture != null)
             {
                 // Destroys whatever texture the RawImage holds, including one assigned by other
                 // code.
-                Texture tempTexture = _texture.texture;
-                _texture.texture = null;
+                Texture tempTexture = _rawImage.texture;
+                _rawImage.texture = null;
                 // Edit mode allows only DestroyImmediate.
                 if (Application.isPlaying)
                 {

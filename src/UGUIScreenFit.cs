@@ -89,8 +89,8 @@ public class UGUIScreenFit : MonoBehaviour
                     }
                     else
                     {
-                        float offsetMax = Math.Abs(value) + _scroll.offsetDown;
-                        _rectTrans.offsetMin = new Vector2(_rectTrans.offsetMin.x, offsetMax);
+                        float offsetMin = Math.Abs(value) + _scroll.offsetDown;
+                        _rectTrans.offsetMin = new Vector2(_rectTrans.offsetMin.x, offsetMin);
                     }
                     // True skips the position shift in SetShifting; without a RectTransform the
                     // object is shifted instead.
