@@ -121,7 +121,7 @@ public class ITweenTool
 
         }
     }
-    public static void DoTweenSetAutoKill(GameObject obj, bool isSutoKill)
+    public static void DoTweenSetAutoKill(GameObject obj, bool isAutoKill)
     {
         if (obj)
         {
@@ -129,12 +129,12 @@ public class ITweenTool
             DOTweenAnimation anim = obj.GetComponent<DOTweenAnimation>();
             if (anim != null)
             {
-                anim.autoKill = isSutoKill;
+                anim.autoKill = isAutoKill;
             }
         }
     }
 
-    public static void DoTweenSetAutoKillById(GameObject obj, bool isSutoKill, string tweenId)
+    public static void DoTweenSetAutoKillById(GameObject obj, bool isAutoKill, string tweenId)
     {
         if (obj)
         {
@@ -143,7 +143,7 @@ public class ITweenTool
             {
                 if (anim != null && anim[i].id == tweenId)
                 {
-                    anim[i].autoKill = isSutoKill;
+                    anim[i].autoKill = isAutoKill;
                 }
             }
         }
@@ -258,7 +258,7 @@ public class ITweenTool
         }
     }
 
-    public static void DoTweenFade(GameObject obj, float scale, float time, string eventName)
+    public static void DoTweenFade(GameObject obj, float alpha, float time, string eventName)
     {
         if (obj)
         {
@@ -270,14 +270,14 @@ public class ITweenTool
             {
                 if (element is Graphic)
                 {
-                    Tweener x = (element as Graphic).DOFade(scale, time);
+                    Tweener fade = (element as Graphic).DOFade(alpha, time);
                     // Here the no-callback marker is the string "none", not an empty string as in
                     // DoScale.
                     if (eventName != "none")
                     {
                         // Each Graphic gets its own callback, so a fade over three graphics fires
                         // the event three times.
-                        x.OnComplete(() =>
+                        fade.OnComplete(() =>
                         {
                             LuaFunSet.FireEvent(eventName);
                         });

@@ -54,14 +54,14 @@ public class UGUIButtonAnim : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         }
     }
 
-    public void SetUIButtonAnimTarget(GameObject obj, float scale1, float scale2)
+    public void SetUIButtonAnimTarget(GameObject obj, float pressScale, float releaseScale)
     {
         // A null obj leaves the target and both scales unchanged.
         if(obj)
         {
             targetObj = obj;
-            clickScale = scale1;
-            upScale = scale2;
+            clickScale = pressScale;
+            upScale = releaseScale;
         }
     }
 }

@@ -19,13 +19,13 @@ public class UGUIDragScrollView : MonoBehaviour, IBeginDragHandler, IDragHandler
     {
         if (null != go && null != go.transform.parent)
         {
-            var obj = go.transform.parent.gameObject;
-            scrollRect = obj.GetComponent<ScrollRect>();
+            var parent = go.transform.parent.gameObject;
+            scrollRect = parent.GetComponent<ScrollRect>();
             if (scrollRect)
             {
                 return;
             }
-            FindScrollRect(obj);
+            FindScrollRect(parent);
         }
     }
 
