@@ -35,17 +35,16 @@ public class ShowCardManager : MonoBehaviour
     /// <summary>
     /// 展示卡牌
     /// </summary>
-    /// <param name="gameObject"></param>
+    /// <param name="card"></param>
     /// <param name="logicId"></param>
     /// <param name="type"></param>
-    public void AddOneShowHandCard(GameObject gameObject, int logicId, int type)
+    public void AddOneShowHandCard(GameObject card, int logicId, int type)
     {
-        if (null == gameObject)
+        if (null == card)
             return;
         if (null == currentHandCards)
             currentHandCards = new List<HandCardAgent>();
 
-        var card = gameObject;
         if (null != card)
         {
             var cardAgent = card.GetComponent<HandCardAgent>();
@@ -143,25 +142,22 @@ public class ShowCardManager : MonoBehaviour
                 card.transform.localRotation = Quaternion.Euler(0.0f, 370.0f, 0.0f);
                 card.transform.localScale = new Vector3(0.5f, 0.5f, 1f);
                 card.transform.DOScale(1.2f, 0.5f);
-                card.transform.DOLocalRotateQuaternion(Quaternion.identity, 1); ;
+                card.transform.DOLocalRotateQuaternion(Quaternion.identity, 1);
 
-                var iaghc = card as HandCardAgent;
-                iaghc.ArranagedPosition = new Vector3(leftX + i * deltaX, offsetY, 0);
-                iaghc.TweenToArranagedPosition(.2f, false);
+                card.ArranagedPosition = new Vector3(leftX + i * deltaX, offsetY, 0);
+                card.TweenToArranagedPosition(.2f, false);
             }
             else
             {
                 //平滑插值布局
                 var DURATION = 0.3f;
-                var iaghc = card;
-                iaghc.ArranagedPosition = new Vector3(leftX + i * deltaX, offsetY, 0);
-                iaghc.TweenToArranagedPosition(DURATION, true);
+                card.ArranagedPosition = new Vector3(leftX + i * deltaX, offsetY, 0);
+                card.TweenToArranagedPosition(DURATION, true);
             }
-            var iaghc2 = card;
             // Order rises with index, so cards further right draw over earlier ones. With defaults
             // the values are 110, 120, 130 and so on.
-            iaghc2.ArranagedSortingOrder = OrderInLayerBase + (i + 1) * OrderInLayerOffset;
-            iaghc2.RestoreArranagedSortingOrder();
+            card.ArranagedSortingOrder = OrderInLayerBase + (i + 1) * OrderInLayerOffset;
+            card.RestoreArranagedSortingOrder();
         }
     }
 
