@@ -112,19 +112,18 @@ public class HandCardsManager : MonoBehaviour
         }
     }
 
-    public void AddOneHandCard(int logicId, GameObject obj, bool isUseAni, float x, float y, float z)
+    public void AddOneHandCard(int logicId, GameObject cardGo, bool isUseAni, float x, float y, float z)
     {
         if (null == currentHandCards)
         {
             currentHandCards = new List<HandCardAgent>();
         }
 
-        if (null == obj)
+        if (null == cardGo)
         {
             Log.Error("卡牌对象为null");
             return;
         }
-        GameObject cardGo = obj as GameObject;
         if (null != cardGo)
         {
             HandCardAgent cardAgent = cardGo.GetComponent<HandCardAgent>();
@@ -242,8 +241,7 @@ public class HandCardsManager : MonoBehaviour
         card.AddCardShowData(data);
         DestoryCardShowManager.Instance().AddDestroyAction(card, lostType);
         card.PlayDestoryAction();
-        bool remove = currentHandCards.Remove(card);
-        if (!remove)
+        if (!currentHandCards.Remove(card))
         {
             return false;
         }
