@@ -159,7 +159,7 @@ public class HandCardsManager : MonoBehaviour
     /// <summary>
     /// Returns the first card whose LogicId matches, or null when none does.
     /// </summary>
-    private HandCardAgent getCardAgent(int loginCardId)
+    private HandCardAgent getCardAgent(int logicId)
     {
         if ((null == currentHandCards) || (currentHandCards.Count <= 0))
         {
@@ -167,7 +167,7 @@ public class HandCardsManager : MonoBehaviour
         }
 
         IEnumerable<HandCardAgent> cardQery = from ihandCard in currentHandCards
-                                          where ihandCard.LogicId == loginCardId
+                                          where ihandCard.LogicId == logicId
                                           select ihandCard;
 
         if (cardQery.Count() <= 0)
@@ -176,7 +176,7 @@ public class HandCardsManager : MonoBehaviour
         }
 
         HandCardAgent card = cardQery.First();
-        if ((null == card) || (card.LogicId != loginCardId))
+        if ((null == card) || (card.LogicId != logicId))
         {
             return null;
         }
@@ -335,7 +335,7 @@ public class HandCardsManager : MonoBehaviour
         }
     }
 
-    public void SetArrange(HandCardAgent card, float startX, int cardId, float offsetX, float offsetY)
+    public void SetArrange(HandCardAgent card, float startX, int index, float offsetX, float offsetY)
     {
         if ((null == currentHandCards) || (currentHandCards.Count <= 0) || (null == card))
         {
@@ -344,7 +344,7 @@ public class HandCardsManager : MonoBehaviour
 
         if (null != card)
         {
-            card.ArranagedPosition = new Vector3(startX + cardId * offsetX, offsetY, 0.0f);
+            card.ArranagedPosition = new Vector3(startX + index * offsetX, offsetY, 0.0f);
         }
     }
 
@@ -355,9 +355,9 @@ public class HandCardsManager : MonoBehaviour
             return;
         }
 
-        int num = currentHandCards.Count;
+        int handCardCount = currentHandCards.Count;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < handCardCount; i++)
         {
             HandCardAgent c = currentHandCards[i];
             c.Interactable = interactable;
