@@ -174,13 +174,12 @@ public class CardTargetManager : MonoBehaviourX {
     /// <summary>
     /// Each new target causes a full rearrange, so every target moves again.
     /// </summary>
-    public void AddOneTarget(string logicId, GameObject obj)
+    public void AddOneTarget(string logicId, GameObject go)
     {
         if (currentTargets == null)
         {
             currentTargets = new List<CardTargetAgent>();
         }
-        GameObject go = obj;
         if (null != go)
         {
             CardTargetAgent agent = go.GetComponent<CardTargetAgent>();
@@ -239,8 +238,7 @@ public class CardTargetManager : MonoBehaviourX {
         float intervalDistance = 0.0f;
         if (allTargetCount > 0)
         {
-            float maxWidth = MaxWidth;
-            intervalDistance = maxWidth / allTargetCount;
+            intervalDistance = MaxWidth / allTargetCount;
         }
         float startOffsetX = 0.0f;
         if (allTargetCount > 1)

@@ -229,9 +229,8 @@ public class HandCardAgent : HandAgentBase
     /// <summary>
     /// Special cards start flat (zero rotation) rather than at the deck rotation.
     /// </summary>
-    public void SetInitRotation(Quaternion quaternion)
+    public void SetInitRotation(Quaternion rotation)
     {
-        Quaternion rotation = quaternion;
         if (cardShowData != null && cardShowData.isSpecialHandCard)
         {
             this.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);

@@ -147,8 +147,7 @@ public class TutorialManager : MonoBehaviourX
             info.Name = str;
             if (parentList.Length > i)
             {
-                string parentStr = parentList[i].Trim();
-                info.Parent = parentStr;
+                info.Parent = parentList[i].Trim();
             }
             else
             {
@@ -156,8 +155,7 @@ public class TutorialManager : MonoBehaviourX
             }
             if (instanceList.Length > i)
             {
-                string instanceStr = instanceList[i].Trim();
-                info.InstanceId = instanceStr;
+                info.InstanceId = instanceList[i].Trim();
             }
             else
             {
@@ -187,8 +185,7 @@ public class TutorialManager : MonoBehaviourX
     public bool CheckEventAssignEnable(GameObject targetObj)
     {
         ColliderNameInfo info = null;
-        bool result = AssignObjNameMap.TryGetValue(targetObj.name, out info);
-        if (result && info != null)
+        if (AssignObjNameMap.TryGetValue(targetObj.name, out info) && info != null)
         {
             if (info.HasParent())
             {

@@ -135,7 +135,6 @@ namespace Assets.Script.CardInteraction.DragBase
 
         public void TweenToArrangedRotation(float duration, bool keepUncompletedTweenDuration)
         {
-            float validDuration = duration;
             if (rotationTweener != null)
             {
                 if (rotationTweener.IsActive() && rotationTweener.IsPlaying())
@@ -145,7 +144,7 @@ namespace Assets.Script.CardInteraction.DragBase
 
             }
             // The keep flag is not used here; the new rotation always runs for the full duration.
-            rotationTweener = transform.DOLocalRotate(arranagedRotation, validDuration, RotateMode.Fast);
+            rotationTweener = transform.DOLocalRotate(arranagedRotation, duration, RotateMode.Fast);
         }
 
         public Vector3 ArranagedRotation
