@@ -47,8 +47,7 @@ public class HandItemAgent:Assets.Script.CardInteraction.DragBase.HandAgentBase
     /// </summary>
     public void StartPointDown()
     {
-        Vector3 position;
-        position = new Vector3();
+        Vector3 position = new Vector3();
         if (Input.GetMouseButton(0))
         {
             position = Input.mousePosition;
@@ -67,8 +66,8 @@ public class HandItemAgent:Assets.Script.CardInteraction.DragBase.HandAgentBase
             {
                 distancez = handItemRoot.transform.position.z - targetCamera.transform.position.z;
             }
-            Vector3 v3 = targetCamera.ScreenToWorldPoint(position + new Vector3(0, 0, distancez));
-            transform.position = new Vector3(v3.x, v3.y, v3.z);
+            Vector3 worldPosition = targetCamera.ScreenToWorldPoint(position + new Vector3(0, 0, distancez));
+            transform.position = worldPosition;
             gameObject.SetActive(true);
         }
     }
