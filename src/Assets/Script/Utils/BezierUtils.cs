@@ -5,9 +5,9 @@ namespace Assets.Script.Utils
     public static class  BezierUtils
     {
         /// <summary>
-        /// Despite the name, this evaluates a quadratic curve: (1-t)²·p0 + 2(1-t)t·p1 + t²·p2.
+        /// Evaluates a quadratic curve: (1-t)²·p0 + 2(1-t)t·p1 + t²·p2.
         /// </summary>
-        private static Vector3 CalculateCubicBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2)
+        private static Vector3 CalculateQuadraticBezierPoint(float t, Vector3 p0, Vector3 p1, Vector3 p2)
         {
             float u = 1 - t;
             float tt = t * t;
@@ -30,8 +30,8 @@ namespace Assets.Script.Utils
             {
                 //每次n增加1/ segmentNum, t的范围 0~1
                 float t = i / (float)segmentNum;
-                Vector3 pixel = CalculateCubicBezierPoint(t, startPoint, controlPoint, endPoint);
-                path[i - 1] = pixel;
+                Vector3 point = CalculateQuadraticBezierPoint(t, startPoint, controlPoint, endPoint);
+                path[i - 1] = point;
             }
 
             return path;
