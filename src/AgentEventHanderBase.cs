@@ -173,7 +173,7 @@ public class AgentEventHanderBase :MonoBehaviour, IPointerEnterHandler, IPointer
         var raycastResults = HandCardsManager.ins.RaycasterSource.CurrentResultAppendList;
         if (raycastResults != null && raycastResults.Count > 0)
         {
-            bool hasCardGroundMonitor = false;
+            bool hasTarget = false;
             for (int i = 0; i < raycastResults.Count; ++i)
             {
                 RaycastResult result = raycastResults[i];
@@ -195,13 +195,13 @@ public class AgentEventHanderBase :MonoBehaviour, IPointerEnterHandler, IPointer
                 {
                     EnterSelectTargetShow(cardAgent);
                     CardTargetManager.ins.SetSelectedTarget(target);
-                    hasCardGroundMonitor = true;
+                    hasTarget = true;
                     break;
                 }
 
 
             }
-            if (!hasCardGroundMonitor)
+            if (!hasTarget)
             {
                 CardTargetManager.ins.SetSelectedTarget(null);
                 LeaveSelectTargetShow(cardAgent);

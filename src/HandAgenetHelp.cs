@@ -11,14 +11,14 @@ using Assets.Script.CardInteraction.DragBase;
     /// <summary>
     /// Writes both ids in one call so a card's logic id and sort id are never left half-updated.
     /// </summary>
-    public static void SetAgentBaseLogicId(GameObject target, int ligicID,int sortId)
+    public static void SetAgentBaseLogicId(GameObject target, int logicId,int sortId)
     {
         if (null != target)
         {
             HandAgentBase agent = target.GetComponent<HandAgentBase>();
             if (null != agent)
             {
-                agent.LogicId = ligicID;
+                agent.LogicId = logicId;
                 agent.SortId = sortId;
             }
             else

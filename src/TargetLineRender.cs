@@ -85,9 +85,9 @@ public class TargetLineRender : MonoBehaviour
 						GameObject go = ResourceMgr.Load<GameObject> (LineRenderPrefab);
                         if (go != null)
                         {
-                            GameObject newLineRenderBehaviacGo = GameObject.Instantiate(go);
-                            newLineRenderBehaviacGo.transform.SetParent(transform, false);
-                            LineRenderer newLineRender = newLineRenderBehaviacGo.GetComponentInChildren<LineRenderer>();
+                            GameObject newLineRenderGo = GameObject.Instantiate(go);
+                            newLineRenderGo.transform.SetParent(transform, false);
+                            LineRenderer newLineRender = newLineRenderGo.GetComponentInChildren<LineRenderer>();
                             if (newLineRender != null)
                             {
                                 lineRenderers.Add(newLineRender);
@@ -95,7 +95,7 @@ public class TargetLineRender : MonoBehaviour
                             else
                             {
                                 // Nothing to draw with, so the copy is not kept for the next try.
-                                GameObject.Destroy(newLineRenderBehaviacGo);
+                                GameObject.Destroy(newLineRenderGo);
                             }
                         }
                     }
