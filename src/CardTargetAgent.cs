@@ -171,7 +171,7 @@ public class CardTargetAgent : MonoBehaviour {
     public void InitTarget()
     {
         SetSelectTargetAnima();
-        IsHidShow();
+        UpdateHideShow();
     }
 
     public void SetTargetImageBySprite(Sprite sprite)
@@ -269,7 +269,7 @@ public class CardTargetAgent : MonoBehaviour {
     /// In hide mode, unless selected, the sprite is made clear and the whole object is deactivated;
     /// otherwise it is white and active.
     /// </summary>
-    void IsHidShow(bool isSelect = false)
+    void UpdateHideShow(bool isSelect = false)
     {
         if (null != targetImage)
         {    //设置目标显示或隐藏
@@ -285,7 +285,7 @@ public class CardTargetAgent : MonoBehaviour {
     public void SelectAction(bool isSelect)
     {
         if (!IsHideMode()) { SetSelectTargetAnimaShow(isSelect); }
-        IsHidShow(isSelect);
+        UpdateHideShow(isSelect);
         if (isSelect)
         {
             transform.DOScale(1f, 0.1f);
