@@ -37,8 +37,7 @@ public class CardShowScrollViewItem : MonoBehaviour
     public bool CheckItemPrefabAdd()
     {
         // Any child at all counts as the created card prefab.
-        int chidrenCount = transform.childCount;
-        if (chidrenCount > 0)
+        if (transform.childCount > 0)
         {
             return true;
         }
