@@ -148,7 +148,7 @@ public class AutoPatchUI : MonoBehaviourX
 
         Hint.text = "写入更新文件失败，请清理空间后重启游戏!";
 
-        Eventer.Fire(GameEvent.GameLaunchFailed, 2);
+        Eventer.Fire(GameEvent.GameLaunchFailed, RuntimeEnvResultCode.SPACE_NOT_ENOUGH);
     }
 
     void OnCdnPatchFileInvalid(object[] args)
@@ -364,15 +364,15 @@ public class AutoPatchUI : MonoBehaviourX
         GameManager.Ins.LaunchFailed = true;
 
         int errCode = (int)args[0];
-        if (errCode == 1)
+        if (errCode == RuntimeEnvResultCode.DATA_BAD)
         {
             guiHintContent = "游戏数据异常，如果修复游戏无效，请重新安装游戏";
         }
-        else if(errCode == 2)
+        else if(errCode == RuntimeEnvResultCode.SPACE_NOT_ENOUGH)
         {
             guiHintContent = "存储空间不足，请清理设备空间后，尝试点击修复游戏";
         }
-        else if(errCode == 3)
+        else if(errCode == RuntimeEnvResultCode.ENV_CHECK_FAIL)
         {
             guiHintContent = "运行环境检测失败，如果修复游戏无效，请重新安装游戏";
         }        

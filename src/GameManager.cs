@@ -390,7 +390,7 @@ public class GameManager : MonoBehaviourX
         Eventer.Fire("BinaryPackageParamInitized");
 
         //正式版本一个通用环境检查，强制更新
-        if (0 != runtimeEnvCheckResult)
+        if (RuntimeEnvResultCode.OK != runtimeEnvCheckResult)
         {
             SDKSender.SendSDKCommand("EventPoint", "GAME_VER_FAIL");
             Eventer.Fire("GameLaunchFailed", runtimeEnvCheckResult);

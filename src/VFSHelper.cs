@@ -342,12 +342,12 @@ public static class VfsHelper
     public static int InitBinaryPackageParamAndCheckGameRuntimeEnv()
     {
         if(!DirDefine.CheckAndFixAndroidDocumentDir())
-            return 3;//无法任何处理，必须重新安装App
-        var stat = 0;
+            return RuntimeEnvResultCode.ENV_CHECK_FAIL;//无法任何处理，必须重新安装App
+        var stat = RuntimeEnvResultCode.OK;
         if (!InitBinaryVersion())
         {
             Log.Error("InitBinaryVersion Failed!");
-            stat = 1;
+            stat = RuntimeEnvResultCode.DATA_BAD;
         }
 
         // Read between the two steps so the local version is set even if the binary version
@@ -357,7 +357,7 @@ public static class VfsHelper
         if (!InitBinaryPackageConfigParam())
         {
             Log.Error("InitBinaryPackageConfigParam Failed!");
-            stat = 1;
+            stat = RuntimeEnvResultCode.DATA_BAD;
         }
         return stat;
     }
