@@ -195,8 +195,7 @@ public static class VfsHelper
             Debug.LogErrorFormat("applyVFSPatch patchBytes [{0}].bytes is null", patchAssetPath);
             return false;
         }
-        var sss = ApplyLuaBCPatch(orginalBytes, patchBytes);
-        return sss;        
+        return ApplyLuaBCPatch(orginalBytes, patchBytes);
     }
     /// <summary>
     /// VFS相关的资源释放
