@@ -102,29 +102,29 @@ public static class VfsHelper
     /// </summary>
     public static bool ApplyLuaBCPatch(byte[] orginalBytes, byte[] patchBytes)
     {
-        MemoryStream ms = new MemoryStream(orginalBytes);
-        var bf = new BinaryReader(ms);
-        MemoryStream ms2 = new MemoryStream(patchBytes);
-        var bf2 = new BinaryReader(ms2);
+        MemoryStream originalStream = new MemoryStream(orginalBytes);
+        var originalReader = new BinaryReader(originalStream);
+        MemoryStream patchStream = new MemoryStream(patchBytes);
+        var patchReader = new BinaryReader(patchStream);
         
         int begOffset = 24;
         try
         {            
-            ms.Seek(begOffset, SeekOrigin.Begin);
-            var md51 = bf.ReadBytes(VFSPackage.MD5Bytes);
-            var md52 = bf2.ReadBytes(VFSPackage.MD5Bytes);
+            originalStream.Seek(begOffset, SeekOrigin.Begin);
+            var originalMd5 = originalReader.ReadBytes(VFSPackage.MD5Bytes);
+            var expectedMd5 = patchReader.ReadBytes(VFSPackage.MD5Bytes);
    
             // Refuses a patch built against a different archive; the MD5 check throws, so the
             // catch logs it and returns false.
-            if (!md51.SequenceEqual(md52))
+            if (!originalMd5.SequenceEqual(expectedMd5))
             {
-                string errmsg = string.Format("applyVFSPatch BAD_MD5 ORGINAL[{0}] PATCH[{1}]", VFSPackage.HashToString(md51), VFSPackage.HashToString(md52));
+                string errmsg = string.Format("applyVFSPatch BAD_MD5 ORGINAL[{0}] PATCH[{1}]", VFSPackage.HashToString(originalMd5), VFSPackage.HashToString(expectedMd5));
                 throw new Exception(errmsg);
             }
 
             // The new MD5 replaces the header hash at offset 24 so later MD5 reads match the
             // patched content.
-            var md5 = bf2.ReadBytes(VFSPackage.MD5Bytes);
+            var md5 = patchReader.ReadBytes(VFSPackage.MD5Bytes);
             for (int i = 0; i < VFSPackage.MD5Bytes; i++)
             {
                 orginalBytes[begOffset + i] = md5[i];
@@ -132,20 +132,20 @@ public static class VfsHelper
             
             byte[] byteBuffArray = new byte[4];            
             //write otherdata
-            int changeKindCnt = bf2.ReadByte();
+            int changeKindCnt = patchReader.ReadByte();
             int j, m;
             for (j = 0; j < changeKindCnt; j++)
             {
-                byte changeByte = bf2.ReadByte();
-                var changeByteCnt = bf2.ReadInt32();
+                byte changeByte = patchReader.ReadByte();
+                var changeByteCnt = patchReader.ReadInt32();
                 for (m = 0; m < changeByteCnt; m++)
                 {
-                    byte[] mayStThreeBytes = bf2.ReadBytes(3);
-                    byte samePos = bf2.ReadByte();
+                    byte[] positionBytes = patchReader.ReadBytes(3);
+                    byte samePos = patchReader.ReadByte();
 
-                    byteBuffArray[0] = mayStThreeBytes[0];
-                    byteBuffArray[1] = mayStThreeBytes[1];
-                    byteBuffArray[2] = mayStThreeBytes[2];
+                    byteBuffArray[0] = positionBytes[0];
+                    byteBuffArray[1] = positionBytes[1];
+                    byteBuffArray[2] = positionBytes[2];
                     // A 3-byte little-endian start position padded to 4 bytes; for example bytes
                     // 10 27 00 give 0x002710 = 10000, so the limit is 16 MB.
                     byteBuffArray[3] = 0x00;
@@ -157,7 +157,7 @@ public static class VfsHelper
                     // e.g. start 10000 with deltas 5 and 3 writes 10000, 10005, 10008.
                     for (int ss = samePos; ss > 0; ss--)
                     {
-                        currChangePosition += bf2.ReadUInt16();
+                        currChangePosition += patchReader.ReadUInt16();
                         orginalBytes[currChangePosition] = changeByte;
                     }
                 }
@@ -171,10 +171,10 @@ public static class VfsHelper
         }
         finally //释放此块区域存储资源
         {
-            bf.Close();
-            ms.Close();
-            bf2.Close();
-            ms2.Close();
+            originalReader.Close();
+            originalStream.Close();
+            patchReader.Close();
+            patchStream.Close();
         }
         return true;
     }
