@@ -478,19 +478,19 @@ public class GameManager : MonoBehaviourX
         DownloadManager.Ins.Download(rawUrl, delegate (string error, string url, UnityWebRequest www)
         {
             int retNumber = 0;
-            string error2 = string.Empty;
+            string errorMessage = string.Empty;
             NoticeJsonResult json = null;
 
             if (!string.IsNullOrEmpty(error))
             {
-                error2 = string.Format("GetNoticeInfo: WebRequest Error[{0}] URL[{1}]", error, rawUrl);
+                errorMessage = string.Format("GetNoticeInfo: WebRequest Error[{0}] URL[{1}]", error, rawUrl);
                 retNumber = -1;
             }
             // Only checked when no transport error was reported, so the first error message is
             // kept.
             if (0 == retNumber && www.responseCode != 200)
             {
-                error2 = string.Format("GetNoticeInfo BAD HTTP RSP CODE[{0}] URL[{1}]", www.responseCode, rawUrl);
+                errorMessage = string.Format("GetNoticeInfo BAD HTTP RSP CODE[{0}] URL[{1}]", www.responseCode, rawUrl);
                 retNumber = -1;
             }
 
@@ -501,7 +501,7 @@ public class GameManager : MonoBehaviourX
                     json = JsonUtility.FromJson<NoticeJsonResult>(www.downloadHandler.text);
                     if (null == json)
                     {
-                        error2 = string.Format("GetNoticeInfo BAD JSON: Text[{0}] URL[{1}]", www.downloadHandler.text, rawUrl);
+                        errorMessage = string.Format("GetNoticeInfo BAD JSON: Text[{0}] URL[{1}]", www.downloadHandler.text, rawUrl);
                         retNumber = -1;
                     }
                     else
@@ -510,26 +510,26 @@ public class GameManager : MonoBehaviourX
                         retNumber = json.result;
                         if (0 == json.result)
                         {
-                            error2 = "Success";
+                            errorMessage = "Success";
                         }
                         else
                         {
-                            error2 = string.Format("GetNoticeInfo Server Return Error: Ret[{0}] Error[{1}] URL[{2}]"
+                            errorMessage = string.Format("GetNoticeInfo Server Return Error: Ret[{0}] Error[{1}] URL[{2}]"
                                 , json.result, json.error, rawUrl);
                         }
                     }
                 }
                 catch (Exception exp)
                 {
-                    UnityEngine.Debug.LogError(error2);
-                    error2 = string.Format("GetNoticeInfo: Exception[{0}] URL[{1}]", exp, rawUrl);
+                    UnityEngine.Debug.LogError(errorMessage);
+                    errorMessage = string.Format("GetNoticeInfo: Exception[{0}] URL[{1}]", exp, rawUrl);
                     retNumber = -1;
                 }
             }
 
             if (0 != retNumber)
             {
-                UnityEngine.Debug.LogError(error2);
+                UnityEngine.Debug.LogError(errorMessage);
             }
             // Scripts always receive a table with result and error, even when the request or
             // parsing failed.
@@ -537,7 +537,7 @@ public class GameManager : MonoBehaviourX
             {
                 json = new NoticeJsonResult();
                 json.result = retNumber;
-                json.error = error2;
+                json.error = errorMessage;
             }
 
             LuaTable table = json.MakeTable();
