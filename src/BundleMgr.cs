@@ -176,12 +176,12 @@ public class BundleMgr : MonoBehaviourX {
         }
 
         if (this.sharedBundlesReferenceTracker.Count > 0) {
-            GameObject shaderRoot = new GameObject("Shared Ref");
-            shaderRoot.transform.SetParent(this.transform, false);
+            GameObject sharedRoot = new GameObject("Shared Ref");
+            sharedRoot.transform.SetParent(this.transform, false);
             foreach (var kv in this.sharedBundlesReferenceTracker) {
                 string key_name = kv.Key.Replace('/', '.');
                 GameObject go = new GameObject(string.Format("{0} [{1}]", key_name, kv.Value));
-                go.transform.SetParent(shaderRoot.transform, false);
+                go.transform.SetParent(sharedRoot.transform, false);
             }
         }
 
@@ -299,11 +299,11 @@ public class BundleMgr : MonoBehaviourX {
     /// </summary>
     AssetBundle _loadSingleBundle(string abName) {
         AssetBundle bundle = null;
-        bool isLoadedAsExclusive = this.loadedDynamicBundles.TryGetValue(abName, out bundle);
+        bool isLoadedAsDynamic = this.loadedDynamicBundles.TryGetValue(abName, out bundle);
         bool isLoadedAsResourcesProvider = this.resourcesProviderBundlesTracker.Contains(abName);
         // Already requested directly: the bundle is returned without touching dependency counts
         // again.
-        if (isLoadedAsExclusive && isLoadedAsResourcesProvider) {
+        if (isLoadedAsDynamic && isLoadedAsResourcesProvider) {
 
             return bundle;
         }
@@ -315,7 +315,7 @@ public class BundleMgr : MonoBehaviourX {
         // Exclusive bundles are loaded here even though they are not tracked in the dictionary. A
         // non-exclusive bundle that is already present only because it is a dependency is reused
         // rather than opened twice.
-        if (isExclusive || !isLoadedAsExclusive) {
+        if (isExclusive || !isLoadedAsDynamic) {
             string patchBundlePath = null;
             // Scene and exclusive bundles come from the full-bundle patch list, and other bundles
             // from the diff-resources list. With no patch entry, the build-in copy in
@@ -343,7 +343,7 @@ public class BundleMgr : MonoBehaviourX {
 
         // Exclusive bundles are kept only in their own fields, never in the dynamic trackers.
         if (!isExclusive) {
-            if (!isLoadedAsExclusive) {
+            if (!isLoadedAsDynamic) {
                 this.loadedDynamicBundles.Add(abName, bundle);
             }
 
@@ -413,8 +413,8 @@ public class BundleMgr : MonoBehaviourX {
         }
 
         AssetBundle bundle;
-        bool isLoadedAsExclusive = this.loadedDynamicBundles.TryGetValue(abName, out bundle);
-        if (isLoadedAsExclusive) {
+        bool isLoadedAsDynamic = this.loadedDynamicBundles.TryGetValue(abName, out bundle);
+        if (isLoadedAsDynamic) {
             // A bundle that other bundles still use as a dependency stays loaded. Its memory is
             // then freed when its own count reaches zero below.
             if (!sharedBundlesReferenceTracker.ContainsKey(abName)) {
