@@ -280,8 +280,7 @@ public class AutoPatchUI : MonoBehaviourX
         if (!IsLoaded())
             return;
 
-        string _CurrentDownloadFile = (string)args[0];
-        CurrentDownloadFile = _CurrentDownloadFile;
+        CurrentDownloadFile = (string)args[0];
         CurrentDownloadFileSize = (long)args[1];
         this.FileProgressBar.fillAmount = 0.0f;
         this.FileProgressName.text = String.Format("{0}", System.IO.Path.GetFileName(CurrentDownloadFile));

@@ -106,7 +106,6 @@ public class BundleMgr : MonoBehaviourX {
         currentSceneBundleName = null;
 
         foreach (var kv in loadedDynamicBundles) {
-            string abName = kv.Key;
             var abundle = kv.Value;
             abundle.Unload(true);
         }
@@ -593,8 +592,7 @@ public class BundleMgr : MonoBehaviourX {
     /// </summary>
     IEnumerator _doPreloadHotAssets() {
         var assetNames = preloadBundle.GetAllAssetNames();
-        var nameBeenLoaded = assetNames;
-        foreach (var name in nameBeenLoaded) {
+        foreach (var name in assetNames) {
             UnityEngine.Debug.LogWarningFormat("preload assets [{0}]", name);
         }
         preloadedAssets = new Dictionary<string, UnityEngine.Object>(assetNames.Length);

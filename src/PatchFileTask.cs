@@ -27,8 +27,7 @@ public class PatchFileTask {
 				this.tryingUrlIndex = 0;
 			}
 
-			string updatingUrl = this.urlList[this.tryingUrlIndex];
-			url = updatingUrl;
+			url = this.urlList[this.tryingUrlIndex];
 			size = this.fileSize;
 
 			this.tryingUrlIndex++;

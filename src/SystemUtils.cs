@@ -96,8 +96,7 @@ public static class SystemUtils
             return false;
         }
 
-        GameObject objRoot = go;
-        Renderer renderer = objRoot.GetComponent<Renderer>();
+        Renderer renderer = go.GetComponent<Renderer>();
         if (null == renderer)
         {
             Log.Error("ChangeMatMainTexture is failed Renderer is null");
