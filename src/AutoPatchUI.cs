@@ -34,7 +34,7 @@ public class AutoPatchUI : MonoBehaviourX
         guiStyle.normal.textColor = new Color(255, 255, 255);
 
         this.scope.ClearEvent();
-        this.scope.Listen(GameEvent.GameLaunchFailed, this.OnGameLaunchFailedFailed);
+        this.scope.Listen(GameEvent.GameLaunchFailed, this.OnGameLaunchFailed);
         this.scope.Listen(GameEvent.EnterVersionCheck, this.OnEnterVersionCheck);
         this.scope.Listen(GameEvent.LeaveVersionCheck, this.OnLeaveVersionCheck);
         this.scope.Listen(GameEvent.DownloadFileWriteError, this.OnDownloadFileWriteError);
@@ -358,7 +358,7 @@ public class AutoPatchUI : MonoBehaviourX
     // ==========================================================
     // 游戏启动失败
 
-    void OnGameLaunchFailedFailed(object[] args)
+    void OnGameLaunchFailed(object[] args)
     {
         GameManager.Ins.LaunchFailed = true;
 
