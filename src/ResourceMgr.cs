@@ -260,8 +260,8 @@ public class ResourceMgr : ZBSingleton<ResourceMgr>
         Material newMat = ResourceMgr.Load<Material>("Materials/ShouJi_Black_all");
 
         //优点，一个模型内置替换 材质
-        Renderer[] ms = obj.GetComponentsInChildren<Renderer>();
-        foreach (var render in ms)
+        Renderer[] renderers = obj.GetComponentsInChildren<Renderer>();
+        foreach (var render in renderers)
         {
             Type theRenderer = render.GetType();
             // Types are compared by exact name, so subclasses of these renderers are left

@@ -37,14 +37,14 @@ public static class SystemUtils
         }
 
         // Loads through ResourceMgr; a null result is logged and reported as false.
-        Material m = ResourceMgr.Load<Material>(matPath);
-        if (null == m)
+        Material mat = ResourceMgr.Load<Material>(matPath);
+        if (null == mat)
         {
             Log.Error("ChangeMat failed matPath = " + matPath);
             return false;
         }
 
-        return ChangeMat2(go, m);
+        return ChangeMat2(go, mat);
     }
 
     //改变模型材质2
@@ -77,14 +77,14 @@ public static class SystemUtils
             return false;
         }
 
-        Texture2D m = ResourceMgr.Load<Texture2D>(texturePath);
-        if (null == m)
+        Texture2D texture = ResourceMgr.Load<Texture2D>(texturePath);
+        if (null == texture)
         {
             Log.Error("ChangeMatMainTexture failed texturePath = " + texturePath);
             return false;
         }
 
-        return ChangeMatMainTexture2d(go, m);
+        return ChangeMatMainTexture2d(go, texture);
     }
 
     //改变模型MainTexture

@@ -184,7 +184,7 @@ public class VFSPackage
                     //读取文件名
                     var strLen = bf.ReadInt32();
                     byte[] strBuf = bf.ReadBytes(strLen);
-                    string str = VfsHelper.BuffToString(strBuf, encrypt);
+                    string entryName = VfsHelper.BuffToString(strBuf, encrypt);
                     
                     //读取文件长度
                     int len = bf.ReadInt32();
@@ -198,14 +198,14 @@ public class VFSPackage
                         var node = new VFSFileEntryNode(pos, len);
                         // Dictionary.Add throws on a duplicate lower-cased name, which fails the
                         // whole Load through the catch.
-                        fileEntryNodes.Add(str.ToLower(), node);
+                        fileEntryNodes.Add(entryName.ToLower(), node);
                     }
                     else
                     {
                         //读取文件
                         byte[] buff = bf.ReadBytes(len);
                         VfsHelper.XorBuff(ref buff, encrypt);
-                        fullDataNodes.Add(str.ToLower(), buff);
+                        fullDataNodes.Add(entryName.ToLower(), buff);
                     }
                 }
                 
