@@ -693,11 +693,11 @@ public class BundleMgr : MonoBehaviourX {
     /// </summary>
     public void LoadAssetAsyncWithCallback<T>(string assetsPath, System.Action<T> callback) where T : UnityEngine.Object {
         var assetPathLower = assetsPath.ToLower();
-        WeakReference allAssetIter;
+        WeakReference aliveAssetRef;
         if ((null != this.aliveAssets)) {
-            if (this.aliveAssets.TryGetValue(assetPathLower, out allAssetIter)) {
-                if (allAssetIter.IsAlive) {
-                    var asset = allAssetIter.Target as T;
+            if (this.aliveAssets.TryGetValue(assetPathLower, out aliveAssetRef)) {
+                if (aliveAssetRef.IsAlive) {
+                    var asset = aliveAssetRef.Target as T;
                     if (null != asset) {
                         if (null != callback) { callback(asset); }
                         return;
@@ -707,11 +707,11 @@ public class BundleMgr : MonoBehaviourX {
         }
 
         bool preforceLoadNormal = false;
-        UnityEngine.Object previoudAsset;
+        UnityEngine.Object preloadedAsset;
         if ((null != this.preloadedAssets) && (null != preloadBundle)) {
-            if (this.preloadedAssets.TryGetValue(assetPathLower, out previoudAsset)) {
-                if (!SystemUtils.IsLowMemory() || (null != previoudAsset)) {
-                    var asset = previoudAsset as T;
+            if (this.preloadedAssets.TryGetValue(assetPathLower, out preloadedAsset)) {
+                if (!SystemUtils.IsLowMemory() || (null != preloadedAsset)) {
+                    var asset = preloadedAsset as T;
                     if (null != asset) {
                         if (null != callback) { callback(asset); }
                         return;
