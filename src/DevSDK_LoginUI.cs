@@ -45,7 +45,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 
 	private void sendSdkMessage(string funcName, string param)
 	{
-		GameObject gameObject = GameObjectHelper.Find("_ROOT/GLOBAL_MANAGER/_SDK_MANAGER");
+		GameObject gameObject = GameObjectHelper.Find(CALLBACK_GAMEOBJECT_NAME);
 		if (null != gameObject)
 		{
 			gameObject.SendMessage(funcName, param);
@@ -173,7 +173,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 		{
 			UnityEngine.Object.Destroy(this.layoutInstance);
 		}
-		base.Invoke("doLoginCallback", 0.1f);
+		base.Invoke("doLoginCallback", DEBUG_DELAY);
 	}
 
 	private void OnReloginClick(GameObject obj)
@@ -183,7 +183,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 
 	public void ShowLogin(bool noAutoLogin)
 	{
-		base.Invoke("LoadUI", 0.1f);
+		base.Invoke("LoadUI", DEBUG_DELAY);
 	}
 
 	private void Update()

@@ -11,13 +11,13 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	private static void JNI_initSDK()
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				androidJavaObject.Call("init", new object[]
 				{
-					"_ROOT/GLOBAL_MANAGER/_SDK_MANAGER"
+					CALLBACK_GAMEOBJECT_NAME
 				});
 			}
 		}
@@ -25,7 +25,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	private static void JNI_showLoginView()
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
@@ -36,7 +36,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	private static void JNI_logout()
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
@@ -48,7 +48,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	public override string GetSDKParam(string paramType)
 	{
 		string result = string.Empty;
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
@@ -99,7 +99,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	public override void SendSDKCommand(string command, string param)
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
@@ -137,7 +137,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	private static void JNI_showUserCenter()
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
@@ -148,7 +148,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	private static void JNI_exchangeGoods(string moneyAmount, string productName, string productId, string appName, string appUserName, string appUserId, string cpInfo, string appUserLevel, string serverId, string appExt1)
 	{
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
 			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
@@ -171,7 +171,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 
 	public override string GetSDKType()
 	{
-		return "Android_HJ";
+		return SDK_TYPE_NAME;
 	}
 
 	public override bool InitSDK()

@@ -13,7 +13,7 @@ public class SDKSender_Dev: SDKSenderImplInterface
 
 	private void sendSdkMessage(string funcName, string param)
 	{
-		GameObject gameObject = GameObjectHelper.Find("_ROOT/GLOBAL_MANAGER/_SDK_MANAGER");
+		GameObject gameObject = GameObjectHelper.Find(CALLBACK_GAMEOBJECT_NAME);
 		if (null != gameObject)
 		{
 			gameObject.SendMessage(funcName, param);
@@ -22,7 +22,7 @@ public class SDKSender_Dev: SDKSenderImplInterface
 
 	public override string GetSDKType()
 	{
-		return "DEV_MAYDAY";
+		return SDK_TYPE_NAME;
 	}
 
 	public override bool InitSDK()
@@ -33,7 +33,7 @@ public class SDKSender_Dev: SDKSenderImplInterface
 
 	public override void ShowLogin()
 	{
-		GameObject gameObject = GameObjectHelper.Find("_ROOT/GLOBAL_MANAGER/_SDK_MANAGER");
+		GameObject gameObject = GameObjectHelper.Find(CALLBACK_GAMEOBJECT_NAME);
 		if (null != gameObject)
 		{
 			DevSDK_LoginUI component = gameObject.GetComponent<DevSDK_LoginUI>();
