@@ -13,9 +13,9 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	{
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				androidJavaObject.Call("init", new object[]
+				activity.Call("init", new object[]
 				{
 					CALLBACK_GAMEOBJECT_NAME
 				});
@@ -27,9 +27,9 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	{
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				androidJavaObject.Call("login", new object[0]);
+				activity.Call("login", new object[0]);
 			}
 		}
 	}
@@ -38,9 +38,9 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	{
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				androidJavaObject.Call("logout", new object[0]);
+				activity.Call("logout", new object[0]);
 			}
 		}
 	}
@@ -50,11 +50,11 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 		string result = string.Empty;
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				if (paramType.Equals("CPSID"))
 				{
-					result = @static.Call<string>("getCPSID", new object[0]);
+					result = activity.Call<string>("getCPSID", new object[0]);
 				}
 				else if (paramType.Equals("GAMEID"))
 				{
@@ -62,32 +62,29 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 				}
 				else if (paramType.Equals("CAPS"))
 				{
-					result = @static.Call<string>("getSDKCaps", new object[0]);
+					result = activity.Call<string>("getSDKCaps", new object[0]);
 				}
 				else if (paramType.Equals("HJChannel"))
 				{
-					result = @static.Call<string>("getHJChannel", new object[0]);
+					result = activity.Call<string>("getHJChannel", new object[0]);
 				}
 				else if (paramType.Equals("supportUserCenter"))
 				{
-					bool flag = @static.Call<bool>("isSupportUserCenter", new object[0]);
-					if (flag)
+					if (activity.Call<bool>("isSupportUserCenter", new object[0]))
 					{
 						result = "true";
 					}
 				}
 				else if (paramType.Equals("sdkExitGame"))
 				{
-					bool flag2 = @static.Call<bool>("isSDKExitGame", new object[0]);
-					if (flag2)
+					if (activity.Call<bool>("isSDKExitGame", new object[0]))
 					{
 						result = "true";
 					}
 				}
 				else if (paramType.Equals("isOPPOScreen"))
 				{
-					bool flag3 = @static.Call<bool>("isOPPOScreen", new object[0]);
-					if (flag3)
+					if (activity.Call<bool>("isOPPOScreen", new object[0]))
 					{
 						result = "true";
 					}
@@ -101,30 +98,29 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	{
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject @static = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				string text = command;
-				if (text != null)
+				if (command != null)
 				{
-					if (text == "EventPoint")
+					if (command == "EventPoint")
 					{
-						@static.Call("sendEventPoint", new object[]
+						activity.Call("sendEventPoint", new object[]
 						{
 							param
 						});
 						return;
 					}
-					if (text == "ShowExitGameView")
+					if (command == "ShowExitGameView")
 					{
-						@static.Call("showExitGameView", new object[]
+						activity.Call("showExitGameView", new object[]
 						{
 							param
 						});
 						return;
 					}
-					if (text == "DoExit")
+					if (command == "DoExit")
 					{
-						@static.Call("exit", new object[]
+						activity.Call("exit", new object[]
 						{
 							param
 						});
@@ -139,9 +135,9 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	{
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				androidJavaObject.Call("showUserCenter", new object[0]);
+				activity.Call("showUserCenter", new object[0]);
 			}
 		}
 	}
@@ -150,9 +146,9 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 	{
 		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass(JAVA_SDK_MGR_NAME))
 		{
-			using (AndroidJavaObject androidJavaObject = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				androidJavaObject.Call("pay", new object[]
+				activity.Call("pay", new object[]
 				{
 					moneyAmount,
 					productName,
