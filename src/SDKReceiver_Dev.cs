@@ -94,12 +94,7 @@ public class SDKReceiver_Dev: MonoBehaviour
 		Debug.LogWarning("DEV  LOGIN Status Code: " + webRequest.responseCode);
 		if (webRequest.isNetworkError || webRequest.responseCode != 200L)
 		{
-			Debug.LogErrorFormat("DEV SDK login fail! url{0}, info{1}, HTTP{2}", new object[]
-			{
-				webRequestRul,
-				webRequest.error,
-				webRequest.responseCode
-			});
+			Debug.LogErrorFormat("DEV SDK login fail! url{0}, info{1}, HTTP{2}", webRequestRul, webRequest.error, webRequest.responseCode);
 			LuaFunSet.FireEvent("NetworkConnectFail", null);
 		}
 		else

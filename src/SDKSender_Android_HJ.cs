@@ -15,10 +15,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 		{
 			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				activity.Call("init", new object[]
-				{
-					CALLBACK_GAMEOBJECT_NAME
-				});
+				activity.Call("init", CALLBACK_GAMEOBJECT_NAME);
 			}
 		}
 	}
@@ -29,7 +26,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 		{
 			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				activity.Call("login", new object[0]);
+				activity.Call("login");
 			}
 		}
 	}
@@ -40,7 +37,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 		{
 			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				activity.Call("logout", new object[0]);
+				activity.Call("logout");
 			}
 		}
 	}
@@ -54,7 +51,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 			{
 				if (paramType.Equals("CPSID"))
 				{
-					result = activity.Call<string>("getCPSID", new object[0]);
+					result = activity.Call<string>("getCPSID");
 				}
 				else if (paramType.Equals("GAMEID"))
 				{
@@ -62,29 +59,29 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 				}
 				else if (paramType.Equals("CAPS"))
 				{
-					result = activity.Call<string>("getSDKCaps", new object[0]);
+					result = activity.Call<string>("getSDKCaps");
 				}
 				else if (paramType.Equals("HJChannel"))
 				{
-					result = activity.Call<string>("getHJChannel", new object[0]);
+					result = activity.Call<string>("getHJChannel");
 				}
 				else if (paramType.Equals("supportUserCenter"))
 				{
-					if (activity.Call<bool>("isSupportUserCenter", new object[0]))
+					if (activity.Call<bool>("isSupportUserCenter"))
 					{
 						result = "true";
 					}
 				}
 				else if (paramType.Equals("sdkExitGame"))
 				{
-					if (activity.Call<bool>("isSDKExitGame", new object[0]))
+					if (activity.Call<bool>("isSDKExitGame"))
 					{
 						result = "true";
 					}
 				}
 				else if (paramType.Equals("isOPPOScreen"))
 				{
-					if (activity.Call<bool>("isOPPOScreen", new object[0]))
+					if (activity.Call<bool>("isOPPOScreen"))
 					{
 						result = "true";
 					}
@@ -104,26 +101,17 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 				{
 					if (command == "EventPoint")
 					{
-						activity.Call("sendEventPoint", new object[]
-						{
-							param
-						});
+						activity.Call("sendEventPoint", param);
 						return;
 					}
 					if (command == "ShowExitGameView")
 					{
-						activity.Call("showExitGameView", new object[]
-						{
-							param
-						});
+						activity.Call("showExitGameView", param);
 						return;
 					}
 					if (command == "DoExit")
 					{
-						activity.Call("exit", new object[]
-						{
-							param
-						});
+						activity.Call("exit", param);
 						return;
 					}
 				}
@@ -137,7 +125,7 @@ public class SDKSender_Android_HJ: SDKSenderImplInterface
 		{
 			using (AndroidJavaObject activity = androidJavaClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				activity.Call("showUserCenter", new object[0]);
+				activity.Call("showUserCenter");
 			}
 		}
 	}

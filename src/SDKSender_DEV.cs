@@ -89,17 +89,11 @@ public class SDKSender_Dev: SDKSenderImplInterface
 		}
 		else if (command == "DoExit")
 		{
-			Log.Error("DoExit:{0}", new object[]
-			{
-				param
-			});
+			Log.Error("DoExit:{0}", param);
 		}
 		else if (command == "ShowExitGameView")
 		{
-			Log.Error("Show Exit Game View:{0}", new object[]
-			{
-				param
-			});
+			Log.Error("Show Exit Game View:{0}", param);
 		}
 	}
 
