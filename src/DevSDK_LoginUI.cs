@@ -74,42 +74,42 @@ public class DevSDK_LoginUI: MonoBehaviour
 		LuaFunSet.FireEvent("CloseLoginNoticePanel", null);
 		if (this.serverListStr != string.Empty)
 		{
-			string @string = PlayerPrefs.GetString("LastLoginUserIp");
+			string lastIp = PlayerPrefs.GetString("LastLoginUserIp");
 			int selectedIndex = 0;
 			this.serverList = Array.FindAll(this.serverListStr.Split(new char[]
 			{
 				':'
 			}), s => s.Split(',').Length == 2);
-			System.Collections.Generic.List<Dropdown.OptionData> list = new System.Collections.Generic.List<Dropdown.OptionData>();
+			System.Collections.Generic.List<Dropdown.OptionData> options = new System.Collections.Generic.List<Dropdown.OptionData>();
 			for (int i = 0; i < this.serverList.Length; i++)
 			{
-				string[] array = this.serverList[i].Split(new char[]
+				string[] entry = this.serverList[i].Split(new char[]
 				{
 					','
 				});
-				if (array.Length == 2)
+				if (entry.Length == 2)
 				{
-					string text = array[0];
-					string text2 = array[1];
-					list.Add(new Dropdown.OptionData(text2));
-					if (text == @string)
+					string ip = entry[0];
+					string serverName = entry[1];
+					options.Add(new Dropdown.OptionData(serverName));
+					if (ip == lastIp)
 					{
 						selectedIndex = i;
 					}
 				}
 			}
-			this.ipSelectDrop.AddOptions(list);
+			this.ipSelectDrop.AddOptions(options);
 			this.ipSelectDrop.value = selectedIndex;
 		}
 		this.btnLogin.onClick.AddListener(delegate
 		{
 			this.OnLoginClick();
 		});
-		string string2 = PlayerPrefs.GetString("LastLoginUserName");
-		if (string2.Length > 0)
+		string lastUserName = PlayerPrefs.GetString("LastLoginUserName");
+		if (lastUserName.Length > 0)
 		{
-			this.id = string2;
-			this.inputAccount.text = string2;
+			this.id = lastUserName;
+			this.inputAccount.text = lastUserName;
 		}
 		return true;
 	}
@@ -157,14 +157,14 @@ public class DevSDK_LoginUI: MonoBehaviour
 		{
 			this.port = "17800";
 		}
-		int value = this.ipSelectDrop.value;
-		if (this.serverList != null && value < this.serverList.Length)
+		int selected = this.ipSelectDrop.value;
+		if (this.serverList != null && selected < this.serverList.Length)
 		{
-			string[] array = this.serverList[value].Split(new char[]
+			string[] entry = this.serverList[selected].Split(new char[]
 			{
 				','
 			});
-			this.serverIp = array[0];
+			this.serverIp = entry[0];
 		}
 		PlayerPrefs.SetString("LastLoginUserName", this.id);
 		PlayerPrefs.SetString("LastLoginUserIp", this.serverIp);
