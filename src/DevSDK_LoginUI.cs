@@ -59,7 +59,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 		{
 			return gameObject.GetComponent<T>();
 		}
-		return (T)((object)null);
+		return null;
 	}
 
 	private bool LoadUI()
@@ -76,17 +76,11 @@ public class DevSDK_LoginUI: MonoBehaviour
 		{
 			string lastIp = PlayerPrefs.GetString("LastLoginUserIp");
 			int selectedIndex = 0;
-			this.serverList = Array.FindAll(this.serverListStr.Split(new char[]
-			{
-				':'
-			}), s => s.Split(',').Length == 2);
+			this.serverList = Array.FindAll(this.serverListStr.Split(':'), s => s.Split(',').Length == 2);
 			System.Collections.Generic.List<Dropdown.OptionData> options = new System.Collections.Generic.List<Dropdown.OptionData>();
 			for (int i = 0; i < this.serverList.Length; i++)
 			{
-				string[] entry = this.serverList[i].Split(new char[]
-				{
-					','
-				});
+				string[] entry = this.serverList[i].Split(',');
 				if (entry.Length == 2)
 				{
 					string ip = entry[0];
@@ -160,10 +154,7 @@ public class DevSDK_LoginUI: MonoBehaviour
 		int selected = this.ipSelectDrop.value;
 		if (this.serverList != null && selected < this.serverList.Length)
 		{
-			string[] entry = this.serverList[selected].Split(new char[]
-			{
-				','
-			});
+			string[] entry = this.serverList[selected].Split(',');
 			this.serverIp = entry[0];
 		}
 		PlayerPrefs.SetString("LastLoginUserName", this.id);
