@@ -81,28 +81,26 @@ public class SDKReceiver_Dev: MonoBehaviour
 		}
 		string webRequestRul = string.Format("http://{0}:18080/debuglogin", serverIp);
 		UnityWebRequest webRequest = new UnityWebRequest(webRequestRul, "POST");
-		SDKReceiver_Dev.SDKMessageJson objValue = new SDKReceiver_Dev.SDKMessageJson
+		SDKReceiver_Dev.SDKMessageJson sdkJson = new SDKReceiver_Dev.SDKMessageJson
 		{
 			DeviceID = deviceId
 		};
-		string jsonData = JsonUtility.ToJson(objValue);
+		string jsonData = JsonUtility.ToJson(sdkJson);
 		byte[] postBytes = System.Text.Encoding.Default.GetBytes(jsonData);
 		webRequest.uploadHandler = new UploadHandlerRaw(postBytes);
 		webRequest.downloadHandler = new DownloadHandlerBuffer();
 		webRequest.SetRequestHeader("Content-Type", "application/json");
 		yield return webRequest.SendWebRequest();
 		Debug.LogWarning("DEV  LOGIN Status Code: " + webRequest.responseCode);
-		if (webRequest.isNetworkError || webRequest.responseCode != 200L)
+		if (webRequest.isNetworkError || webRequest.responseCode != 200)
 		{
 			Debug.LogErrorFormat("DEV SDK login fail! url{0}, info{1}, HTTP{2}", webRequestRul, webRequest.error, webRequest.responseCode);
 			LuaFunSet.FireEvent("NetworkConnectFail", null);
 		}
 		else
 		{
-			string p = webRequest.downloadHandler.text;
-			LuaFunSet.FireEvent("LoginToServerSuccess", p);
+			LuaFunSet.FireEvent("LoginToServerSuccess", webRequest.downloadHandler.text);
 		}
 		webRequest.Dispose();
-		yield break;
 	}
 }

@@ -114,8 +114,8 @@ public class SDKSender_Dev: SDKSenderImplInterface
 		}
 		else if (paramType.Equals("sdkExitGame"))
 		{
-			bool flag = false;
-			if (flag)
+			bool isSDKExitGame = false;
+			if (isSDKExitGame)
 			{
 				result = "true";
 			}
