@@ -46,9 +46,9 @@ public class GyroScope : MonoBehaviour
         Input.gyro.updateInterval = 0.01f; //刷新数据间隔  
 
         lastAttitude = Input.gyro.attitude;  //上一次的角度
-        lastAttitude.x = Tool(lastAttitude.x, -1, 1);// 由于手机最大角度问题，其角度的（-180，180）于imageborder（x：-100：100，y：-150：150）不一致，故差距大
+        lastAttitude.x = Clamp(lastAttitude.x, -1, 1);// 由于手机最大角度问题，其角度的（-180，180）于imageborder（x：-100：100，y：-150：150）不一致，故差距大
 
-        lastAttitude.y = Tool(lastAttitude.y, -1, 1);//限制y值在 （-1~1），防止晃动时过大
+        lastAttitude.y = Clamp(lastAttitude.y, -1, 1);//限制y值在 （-1~1），防止晃动时过大
 
         // Rest position the image eases back to when the device is held level.
         initPos = transform.localPosition;
@@ -65,9 +65,9 @@ public class GyroScope : MonoBehaviour
         }
         curAttitude = Input.gyro.attitude;
 
-        curAttitude.x = Tool(curAttitude.x, -1, 1);
+        curAttitude.x = Clamp(curAttitude.x, -1, 1);
 
-        curAttitude.y = Tool(curAttitude.y, -1, 1);
+        curAttitude.y = Clamp(curAttitude.y, -1, 1);
 
         curAcc = Input.gyro.gravity;
 
@@ -94,7 +94,7 @@ public class GyroScope : MonoBehaviour
             float ax = dx * meanX; //乘系数
 
             // The target is clamped so the image never leaves [minX, maxX].
-            x = Tool(transform.localPosition.x + ax, minX, maxX);
+            x = Clamp(transform.localPosition.x + ax, minX, maxX);
             lastAttitude.x = curAttitude.x;
 
         }
@@ -107,7 +107,7 @@ public class GyroScope : MonoBehaviour
 
             float ay = dy * meanY;
 
-            y = Tool(transform.localPosition.y + ay, minY, maxY);
+            y = Clamp(transform.localPosition.y + ay, minY, maxY);
 
             lastAttitude.y = curAttitude.y;
 
@@ -126,7 +126,7 @@ public class GyroScope : MonoBehaviour
     }
 
     //控制最大最小范围
-    private float Tool(float origin, float min, float max)
+    private float Clamp(float origin, float min, float max)
     {
         float value = origin;
         if (value >= max)
