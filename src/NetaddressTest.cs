@@ -20,9 +20,9 @@ public class NetaddressTest : MonoBehaviour
         // so hostValue equals input.
         swap(ref bytes[0], ref bytes[3]);   //调用byte类值变换方法
         swap(ref bytes[1], ref bytes[2]);
-        int num = System.BitConverter.ToInt32(bytes, 0);
-        uint hostValue = (uint)IPAddress.NetworkToHostOrder(num);     //整形值网络字节序转为主机字节序
-        Debug.LogFormat("NetValue [{0}] Final Value [{1}]", num, hostValue);
+        int netValue = System.BitConverter.ToInt32(bytes, 0);
+        uint hostValue = (uint)IPAddress.NetworkToHostOrder(netValue);     //整形值网络字节序转为主机字节序
+        Debug.LogFormat("NetValue [{0}] Final Value [{1}]", netValue, hostValue);
     }
 
     // Update is called once per frame
