@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Proto dispatch of the game connection. The socket itself is not here (the game server is not
-/// rebuilt): Receive is where the socket's reader hands over each message. Messages are queued and
-/// their callbacks run on the main thread by IncomingProtosCallback, once per frame.
+/// Proto dispatch of the game connection. The socket itself is not here: Receive is where the
+/// socket's reader hands over each message. Messages are queued and their callbacks run on the main
+/// thread by IncomingProtosCallback, once per frame.
 /// </summary>
 public class TcpManager
 {
