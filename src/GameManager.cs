@@ -393,7 +393,7 @@ public class GameManager : MonoBehaviourX
         if (RuntimeEnvResultCode.OK != runtimeEnvCheckResult)
         {
             SDKSender.SendSDKCommand("EventPoint", "GAME_VER_FAIL");
-            Eventer.Fire("GameLaunchFailed", runtimeEnvCheckResult);
+            Eventer.Fire(GameEvent.GameLaunchFailed, runtimeEnvCheckResult);
             yield break;
         }
 

@@ -39,7 +39,7 @@ public static class ReleaseFileProcedure
             else
             {
                 UnityEngine.Debug.LogErrorFormat("REL VFS [{0}] Fail!", vfsConfig.internalAssetPath);
-                Eventer.Fire("GameLaunchFailed", new object[] { RuntimeEnvResultCode.DATA_BAD });
+                Eventer.Fire(GameEvent.GameLaunchFailed, RuntimeEnvResultCode.DATA_BAD);
 
                 SDKSender.SendSDKCommand("EventPoint", "GAME_UNPACK_FAIL");
 
@@ -71,7 +71,7 @@ public static class ReleaseFileProcedure
         else
         {
             UnityEngine.Debug.LogErrorFormat("REL LUA VFS [{0}] Fail!", luaVFSAssetPath);
-            Eventer.Fire("GameLaunchFailed", new object[] { RuntimeEnvResultCode.DATA_BAD });
+            Eventer.Fire(GameEvent.GameLaunchFailed, RuntimeEnvResultCode.DATA_BAD);
 
             SDKSender.SendSDKCommand("EventPoint", "GAME_UNPACK_FAIL");
             yield break;
@@ -83,7 +83,7 @@ public static class ReleaseFileProcedure
             GlobeVar.localVersion.SetValue(GlobeVar.binaryVersion);
             if(!VFSRuntimeMap.WriteLocalVersionData(GlobeVar.binaryVersion))
             {
-                Eventer.Fire("GameLaunchFailed", new object[] { RuntimeEnvResultCode.DATA_BAD });
+                Eventer.Fire(GameEvent.GameLaunchFailed, RuntimeEnvResultCode.DATA_BAD);
 
                 SDKSender.SendSDKCommand("EventPoint", "GAME_UNPACK_FAIL");
 
